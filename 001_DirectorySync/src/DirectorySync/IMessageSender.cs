@@ -1,0 +1,7 @@
+namespace DirectorySync
+{
+    public interface IMessageSender
+    {
+        void SendMessage(string message, int port);
+    }
+}

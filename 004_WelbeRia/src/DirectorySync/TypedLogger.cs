@@ -1,0 +1,34 @@
+using Microsoft.Extensions.Logging;
+
+namespace DirectorySync;
+
+public class TypedLogger<T> : LoggerBase<T>, ILogScope, ILogger
+{
+    private readonly ILogger _logger;
+
+    public TypedLogger(ILoggerFactory loggerFactory)
+    {
+        var categoryName = "PowerSyncPro";
+        var type = typeof(T);
+        if (!string.IsNullOrEmpty(type.Name))
+        {
+            categoryName = type.Name;
+        }
+        _logger = loggerFactory.CreateLogger(categoryName);
+    }
+
+    public IDisposable BeginScope<TState>(TState state) where TState : notnull
+    {
+        return _logger.BeginScope(state);
+    }
+
+    public bool IsEnabled(LogLevel logLevel)
+    {
+        return _logger.IsEnabled(logLevel);
+    }
+
+    public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception exception, Func<TState, Exception, string> formatter)
+    {
+        _logger.Log(logLevel, eventId, state, exception, formatter);
+    }
+}

@@ -1,0 +1,9 @@
+namespace WelbeRia.PowerSyncPro.Agents.Dtos.PasswordAgent
+{
+    /// <summary>
+    /// This type has no members.
+    /// </summary>
+    public class TranslateHeaderRequest
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace WelbeRia.PowerSyncPro.Driver;
+
+public class ExportObjectsRemoteData
+{
+    public bool RecyleBinEnabled { get; set; }
+
+    public string DirectoryName { get; set; }
+
+    public SyncProfileData SyncProfile { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace WelbeRia.PowerSyncPro.Driver;
+
+public class OfflineDomainJoinResult
+{
+    public bool WasSuccessful { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace WelbeRia.PowerSyncPro.Driver;
+
+public class PasswordSyncResult
+{
+    public bool WasSuccessful { get; set; }
+}

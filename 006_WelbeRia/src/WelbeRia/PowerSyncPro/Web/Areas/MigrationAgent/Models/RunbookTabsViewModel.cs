@@ -1,0 +1,15 @@
+using WelbeRia.PowerSyncPro.MigrationAgent.Dtos;
+
+namespace WelbeRia.PowerSyncPro.Web.Areas.MigrationAgent.Models
+{
+    public class RunbookTabsViewModel
+    {
+        public CreateOrEditRunbookDto Runbook { get; set; }
+
+        public bool IsViewOnly { get; set; }
+
+        public string IdPrefix => Runbook != null
+            ? IsViewOnly ? "view-" : "edit-"
+            : "";
+    }
+}

@@ -1,0 +1,15 @@
+using WelbeRia.PowerSyncPro.Agents.Dto;
+using WelbeRia.PowerSyncPro.DirectoryConfig.Dto;
+using WelbeRia.PowerSyncPro.DirectorySchema.Dto;
+using System.Collections.Generic;
+
+namespace WelbeRia.PowerSyncPro.Web.Areas.Sync.Models.DirectoriesConfig
+{
+    public class ActiveDirectoryViewModel
+    {
+        public ActiveDirectoryEditViewDto Directory { get; set; }
+        public IReadOnlyList<AttributeDto> AttributeDtos { get; set; }
+        public IReadOnlyList<AgentDto> RemoteAgents { get; set; }
+        public bool IsViewOnly { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using WelbeRia.PowerSyncPro.DirectoryConfig.Dto;
+using System.Collections.Generic;
+
+namespace WelbeRia.PowerSyncPro.Web.Areas.Sync.Models.DirectoriesConfig
+{
+    public class SmtpDomainsViewModel
+    {
+        public IReadOnlyList<DirectoryDto> Directories { get; set; }
+    }
+}

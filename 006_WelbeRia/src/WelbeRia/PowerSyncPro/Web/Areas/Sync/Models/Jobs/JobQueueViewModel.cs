@@ -1,0 +1,6 @@
+namespace WelbeRia.PowerSyncPro.Web.Areas.Sync.Models.Jobs
+{
+    public class JobQueueViewModel
+    {
+    }
+}

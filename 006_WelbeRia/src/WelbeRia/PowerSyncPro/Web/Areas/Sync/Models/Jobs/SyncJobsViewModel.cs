@@ -1,0 +1,10 @@
+using WelbeRia.PowerSyncPro.SyncProfiles.Dto;
+using System.Collections.Generic;
+
+namespace WelbeRia.PowerSyncPro.Web.Areas.Sync.Models.Jobs
+{
+    public class SyncJobsViewModel
+    {
+        public IReadOnlyList<SyncProfileDto> SyncProfiles { get; set; }
+    }
+}

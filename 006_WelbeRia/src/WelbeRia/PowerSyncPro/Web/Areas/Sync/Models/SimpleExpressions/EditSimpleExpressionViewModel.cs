@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+using WelbeRia.PowerSyncPro.SimpleExpressions.Dto;
+
+namespace WelbeRia.PowerSyncPro.Web.Areas.Sync.Models.SimpleExpressions
+{
+    public class EditSimpleExpressionViewModel
+    {
+        public EditSimpleExpressionViewModel()
+        {
+        }
+
+        public IReadOnlyList<RewriteFunctionDto> RewriteFunctions { get;  set; }
+        public IReadOnlyList<MatchTypeDto> MatchTypes { get;  set; }
+        public SimpleExpressionDto SimpleExpression { get;  set; }
+    }
+}

@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+
+namespace WelbeRia.PowerSyncPro.Web.Models.Agents
+{
+    public class AgentsFailedCommunicationsViewModel
+    {
+        public AgentsFailedCommunicationsViewModel()
+        { 
+        }
+
+        /// <summary>
+        /// Read-only list type; null until assigned, since the constructor sets nothing.
+        /// </summary>
+        public IReadOnlyList<string> DomainNames { get; set; }
+    }
+}

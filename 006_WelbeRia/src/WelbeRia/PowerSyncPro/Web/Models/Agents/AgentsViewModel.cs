@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using WelbeRia.PowerSyncPro.DirectoryConfig.Dto;
+
+namespace WelbeRia.PowerSyncPro.Web.Models.Agents
+{
+    public class AgentsViewModel
+    {
+        public AgentsViewModel()
+        {
+        }
+
+        public List<string> Machines { get; set; }
+        /// <summary>
+        /// Internal setter: only code in this assembly can assign the versions.
+        /// </summary>
+        public List<string> Versions { get; internal set; }
+        public Dictionary<int, string> Domains { get; set; }
+        public bool IsForSyncAgents { get; set; }
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+
+namespace WelbeRia.PowerSyncPro.Web.Models.ImportExportConfiguration
+{
+    public class ImportExportConfigViewModel
+    {
+        public ImportExportConfigViewModel()
+        {
+
+        }
+
+        public String Version
+        {
+            get
+            {
+                // Fixed literal; the reported version changes only when this line is edited.
+                return "3.0.0.0";
+            }   
+        }
+    }
+}

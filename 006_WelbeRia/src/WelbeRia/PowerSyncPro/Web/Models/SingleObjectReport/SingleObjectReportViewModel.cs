@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using WelbeRia.PowerSyncPro.DirectoryConfig.Dto;
+
+namespace WelbeRia.PowerSyncPro.Web.Models.SingleObjectReport
+{
+    public class SingleObjectReportViewModel
+    {
+        public IReadOnlyCollection<DirectoryDto> Directories { get; set; }
+    }
+}

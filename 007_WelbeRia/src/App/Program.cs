@@ -1,0 +1,19 @@
+using WelbeRia.PowerSyncPro.SyncAgentConfigurationTool;
+
+namespace App
+{
+    internal static class Program
+    {
+        /// <summary>
+        ///  The main entry point for the application.
+        /// </summary>
+        [STAThread]
+        static void Main()
+        {
+            // To customize application configuration such as set high DPI settings or default font,
+            // see https://aka.ms/applicationconfiguration.
+            AppInitializer.Initialize();
+            Application.Run(new DomainEditorForm());
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace EmbeddedResources;
+
+internal static class ApplicationSetup
+{
+    public static void ConfigureApplication()
+    {
+        Application.EnableVisualStyles();
+        Application.SetCompatibleTextRenderingDefault(false);
+        Application.SetHighDpiMode(HighDpiMode.SystemAware);
+    }
+}

@@ -1,0 +1,3 @@
+namespace WelbeRia.PowerSyncPro.SyncAgentConfigurationTool.Data.Pipes;
+
+public record PipeMessage(PipeMessageType Type, string Data);

@@ -1,0 +1,51 @@
+namespace Migration
+{
+    internal class CommandPackagePhase : MigrationPhase
+    {
+
+        public bool ShouldUninstall { get; set; }
+
+        public bool IsInitialCompletionExecutionDone { get; set; }
+        public DeferredValue<ProxyAutoDetectMode> SetProxyAutoDetect { get; set; } = new DeferredValue<ProxyAutoDetectMode>();
+        public DeferredValue<byte[]> CommandPackage { get; set; } = new DeferredValue<byte[]>();
+        public byte[] CommandPackageHash { get; set; }
+        public string CommandPackageFileName { get; set; }
+
+        public override DomainJoinTarget PhaseType => DomainJoinTarget.MigratorInitialisation;
+
+        public override bool IsComplete => true;
+
+        /// <summary>
+        /// Used to skip the running of the initialization, usefull if we want to just re-run the completion commandpackage.
+        /// </summary>
+        public bool SkipRunning { get; set; }
+
+
+        protected override bool ApplyPermissionChanges(IRunbookContext context, ILoggingContext logger)
+        {
+            bool isDirty = ShouldUninstall != context.ShouldUninstall;
+            ShouldUninstall = context.ShouldUninstall;
+
+            isDirty |= IsInitialCompletionExecutionDone != context.IsInitialCompletionExecutionDone;
+            IsInitialCompletionExecutionDone = context.IsInitialCompletionExecutionDone;
+
+            if (!SetProxyAutoDetect.IsApplied)
+            {
+                isDirty |= SetProxyAutoDetect?.Value != context.SetProxyAutoDetect;
+                SetProxyAutoDetect = new DeferredValue<ProxyAutoDetectMode>(context.SetProxyAutoDetect);
+            }
+
+            if (!CommandPackage.IsApplied)
+            {
+                if (HasPackageChanged(CommandPackage.Value, context.CommandPackage, context.CommandPackageSignature, "Completion Command Package", logger))
+                {
+                    isDirty = true;
+                    CommandPackage = new DeferredValue<byte[]>(context.CommandPackage);
+                    CommandPackageHash = context.CommandPackageHash;
+                    CommandPackageFileName = context.CommandPackageFileName;
+                }
+            }
+            return isDirty;
+        }
+    }
+}

@@ -1,0 +1,47 @@
+namespace Migration
+{
+    using System;
+    using System.ComponentModel;
+    using System.Windows.Forms;
+
+    public partial class ServiceUnavailableForm : Form
+    {
+        // Fields
+        private MergeDialogModel<Runbook, ServiceNotice> model;
+        private IContainer components;
+        private Button okButton;
+        private Label messageText;
+
+        // Methods
+        public ServiceUnavailableForm()
+        {
+            this.InitializeComponent();
+            base.TopLevel = true;
+        }
+
+        public ServiceUnavailableForm(MergeDialogModel<Runbook, ServiceNotice> model) : this()
+        {
+            this.model = model;
+            this.LocalizeTexts();
+        }
+
+        private void LocalizeTexts()
+        {
+            this.Text = Localizer.Invoke(InstanceHolder31.Invoke(this.model)).GetText(CultureHolder.Culture);
+            this.messageText.Text = InstanceHolder43.Invoke(InstanceHolder31.Invoke(this.model)).GetText(CultureHolder.Culture);
+            this.okButton.Text = ReplayTag.Invoke(InstanceHolder31.Invoke(this.model)).GetText(CultureHolder.Culture);
+        }
+
+        private void OkButton_Click(object sender, EventArgs e)
+        {
+            Application.Exit();
+        }
+
+        private void ServiceUnavailableForm_Shown(object sender, EventArgs e)
+        {
+            base.Activate();
+            PrivilegeHelper.ApplyHandleAccess(base.Handle);
+        }
+
+    }
+}

@@ -1,0 +1,8 @@
+namespace Migration;
+
+public static class SettingKeys
+{
+    public static string DefaultKey;
+
+    public static string FallbackKey;
+}

@@ -1,0 +1,7 @@
+namespace Migration;
+
+public class TimeSpanOption
+{
+    public TimeSpan Value { get; set; }
+    public string? DisplayName { get; set; }
+}

@@ -1,0 +1,21 @@
+using System;
+
+namespace Migration
+{
+    public static class TimeUnitExtensions
+    {
+        public static string FormatWithUnit(this TimeUnit migrationPerf, double totalPages)
+        {
+            string remainingTimeStr = migrationPerf.ToLocalizedString(CultureHolder.Culture);
+            return $"{totalPages} {remainingTimeStr}";
+        }
+
+        public static TimeSpanOption ToTimedEntry(this TimeUnit migrationPerf, double totalPages, Func<double, TimeSpan> memTimeCallback)
+        {
+            TimeSpanOption entry = new TimeSpanOption();
+            entry.Message = FormatWithUnit(migrationPerf, totalPages);
+            entry.Remaining = memTimeCallback(totalPages);
+            return entry;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace WelbeRia.PowerSyncPro.AgentProxy.HttpProxy
+{
+    public enum ProxyType
+    {
+        Uri,
+        Query
+    }
+}
