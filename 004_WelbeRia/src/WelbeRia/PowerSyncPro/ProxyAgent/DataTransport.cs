@@ -1,4 +1,3 @@
-using WelbeRia.PowerSyncPro.ProxyAgent.Agent;
 using Microsoft.Extensions.Options;
 
 namespace WelbeRia.PowerSyncPro.ProxyAgent;

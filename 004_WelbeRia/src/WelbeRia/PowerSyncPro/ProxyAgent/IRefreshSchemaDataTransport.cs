@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using WelbeRia.PowerSyncPro.Driver.Data;
+using DirectoryInfo = WelbeRia.PowerSyncPro.Driver.Data.DirectoryInfo;
 
 namespace WelbeRia.PowerSyncPro.ProxyAgent;
 

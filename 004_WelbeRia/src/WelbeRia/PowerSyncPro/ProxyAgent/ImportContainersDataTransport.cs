@@ -1,7 +1,6 @@
 using System.Collections.Concurrent;
 using WelbeRia.PowerSyncPro.Driver;
 using WelbeRia.PowerSyncPro.Driver.Data;
-using WelbeRia.PowerSyncPro.ProxyAgent.Agent;
 using Microsoft.Extensions.Options;
 
 namespace WelbeRia.PowerSyncPro.ProxyAgent;

@@ -3,7 +3,6 @@ using System.Security;
 using WelbeRia.PowerSyncPro.Driver;
 using WelbeRia.PowerSyncPro.Driver.Data;
 using WelbeRia.PowerSyncPro.Driver.Data.SearchResults;
-using WelbeRia.PowerSyncPro.ProxyAgent.Agent;
 using Microsoft.Extensions.Options;
 
 namespace WelbeRia.PowerSyncPro.ProxyAgent;

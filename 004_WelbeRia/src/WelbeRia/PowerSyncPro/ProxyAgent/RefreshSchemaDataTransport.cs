@@ -1,7 +1,6 @@
 using System.Collections.Concurrent;
 using WelbeRia.PowerSyncPro.Driver;
 using WelbeRia.PowerSyncPro.Driver.Data;
-using WelbeRia.PowerSyncPro.ProxyAgent.Agent;
 using Microsoft.Extensions.Options;
 using DirectoryInfo = WelbeRia.PowerSyncPro.Driver.Data.DirectoryInfo;
 
