@@ -15,4 +15,7 @@ public enum AgentType
     
     [DisplayName( "Password Agent" )] 
     PasswordAgent = 0x0004,
+
+    [DisplayName( "Configuration Tool" )]
+    ConfigurationTool = 0x0008,
 }

@@ -213,7 +213,7 @@ public static class EncryptionHelper
 
 
 
-    public static byte[] Encrypt( string json, string psk, string machineNameAndDomain )
+    public static byte[] Encrypt( string json, string psk, string machineNameAndDomain = null )
     {
         using( var aes = Aes.Create() )
         {
