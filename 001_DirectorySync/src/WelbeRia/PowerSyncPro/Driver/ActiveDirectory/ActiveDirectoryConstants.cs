@@ -57,7 +57,7 @@ public class ActiveDirectoryConstants
     #endregion Computer Properties
 
     public const string ExchangeSchemaVersionFilter =
-        "(&(ldapDisplayName = msExchSchemaVersionPt)(objectClass = attributeSchema))";
+        "(&(ldapDisplayName=msExchSchemaVersionPt)(objectClass=attributeSchema))";
 
     /// <summary>
     /// Reads the end of a ranged attribute name. For example, "member;range=0-1499" gives 1499.

@@ -80,7 +80,7 @@ namespace WelbeRia.PowerSyncPro.Driver.ActiveDirectory
         /// <summary>
         /// Returns the first non-null value, or an empty string when there is none.
         /// </summary>
-        public static string GetAttributeValueAsString(SearchResult resultAttribute, string propertyName) 
+        public static string GetAttributeValueAsString(this SearchResult resultAttribute, string propertyName) 
         {
             foreach (var p in resultAttribute.Properties[propertyName])
             {
@@ -95,7 +95,7 @@ namespace WelbeRia.PowerSyncPro.Driver.ActiveDirectory
         /// <summary>
         /// The stored text is returned unchanged. "FALSE" is only the fallback.
         /// </summary>
-        public static string GetAttributeAsBooleanString(SearchResult resultAttribute, string propertyName)
+        public static string GetAttributeAsBooleanString(this SearchResult resultAttribute, string propertyName)
         {
             foreach (var p in resultAttribute.Properties[propertyName])
             {
@@ -107,7 +107,7 @@ namespace WelbeRia.PowerSyncPro.Driver.ActiveDirectory
             return "FALSE";
         }
 
-        public static bool GetAttributeAsBoolean(SearchResult resultAttribute, string propertyName)
+        public static bool GetAttributeAsBoolean(this SearchResult resultAttribute, string propertyName)
         {
             foreach (var p in resultAttribute.Properties[propertyName])
             {
@@ -121,7 +121,7 @@ namespace WelbeRia.PowerSyncPro.Driver.ActiveDirectory
             return false;
         }
 
-        public static byte[] GetAttributeValueAsBinary(SearchResult resultAttribute, string propertyName)
+        public static byte[] GetAttributeValueAsBinary(this SearchResult resultAttribute, string propertyName)
         {
             foreach (var p in resultAttribute.Properties[propertyName])
             {
@@ -134,7 +134,7 @@ namespace WelbeRia.PowerSyncPro.Driver.ActiveDirectory
             return null;
         }
 
-        public static string GetAttributeValueAsOctetString(SearchResult resultAttribute, string propertyName) 
+        public static string GetAttributeValueAsOctetString(this SearchResult resultAttribute, string propertyName) 
         {
             foreach (var p in resultAttribute.Properties[propertyName])
             {
