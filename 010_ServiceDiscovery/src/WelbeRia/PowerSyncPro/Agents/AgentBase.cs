@@ -200,7 +200,7 @@ public abstract class AgentBase : IAgent
         }
 
         // Try Azure AD.
-        int errCode = NetApi32.GetAzureAdJoinInformation(action: (n) => { domain = n.TenantId; });
+        int errCode = NetApi32.GetAzureAdJoinInformation(handleInfo: (n) => { domain = n.TenantId; });
         if (errCode != 0)
         {
             Win32Exception exception = new Win32Exception(errCode);
@@ -271,7 +271,7 @@ public abstract class AgentBase : IAgent
                 // Children without an objectSID, or with one that will not convert, are skipped.
                 try
                 {
-                    SecurityIdentifier sid = new SecurityIdentifier((byte[])childEntry.InvokeGet(name:"objectSID"), 0);
+                    SecurityIdentifier sid = new SecurityIdentifier((byte[])childEntry.InvokeGet(propertyName:"objectSID"), 0);
                     // Local accounts share the machine's account domain SID, so the first child
                     // that has one gives the computer SID.
                     if (sid.AccountDomainSid != (SecurityIdentifier)null)

@@ -7,7 +7,6 @@ using System.Text;
 using System.Text.Json;
 using WelbeRia.PowerSyncPro.Agents.Dtos;
 using WelbeRia.PowerSyncPro.Agents.Interfaces;
-using WelbeRia.PowerSyncPro.ComponentModel;
 using WelbeRia.PowerSyncPro.Encryption;
 using WelbeRia.PowerSyncPro.Serialization;
 using Microsoft.Extensions.Logging;
@@ -23,6 +22,8 @@ public class AgentRegistration : IAgentRegistration
 {
     private const string DEREGISTERURL = "/Deregister";
     private const string UPDATEREGISTEREDDOMAINURL = "/UpdateRegisteredDomain";
+    private const string SERVICEPATH = "/Agent";
+    private const string REGISTERAGENTSERVICEURL = "/Register";
     private readonly ILogger _logger;
     private readonly IAgent _agent;
     private readonly IAgentApi _agentApi;
@@ -524,9 +525,9 @@ public class AgentRegistration : IAgentRegistration
     private RegisterAgentDto? SendAgentCertificateRequest(RegisterAgentDto regDto, string url, string psk)
     {
         var encryptedDto = DecryptPayload(regDto, psk);
-        // Both the outer step and the decrypted step must be InitialAccepted. A reply whose inner
+        // Both the outer step and the decrypted step must be Confirmed. A reply whose inner
         // step differs is rejected as an exception, which Register catches.
-        if (encryptedDto.Step != regDto.Step || encryptedDto.Step != RegistrationStep.InitialAccepted)
+        if (encryptedDto.Step != regDto.Step || encryptedDto.Step != RegistrationStep.Confirmed)
             throw new Exception("Initial step mismatch.");
 
         // The server certificate is stored before the reply is built. AttachPayload and the final
@@ -538,7 +539,7 @@ public class AgentRegistration : IAgentRegistration
             Domain = _agent.DomainName,
             MachineName = _agent.ComputerName,
             AgentType = _agent.AgentType,
-            Step = RegistrationStep.AgentCertAccepted,
+            Step = RegistrationStep.AgentConfirmed,
             Version = _agentApi.Version,
             OSVersion = _agentApi.OSVersion,
             Certificate = GetClientCertificateData()
@@ -546,7 +547,7 @@ public class AgentRegistration : IAgentRegistration
 
         var dto = new RegisterAgentDto
         {
-            Step = RegistrationStep.AgentCertAccepted,
+            Step = RegistrationStep.AgentConfirmed,
             Domain = _agent.DomainName,
             MachineName = _agent.ComputerName,
             AgentType = _agent.AgentType,
@@ -582,8 +583,8 @@ public class AgentRegistration : IAgentRegistration
         signedDto = JsonSerializer.Deserialize<EncryptedRegisterAgentDto>(Encoding.UTF8.GetString(b64d),
             DefaultJsonSerializerOptions.RegisterAgentSerilizationOptions);
 
-        // A correctly signed reply still counts as a failure unless its step is Success.
-        return signedDto.Step == RegistrationStep.Success;
+        // A correctly signed reply still counts as a failure unless its step is Complete.
+        return signedDto.Step == RegistrationStep.Complete;
     }
 }
 

@@ -25,6 +25,40 @@ public class ProxyDiscoveryClient : IProxyDiscoveryClient
         _serviceConnectionPointSettings=serviceConnectionPointSettings;
     }
 
+    /// <summary>
+    /// Searches the configuration container for service connection points whose keywords hold
+    /// ServiceClassName and returns their binding information (the proxy or server addresses).
+    /// </summary>
+    public List<string> GetProxyUrls()
+    {
+        var urls = new List<string>();
+        using var container = LoadCmsConfigurationContainerEntry();
+        using var searcher = new DirectorySearcher(container,
+            $"(&(objectClass=serviceConnectionPoint)(keywords={ServiceClassName}))",
+            new[] { ServiceBindingInformation }, SearchScope.Subtree);
+        using var results = searcher.FindAll();
+        foreach (SearchResult result in results)
+        {
+            try
+            {
+                foreach (var value in result.Properties[ServiceBindingInformation])
+                {
+                    urls.Add(value.ToString()!);
+                }
+            }
+            catch (System.Runtime.InteropServices.COMException ex) when ((uint)ex.ErrorCode == E_ADS_COLUMN_NOT_SET)
+            {
+                // A connection point without binding information has no address to offer.
+            }
+        }
+
+        if (urls.Count == 0 && _throwExceptionIfNoConnectionPointFound)
+        {
+            throw new Exception("No service connection point found for " + ServiceClassName);
+        }
+        return urls;
+    }
+
     DirectoryEntry LoadCmsConfigurationContainerEntry()
     {
         var domain = _serviceConnectionPointSettings?.Domain;

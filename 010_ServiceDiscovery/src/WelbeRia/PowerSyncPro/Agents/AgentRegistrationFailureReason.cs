@@ -1,0 +1,12 @@
+namespace WelbeRia.PowerSyncPro.Agents;
+
+public enum AgentRegistrationFailureReason
+{
+    Other,
+    PSKMissing,
+    Registration,
+    Certificate,
+    Confirmation,
+    AgentNameMismatch,
+    AgentAlreadyExists,
+}
