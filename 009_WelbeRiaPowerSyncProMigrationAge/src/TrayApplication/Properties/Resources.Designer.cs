@@ -5,7 +5,7 @@ namespace WelbeRia.PowerSyncPro.MigrationAgent.TrayApplication.Properties {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
     internal class Resources {
-        private static Resources? resourceMan;
+        private static global::System.Resources.ResourceManager? resourceMan;
         private static System.Globalization.CultureInfo? resourceCulture;
         
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
