@@ -27,7 +27,11 @@ internal class PipeStateChannel : IDomainStateChannel, ITransient
             ps.AddAccessRule(new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null),
                 PipeAccessRights.ReadWrite, AccessControlType.Allow));
 
+#if NET
             _pipeServer = NamedPipeServerStreamAcl.Create(
+#else
+            _pipeServer = new NamedPipeServerStream(
+#endif
                 PipeName,
                 PipeDirection.InOut,
                 1,
