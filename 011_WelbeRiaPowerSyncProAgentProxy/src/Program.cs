@@ -7,7 +7,7 @@ public class Program
 {
 	public static void Main(string[] args) { IConfigurationProvider configurationProvider = null!;
 		Host.CreateDefaultBuilder(args)
-			.ConfigureLogging( logging => logging.AddEventLog(settings => { settings.SourceName = "PowerSyncPro Mschine Agent Proxy Service"; }))
+			.ConfigureLogging( logging => { if (OperatingSystem.IsWindows()) logging.AddEventLog(settings => { settings.SourceName = "PowerSyncPro Mschine Agent Proxy Service"; }); }) // elsewhere the default console logger writes the log
 			.ConfigureServices((context, services) => {
 				configurationProvider = services.AddConfiguration(context);
 				services.AddSingleton<IConfigurationProvider>(configurationProvider);

@@ -1,7 +1,6 @@
 using System;
 using WelbeRia.PowerSyncPro.AgentProxy.Configuration;
 using WelbeRia.PowerSyncPro.AgentProxy.Rpc;
-using WelbeRia.PowerSyncPro.GrpcServer.Services;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;

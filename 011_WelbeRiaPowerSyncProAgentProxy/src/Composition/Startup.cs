@@ -1,8 +1,8 @@
 using WelbeRia.PowerSyncPro.AgentProxy.Configuration;
 using WelbeRia.PowerSyncPro.AgentProxy.HttpProxy;
 using WelbeRia.PowerSyncPro.AgentProxy.Rpc.Services.AgentServices.Control;
+using WelbeRia.PowerSyncPro.AgentProxy.Rpc.Services.AgentServices.OfflineDomainJoin;
 using WelbeRia.PowerSyncPro.AgentProxy.Rpc.Services.AgentServices.Process;
-using WelbeRia.PowerSyncPro.GrpcServer;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using System.Net.Http;
@@ -64,6 +64,7 @@ namespace WelbeRia.PowerSyncPro.AgentProxy.Composition
                 _ = endpoints.MapGrpcService<PasswordSyncService>();
                 _ = endpoints.MapGrpcService<RemotePasswordSyncService>();
                 _ = endpoints.MapGrpcService<RemoteSidHistoryService>();
+                _ = endpoints.MapGrpcService<OfflineDomainJoinService>();
             });
         }
 

@@ -1,5 +1,4 @@
 using WelbeRia.PowerSyncPro.AgentProxy.Logging;
-using WelbeRia.PowerSyncPro.AgentProxy.RpcChannels;
 using WelbeRia.PowerSyncPro.Driver.Data;
 
 using Grpc.Core;
