@@ -28,12 +28,18 @@ public abstract class AgentTestBase : IDisposable
     protected static ServiceCollection AgentServices()
     {
         var services = new ServiceCollection();
+        AddAgentHost(services);
+        return services;
+    }
+
+    /// <summary>What an agent host registers around the library's own AddAgentServices.</summary>
+    protected static void AddAgentHost(IServiceCollection services)
+    {
         services.AddLogging();
         services.AddHttpClient("PowerSyncClient");
         services.AddSingleton<IAgent, TestAgent>();
         services.AddSingleton(sp => sp.GetRequiredService<IAgent>().Settings);
         services.AddAgentServices();
-        return services;
     }
 
     protected static X509Certificate2 CreateCertificate(string name)
