@@ -1,6 +1,7 @@
 // Stand-in for Microsoft.Win32.RegistryKey off Windows: a handle on one key of the file-backed
 // hives in RegistryStore, with the members the agents call and the registry's rules for them
-// (read-only handles refuse writes, values keep their kind, missing keys open as null).
+// (read-only handles refuse writes, values keep their kind, missing keys open as null). Access
+// control lists are refused as on any non-Windows host.
 using System.Security.AccessControl;
 using Microsoft.Win32.SafeHandles;
 
@@ -172,26 +173,17 @@ public sealed class RegistryKey : MarshalByRefObject, IDisposable
         RegistryStore.Write(HiveName, root => Node(root).Values[name ?? string.Empty] = new RegistryEntry { Kind = valueKind, Data = data });
     }
 
+    /// <summary>
+    /// Access control lists are Windows resource management: off Windows the framework's own
+    /// registry and security classes refuse them too, and the file-backed keys keep none.
+    /// </summary>
     public RegistrySecurity GetAccessControl() => GetAccessControl(AccessControlSections.Access | AccessControlSections.Owner | AccessControlSections.Group);
 
-    public RegistrySecurity GetAccessControl(AccessControlSections includeSections)
-    {
-        var security = new RegistrySecurity();
-        var sddl = Read(node => node.Security);
-        if (sddl != null)
-        {
-            security.SetSecurityDescriptorSddlForm(sddl, includeSections);
-        }
-        return security;
-    }
+    public RegistrySecurity GetAccessControl(AccessControlSections includeSections) =>
+        throw new PlatformNotSupportedException("Registry access control lists are not supported on this platform.");
 
-    public void SetAccessControl(RegistrySecurity registrySecurity)
-    {
-        ArgumentNullException.ThrowIfNull(registrySecurity);
-        EnsureWritable();
-        var sddl = registrySecurity.GetSecurityDescriptorSddlForm(AccessControlSections.All);
-        RegistryStore.Write(HiveName, root => Node(root).Security = sddl);
-    }
+    public void SetAccessControl(RegistrySecurity registrySecurity) =>
+        throw new PlatformNotSupportedException("Registry access control lists are not supported on this platform.");
 
     /// <summary>Every change is already on disk.</summary>
     public void Flush()

@@ -1,7 +1,7 @@
 // Stand-ins for the registry's access-control types (System.Security.AccessControl.RegistrySecurity,
 // RegistryAccessRule, RegistryAuditRule, RegistryRights) and Microsoft.Win32.SafeHandles.SafeRegistryHandle,
-// which live in the same framework assembly as the registry. The rules are kept in memory by the
-// framework's security descriptor classes; RegistryKey stores them per key in SDDL form.
+// which live in the same framework assembly as the registry and so are hidden with it. They keep the
+// framework's shapes so callers compile; like the framework's, they are refused off Windows.
 using System.Security.Principal;
 using Microsoft.Win32.SafeHandles;
 

@@ -15,9 +15,6 @@ internal sealed class RegistryNode
 
     [JsonObjectCreationHandling(JsonObjectCreationHandling.Populate)]
     public Dictionary<string, RegistryNode> Keys { get; } = new(StringComparer.OrdinalIgnoreCase);
-
-    /// <summary>Security descriptor in SDDL form, once one has been set.</summary>
-    public string? Security { get; set; }
 }
 
 internal sealed class RegistryEntry
