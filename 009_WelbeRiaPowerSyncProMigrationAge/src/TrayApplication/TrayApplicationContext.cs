@@ -31,8 +31,8 @@ namespace WelbeRia.PowerSyncPro.MigrationAgent.TrayApplication
             _logger = _loggerFactory.CreateLogger<TrayApplicationContext>();
 
             _trayIcon.Build();
-            // The menu is a control, so the UI thread now has its synchronization context; the monitors raise their events on pool threads.
-            _uiContext = SynchronizationContext.Current ?? new WindowsFormsSynchronizationContext();
+            // The monitors raise their events on pool threads; the menu and the icon are changed on this (the UI) thread.
+            _uiContext = new WindowsFormsSynchronizationContext();
 
             _serviceMonitor = new MigrationAgentServiceMonitor(config, _loggerFactory);
             _eventSink = new MigrationAgentMonitoringEventSink(_serviceMonitor, new MigrationAgentServiceStatusMonitor(config), _loggerFactory.CreateLogger<MigrationAgentMonitoringEventSink>());
