@@ -12,5 +12,7 @@ public enum LogEntryType
     [DisplayName("Error")]
     Error = 2,
     [DisplayName("Skip")]
-    Skip = 3
+    Skip = 3,
+    /// <summary>No type given; the server's log pages leave it out of their severity lists.</summary>
+    Undefined = -1
 }
