@@ -11,7 +11,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Routing;
 using Hangfire;
-using Hangfire.SqlServer;
+using Hangfire.PostgreSql;
 using WelbeRia.PowerSyncPro.Web.Resources;
 using WelbeRia.PowerSyncPro.ComplexFunctions;
 using WelbeRia.PowerSyncPro.Configuration.ImportExport.Hubs;
@@ -68,7 +68,7 @@ namespace WelbeRia.PowerSyncPro.Web.Startup
                     options.Filters.Add(new AbpAutoValidateAntiforgeryTokenAttribute());
                     // Inserted at index 0 so the ABP binder is tried before the built-in
                     // providers, because the first provider that returns a binder wins.
-                    options.ModelBinderProviders.Insert(0, new AbpObjectModelBinderProvider());
+                    options.ModelBinderProviders.Insert(0, new Abp.AspNetCore.Mvc.ModelBinding.AbpDateTimeModelBinderProvider());
                 })
                 .AddNewtonsoftJson(x =>
                 {
@@ -83,7 +83,7 @@ namespace WelbeRia.PowerSyncPro.Web.Startup
                 });
 
             // The gRPC settings are read once here, so changing them needs a restart.
-            GrpcOptions grpcSettings = services.ConfigureGrpcOptions(_appConfiguration);
+            GrpcOptions grpcSettings = services.AddGrpcConfigOptions(_appConfiguration);
 
             services.AddGrpc(delegate(GrpcServiceOptions options)
             {
@@ -103,7 +103,7 @@ namespace WelbeRia.PowerSyncPro.Web.Startup
             });
             
             //Hangfire(Enable to use Hangfire instead of default job manager)
-            services.AddHangfire(configuration => configuration.UseSqlServerStorage(_appConfiguration.GetConnectionString("Default")));
+            services.AddHangfire(configuration => configuration.UsePostgreSqlStorage(options => options.UseNpgsqlConnection(_appConfiguration.GetConnectionString("Default"))));
             
             services.AddScoped<IWebResourceManager, WebResourceManager>();
 

@@ -1,3 +1,4 @@
+using WelbeRia.PowerSyncPro.Authorization;
 namespace WelbeRia.PowerSyncPro.Web.Models.Agents
 {
     public class CertificatesViewModel
@@ -10,5 +11,8 @@ namespace WelbeRia.PowerSyncPro.Web.Models.Agents
         /// Only carries a permission name; this model performs no check.
         /// </summary>
         public string CreatePermissionName { get; set; }
+        public PagePermission PagePermissions { get; set; }
+
+        public PagePermission Permission { get; set; }
     }
 }

@@ -1,3 +1,4 @@
+using WelbeRia.PowerSyncPro.Authorization;
 namespace WelbeRia.PowerSyncPro.Web.Models.Agents
 {
     public class PreSharedKeysViewModel
@@ -10,5 +11,6 @@ namespace WelbeRia.PowerSyncPro.Web.Models.Agents
         /// Only carries a permission name; this model checks nothing itself.
         /// </summary>
         public string CreatePermissionName { get; set; }
+        public PagePermission Permissions { get; set; }
     }
 }

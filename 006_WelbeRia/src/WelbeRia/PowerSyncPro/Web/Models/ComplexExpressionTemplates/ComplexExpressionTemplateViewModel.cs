@@ -17,6 +17,7 @@ namespace WelbeRia.PowerSyncPro.Web.Models.ComplexExpressionTemplates
         public IReadOnlyList<DirectoryTypeDto> DirectoryTypes { get; set; }
 
         public IReadOnlyList<ComplexFunctionTypeDto> ComplexFunctionTypes { get; set; }
+        public IReadOnlyList<ComplexFunctionDto> BaseFunctions { get; set; }
     }
 
 
@@ -32,5 +33,8 @@ namespace WelbeRia.PowerSyncPro.Web.Models.ComplexExpressionTemplates
         /// Filters carried as raw JSON text; its shape is not checked here.
         /// </summary>
         public string FiltersJson { get; set; }
+        public string Id { get; set; }
+
+        public EditComplexExpressionTemplateDto FunctionDto { get; set; }
     }
 }

@@ -17,5 +17,11 @@ namespace WelbeRia.PowerSyncPro.Web.Models.ImportExportConfiguration
                 return "3.0.0.0";
             }   
         }
+        /// <summary>The options the export was made with, stored in the export.</summary>
+
+        public string GetOptionsAsString()
+        {
+            return $"Version={Version}";
+        }
     }
 }

@@ -11,5 +11,6 @@ namespace WelbeRia.PowerSyncPro.Web.Models.SimpleExpressionTemplates
         public IReadOnlyList<MatchTypeDto> MatchTypes { get; set; }
 
         public SimpleExpressionTemplateDto SimpleExpressionTemplate { get; set; }
+        public IReadOnlyList<SimpleExpressionDto> SimpleExpressions { get; set; }
     }
 }

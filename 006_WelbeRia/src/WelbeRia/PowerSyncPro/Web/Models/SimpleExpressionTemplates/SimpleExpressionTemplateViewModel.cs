@@ -8,5 +8,6 @@ namespace WelbeRia.PowerSyncPro.Web.Models.SimpleExpressionTemplates
         public IReadOnlyList<RewriteFunctionDto> RewriteFunctions { get; set; }
 
         public IReadOnlyList<MatchTypeDto> MatchTypes { get; set; }
+        public IReadOnlyList<SimpleExpressionDto> SimpleExpressions { get; set; }
     }
 }

@@ -32,5 +32,22 @@ namespace WelbeRia.PowerSyncPro.Web.Models.SyncProfileTemplates
         public IReadOnlyList<ComplexExpressionTemplateDto> MatchingComplexExpressionTemplates { get; set; }
 
         public IReadOnlyList<SimpleExpressionDto> RewriteProfiles { get; set; }
+        public IReadOnlyList<SyncProfileDto> SyncProfiles { get; set; }
+
+        public IReadOnlyList<EnableOnCreateOptionDto> EnableOptions { get => EnableOnCreateOptions; set => EnableOnCreateOptions = value; }
+
+        public IReadOnlyList<EnableOnCreateOptionDto> EnableOptionsAction { get; set; }
+
+        public IReadOnlyList<DirectoryTypeDto> Directories { get => DirectoryTypes; set => DirectoryTypes = value; }
+
+        public IReadOnlyList<AttributeDto> DirectoryAttributes { get => TargetAttributes; set => TargetAttributes = value; }
+
+        public IReadOnlyList<AttributeDto> SourceDirectoryAttributes { get => SourceAttributes; set => SourceAttributes = value; }
+
+        public IReadOnlyList<ComplexExpressionTemplateDto> DirectorySourceComplexExpressionTemplates { get; set; }
+
+        public IReadOnlyList<ComplexExpressionTemplateDto> DirectoryDestinationComplexExpressionTemplates { get; set; }
+
+        public IReadOnlyList<SimpleExpressionDto> SimpleExpressionTemplates { get => RewriteProfiles; set => RewriteProfiles = value; }
     }
 }

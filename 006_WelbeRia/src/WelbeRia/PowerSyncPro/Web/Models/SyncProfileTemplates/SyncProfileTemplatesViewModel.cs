@@ -1,3 +1,4 @@
+using WelbeRia.PowerSyncPro.SyncProfileTemplates.Dto;
 using System.Collections.Generic;
 using WelbeRia.PowerSyncPro.DirectoryConfig.Dto;
 using WelbeRia.PowerSyncPro.SyncProfiles.Dto;
@@ -16,5 +17,12 @@ namespace WelbeRia.PowerSyncPro.Web.Models.SyncProfileTemplates
         public IReadOnlyList<MatchObjectTypeDto> MatchObjectTypes { get; set; }
         
         public IReadOnlyList<SimpleExpressionDto> RewriteProfiles { get; set; }
+        public IReadOnlyList<SyncProfileDto> SyncProfiles { get; set; }
+
+        public IReadOnlyList<DirectoryTypeDto> Directories { get => DirectoryTypes; set => DirectoryTypes = value; }
+
+        public IReadOnlyList<SimpleExpressionDto> SimpleExpressionTemplates { get => RewriteProfiles; set => RewriteProfiles = value; }
+
+        public CreateOrEditSyncTemplateDto SyncProfileTemplate { get; set; }
     }
 }

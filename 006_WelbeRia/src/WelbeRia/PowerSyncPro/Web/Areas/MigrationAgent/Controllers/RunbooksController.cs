@@ -102,7 +102,7 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.MigrationAgent.Controllers
 
             var viewModel = new TargetContainersModel();
             
-            viewModel.Populate(containers.Items, dn);
+            viewModel.SetContainersJson(containers.Items, dn);
             
             return PartialView("_TargetContainersPickerWithDistinguisedName", viewModel);
         }

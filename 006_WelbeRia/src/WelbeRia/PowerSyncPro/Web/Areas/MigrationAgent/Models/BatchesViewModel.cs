@@ -6,7 +6,8 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.MigrationAgent.Models
 {
     public class BatchesViewModel
     {
-        public IReadOnlyList<DirectoryDto> Directories { get; set; }
+        public List<DirectoryDto> Directories { get; set; } = new();
         public IReadOnlyList<TimezoneTypeDto> TimezoneTypes { get; set; }
+        public List<TimezoneTypeDto> Timezones { get; set; } = new();
     }
 }

@@ -8,5 +8,6 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.MigrationAgent.Models
         public string Title { get; set; }
 
         public IReadOnlyCollection<DirectoryDto> Directories { get; set; }
+        public string ParentPageName { get; set; }
     }
 }

@@ -7,6 +7,6 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.MigrationAgent.Models
     public class EditBatchViewModel
     {
         public CreateOrEditBatchDto Batch { get; set; }
-        public IReadOnlyList<DirectoryDto> Directories { get; set; }
+        public List<DirectoryDto> Directories { get; set; } = new();
     }
 }

@@ -20,5 +20,6 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.MigrationAgent.Models
         public string LogonName { get; set; }
 
         public List<LogEntryType> SeverityList { get; set; }
+        public List<LogEntryType> Severities { get => SeverityList; set => SeverityList = value; }
     }
 }

@@ -11,5 +11,6 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.MigrationAgent.Models
 
         public string Title { get; set; }
 
+        public string ParentPageName { get; set; }
     }
 }

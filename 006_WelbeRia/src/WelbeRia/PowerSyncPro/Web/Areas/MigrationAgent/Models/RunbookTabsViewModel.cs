@@ -11,5 +11,10 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.MigrationAgent.Models
         public string IdPrefix => Runbook != null
             ? IsViewOnly ? "view-" : "edit-"
             : "";
+        public RunbookOptionsAndSettingsDto OptionsAndSettings { get; set; }
+
+        public bool RunbookIsCompleted { get; set; }
+
+        public bool IsEdit { get; set; }
     }
 }

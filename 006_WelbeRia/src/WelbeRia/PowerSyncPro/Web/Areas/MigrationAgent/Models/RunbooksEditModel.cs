@@ -12,5 +12,14 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.MigrationAgent.Models
 
         public IReadOnlyList<PrerequisiteRunbookDto> PrerequisiteRunbooks { get; set; }
 
+        public IReadOnlyList<DirectoryDto> DirectoryList { get => Directorys; set => Directorys = value; }
+
+        public IReadOnlyList<DirectoryDto> SourceDirectories => Directorys;
+
+        public CreateOrEditRunbookDto RunbookDetails { get => Runbook; set => Runbook = value; }
+
+        public IReadOnlyList<PrerequisiteRunbookDto> AllPrerequisiteRunbooks { get => PrerequisiteRunbooks; set => PrerequisiteRunbooks = value; }
+
+        public IReadOnlyList<PrerequisiteRunbookDto> OtherRunbooksAsPrerequisites => PrerequisiteRunbooks;
     }
 }

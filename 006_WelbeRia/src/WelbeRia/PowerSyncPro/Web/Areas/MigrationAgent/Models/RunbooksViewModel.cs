@@ -7,5 +7,6 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.MigrationAgent.Models
     {
         public IReadOnlyList<DirectoryDto> Directorys { get; set; }
 
+        public IReadOnlyList<DirectoryDto> DirectoryList { get => Directorys; set => Directorys = value; }
     }
 }

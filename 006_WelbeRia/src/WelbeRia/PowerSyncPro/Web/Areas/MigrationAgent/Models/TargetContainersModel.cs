@@ -4,6 +4,7 @@ using System.Linq;
 using WelbeRia.PowerSyncPro.SyncProfiles.Dto;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using SyncProfileTemplateViews;
 
 namespace WelbeRia.PowerSyncPro.Web.Areas.MigrationAgent.Models
 {
@@ -24,7 +25,7 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.MigrationAgent.Models
             if (containers.Count(c => c.ParentId == null) > 1)
             {
                 isFlatList = true;
-                json.Add(JsonHelper.CreateStandardNode(directoryName));
+                json.Add(NodeBuilder.CreateRootNode(directoryName));
             }
             else
             {
@@ -34,7 +35,7 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.MigrationAgent.Models
                 containersWithoutHierarchyCount = containers.Count(c => c.ParentId == selectedContainerId);
             }
 
-            JsonHelper.AddElementAndChildren(json, containers, isFlatList, containersWithoutHierarchyCount, selectedContainerId);
+            NodeBuilder.AddTargetContainerNodes(json, containers, isFlatList, containersWithoutHierarchyCount, selectedContainerId, null);
 
             SyncTargetContainersJSON = json.ToString(Formatting.None);
         }

@@ -6,5 +6,8 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.MigrationAgent.Models
     {
         public Dictionary<int, string> MachineDirectories { get; set; }
         public List<string> UserDirectories { get; set; }
+        public List<string> SourceAttributes { get; set; }
+
+        public List<string> FieldSelections { get; set; }
     }
 }

@@ -61,7 +61,7 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.Sync.Controllers
         {
             var model = new SyncProfileViewModel
             {
-                SyncProfiles = (await _syncProfilesAppService.GetAll()).Items,
+                SyncProfiles = _syncProfilesAppService.GetAll().Items,
                 Directories = (await _directoriesAppService.GetAll(new GetDirectoriesRequest{MaxResultCount = int.MaxValue})).Items,
                 ObjectTypes = _objectTypesAppService.GetAll().Items,
                 SyncActions = _syncActionsAppService.GetAll().Items,
@@ -131,7 +131,7 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.Sync.Controllers
             {
                 SyncProfileId = syncProfileId
             };
-            model.SetJsonData(sourceContainers, domainNameJson);
+            model.SetContainersJson(sourceContainers, domainNameJson);
             
             return PartialView("_SyncSourceContainersModal", model);
 
@@ -153,7 +153,7 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.Sync.Controllers
             {
                 SyncProfileId = syncProfileId
             };
-            model.SetJsonData(containers2, syncProfileForEather, domainNameJson);
+            model.SetContainersJson(containers2, syncProfileForEather, domainNameJson);
 
             return PartialView("_SyncTargetContainersModal", model);
 

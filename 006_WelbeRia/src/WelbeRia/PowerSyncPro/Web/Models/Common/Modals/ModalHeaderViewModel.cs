@@ -2,10 +2,11 @@ namespace WelbeRia.PowerSyncPro.Web.Models.Common.Modals
 {
     public class ModalHeaderViewModel
     {
-        public ModalHeaderViewModel(string title, bool canClose = true)
+        public ModalHeaderViewModel(string title, bool canClose = true, bool centerTitle = false)
         {
             Title = title;
             CanClose = canClose;
+            CenterTitle = centerTitle;
         }
 
         public string Title { get; set; }
@@ -14,5 +15,6 @@ namespace WelbeRia.PowerSyncPro.Web.Models.Common.Modals
         /// canClose.
         /// </summary>
         public bool CanClose { get; set; } = true;
+        public bool CenterTitle { get; set; }
     }
 }

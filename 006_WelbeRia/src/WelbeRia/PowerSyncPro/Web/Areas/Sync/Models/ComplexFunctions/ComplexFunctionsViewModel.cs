@@ -11,5 +11,6 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.Sync.Models.ComplexFunctions
         public int? SourceDirectoryId { get; set; }
 
         public int? TargetDirectoryId { get; set; }
+        public IReadOnlyList<WelbeRia.PowerSyncPro.ComplexFunctions.Dto.ComplexFunctionDto> Functions { get; set; }
     }
 }

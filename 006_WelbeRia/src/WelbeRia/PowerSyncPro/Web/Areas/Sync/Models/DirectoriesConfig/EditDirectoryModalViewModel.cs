@@ -10,5 +10,8 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.Sync.Models.DirectoriesConfig
         public DirectoryEditViewDto Directory { get; set; }
         public IReadOnlyList<AttributeDto> AttributeDtos { get; set; }
         public IReadOnlyList<AgentDto> RemoteAgents { get; set; }
+        public IReadOnlyList<AttributeDto> Attributes { get => AttributeDtos; set => AttributeDtos = value; }
+
+        public IReadOnlyList<AgentDto> Agents { get => RemoteAgents; set => RemoteAgents = value; }
     }
 }

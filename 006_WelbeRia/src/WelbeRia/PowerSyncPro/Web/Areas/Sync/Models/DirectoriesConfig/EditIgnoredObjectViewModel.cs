@@ -5,7 +5,11 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.Sync.Models.DirectoriesConfig
 {
     public class EditIgnoredObjectViewModel
     {
-        public IReadOnlyList<DirectoryDto> Directories { get; set; }
+        public List<DirectoryDto> Directories { get; set; } = new();
         public DirectoryIgnoredObjectDto IgnoredObject { get; set; }
+        public void FromDomain(DirectoryIgnoredObjectDto ignoredObject)
+        {
+            IgnoredObject = ignoredObject;
+        }
     }
 }

@@ -7,5 +7,6 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.Sync.Models.DirectoriesConfig
     {
         public IReadOnlyList<DirectoryDto> Directories { get; set; }
         public CreateOrEditSmtpDomainDto SmtpDomain { get; set; }
+        public List<DirectoryDto> DirectoryList { get; set; } = new();
     }
 }

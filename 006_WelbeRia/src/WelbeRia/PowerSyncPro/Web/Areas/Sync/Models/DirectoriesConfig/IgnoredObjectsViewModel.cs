@@ -5,6 +5,6 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.Sync.Models.DirectoriesConfig
 {
     public class IgnoredObjectsViewModel
     {
-        public IReadOnlyList<DirectoryDto> Directories { get; set; }
+        public List<DirectoryDto> Directories { get; set; } = new();
     }
 }

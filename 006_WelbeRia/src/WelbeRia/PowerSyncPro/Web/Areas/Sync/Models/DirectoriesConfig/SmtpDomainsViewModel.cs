@@ -6,5 +6,6 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.Sync.Models.DirectoriesConfig
     public class SmtpDomainsViewModel
     {
         public IReadOnlyList<DirectoryDto> Directories { get; set; }
+        public List<DirectoryDto> DirectoryList { get; set; } = new();
     }
 }

@@ -8,5 +8,8 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.Sync.Models.Jobs
         public IReadOnlyList<SyncProfileDto> SyncProfiles { get; set; }
 
         public bool IsStagingMode { get; set; }
+        public List<SyncProfileDto> Profiles { get; set; } = new();
+
+        public string BackupRecycleBinFolder { get; set; }
     }
 }

@@ -6,5 +6,6 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.Sync.Models.Jobs
     public class ImportContainersJobsViewModel
     {
         public IReadOnlyList<DirectoryDto> Directorys { get; set; }
+        public List<DirectoryDto> Directories { get; set; } = new();
     }
 }

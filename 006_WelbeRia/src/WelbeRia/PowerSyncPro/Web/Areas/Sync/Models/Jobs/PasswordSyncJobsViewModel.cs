@@ -1,3 +1,4 @@
+using WelbeRia.PowerSyncPro.RegistrySettings;
 using WelbeRia.PowerSyncPro.SyncProfiles.Dto;
 using System.Collections.Generic;
 
@@ -5,7 +6,8 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.Sync.Models.Jobs
 {
     public class PasswordSyncJobsViewModel
     {
-        public IReadOnlyList<SyncProfileDto> SyncProfiles { get; set; }
+        public List<SyncProfileDto> SyncProfiles { get; set; } = new();
         public bool IsStagingMode { get; set; }
+        public CommonSettingsDto CommonSettingsDto { get; set; }
     }
 }

@@ -6,5 +6,6 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.Sync.Models.Jobs
     public class RefreshSchemaJobViewModel
     {
         public IReadOnlyList<DirectoryDto> Directorys { get; set; }
+        public List<DirectoryDto> Sources { get; set; } = new();
     }
 }

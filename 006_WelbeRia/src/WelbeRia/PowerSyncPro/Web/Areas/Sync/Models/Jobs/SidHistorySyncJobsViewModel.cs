@@ -7,5 +7,6 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.Sync.Models.Jobs
     {
         public IReadOnlyList<SyncProfileDto> SyncProfiles { get; set; }
         public bool IsStagingMode { get; set; }
+        public bool ShowDeleteButton { get; set; }
     }
 }

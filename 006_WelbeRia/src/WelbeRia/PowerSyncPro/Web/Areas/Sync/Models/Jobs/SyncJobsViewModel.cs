@@ -5,6 +5,6 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.Sync.Models.Jobs
 {
     public class SyncJobsViewModel
     {
-        public IReadOnlyList<SyncProfileDto> SyncProfiles { get; set; }
+        public List<SyncProfileDto> SyncProfiles { get; set; } = new();
     }
 }

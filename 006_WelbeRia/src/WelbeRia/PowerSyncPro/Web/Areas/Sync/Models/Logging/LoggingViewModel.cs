@@ -22,5 +22,14 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.Sync.Models.Logging
         public int? SourceDirectoryId { get; set; }
         public int? TargetDirectoryId { get; set; }
         public string JobType { get; set; }
+        public IReadOnlyList<DirectoryDto> DirectoryList { get => Directories; set => Directories = value; }
+
+        public IReadOnlyList<SyncProfileDto> SyncProfileList { get => SyncProfiles; set => SyncProfiles = value; }
+
+        public IReadOnlyList<JobTypeDto> JobTypeList { get => JobTypes; set => JobTypes = value; }
+
+        public IReadOnlyList<ServerityDto> SeverityList { get => Serverities; set => Serverities = value; }
+
+        public bool AllowWholeObjectSyncWhenSchemasAreDifferent { get; set; }
     }
 }

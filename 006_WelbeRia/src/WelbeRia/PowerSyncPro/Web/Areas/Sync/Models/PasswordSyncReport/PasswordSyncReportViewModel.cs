@@ -10,5 +10,10 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.Sync.Models.PasswordSyncReport
         public IReadOnlyList<AgentDto> SyncAgents { get; set; }
 
         public IReadOnlyList<ServerityDto> Serverities { get; set; }
+        public List<ServerityDto> ServerityList { get; set; } = new();
+
+        public List<AgentDto> Clients { get; set; } = new();
+
+        public List<AgentDto> Profiles { get; set; } = new();
     }
 }

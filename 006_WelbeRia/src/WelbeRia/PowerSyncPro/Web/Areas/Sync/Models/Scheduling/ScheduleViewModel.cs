@@ -9,5 +9,6 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.Sync.Models.Scheduling
 
         public IReadOnlyList<StartTimeOptionDto> StartTimeOptions { get; set; }
         public bool IsStagingMode { get; set; }
+        public bool AllowUserToSetupSchedules { get; set; }
     }
 }

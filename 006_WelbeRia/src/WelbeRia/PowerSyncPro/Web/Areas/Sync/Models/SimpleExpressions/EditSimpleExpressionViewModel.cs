@@ -12,5 +12,6 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.Sync.Models.SimpleExpressions
         public IReadOnlyList<RewriteFunctionDto> RewriteFunctions { get;  set; }
         public IReadOnlyList<MatchTypeDto> MatchTypes { get;  set; }
         public SimpleExpressionDto SimpleExpression { get;  set; }
+        public IReadOnlyList<SimpleExpressionDto> SimpleExpressions { get; set; }
     }
 }

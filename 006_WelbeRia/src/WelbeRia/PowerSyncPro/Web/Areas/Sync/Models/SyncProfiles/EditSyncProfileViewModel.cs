@@ -18,5 +18,18 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.Sync.Models.SyncProfiles
         public IReadOnlyList<ComplexFunctionDto> MappingComplexFunctions { get; set; }
         public IReadOnlyList<ComplexFunctionDto> MatchingComplexFunctions { get; set; }
         public IReadOnlyList<AttributeDto> SourceAttributes { get; set; }
+        public IReadOnlyList<EnableOnCreateOptionDto> EnableOptions { get => EnableOnCreateOptions; set => EnableOnCreateOptions = value; }
+
+        public IReadOnlyList<EnableOnUpdateOptionDto> DisableOptions { get => EnableOnUpdateOptions; set => EnableOnUpdateOptions = value; }
+
+        public IReadOnlyList<AttributeDto> DirectoryAttributes { get => Attributes; set => Attributes = value; }
+
+        public IReadOnlyList<ComplexFunctionDto> ScopingFunctions { get; set; }
+
+        public IReadOnlyList<ComplexFunctionDto> Complexfunctions { get => ComplexFunctions; set => ComplexFunctions = value; }
+
+        public IReadOnlyList<ComplexFunctionDto> Filters { get; set; }
+
+        public IReadOnlyList<AttributeDto> TargetFilteringExpressions { get; set; }
     }
 }

@@ -13,5 +13,12 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.Sync.Models.SyncProfiles
         public IReadOnlyList<ComplexFunctionDto> ComplexFunctions { get; set; }
         public IReadOnlyList<AttributeDto> SourceAttributes { get; set; }
         public IReadOnlyList<AttributeDto> TargetAttributes { get; set; }
+        public CreateOrEditMapRuleDto SyncMapRule { get => MapRule; set => MapRule = value; }
+
+        public IReadOnlyList<SimpleExpressionDto> SimpleExpressions { get => RewriteProfiles; set => RewriteProfiles = value; }
+
+        public IReadOnlyList<AttributeDto> AttributesFormDirectory { get => SourceAttributes; set => SourceAttributes = value; }
+
+        public IReadOnlyList<AttributeDto> AttributesToDirectory { get => TargetAttributes; set => TargetAttributes = value; }
     }
 }

@@ -8,5 +8,6 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.Sync.Models.SyncProfiles
     {
         public IReadOnlyList<SyncProfileDto> SyncProfiles { get; set; }
         public IReadOnlyList<SimpleExpressionDto> RewriteProfiles { get; set; }
+        public IReadOnlyList<SimpleExpressionDto> SimpleExpressions { get => RewriteProfiles; set => RewriteProfiles = value; }
     }
 }

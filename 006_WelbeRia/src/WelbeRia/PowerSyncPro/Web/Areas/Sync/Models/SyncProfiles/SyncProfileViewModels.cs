@@ -23,6 +23,16 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.Sync.Models.SyncProfiles
         public IReadOnlyList<AttributeDto> SourceAttributes { get; set; }
         public IReadOnlyList<AttributeDto> TargetAttributes { get; set; }
         public IReadOnlyList<ComplexFunctionDto> ComplexFunctions { get; set; }
+        public IReadOnlyList<AttributeDto> Attributes { get => SourceAttributes; set => SourceAttributes = value; }
+
+        public IReadOnlyList<AttributeDto> AttributesInMatchObject { get => TargetAttributes; set => TargetAttributes = value; }
+
+        /// <summary>Takes the match rule being edited into the model.</summary>
+
+        public void MapTo(CreateOrEditMatchRuleDto matchRule)
+        {
+            MatchRule = matchRule;
+        }
     }
 
 
@@ -48,6 +58,15 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.Sync.Models.SyncProfiles
         public IReadOnlyList<MatchObjectTypeDto> MatchObjectTypes { get; set; }
         public IReadOnlyList<SimpleExpressionDto> RewriteProfiles { get; set; }
         public IReadOnlyList<SyncProfileTemplateDto> Templates { get; set; }
+        public IReadOnlyList<DirectoryDto> Directories { get => Directorys; set => Directorys = value; }
+
+        public IReadOnlyList<SyncProfileDto> SyncProfileTemplates { get; set; }
+
+        public IReadOnlyList<SyncProfileDto> Profiles => SyncProfileTemplates;
+
+        public IReadOnlyList<SimpleExpressionDto> AssignExpressions { get => RewriteProfiles; set => RewriteProfiles = value; }
+
+        public IReadOnlyList<SyncProfileTemplateDto> SyncProfileTemplates2 { get => Templates; set => Templates = value; }
     }
 
     public class SyncSourceContainersModel
@@ -86,6 +105,7 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.Sync.Models.SyncProfiles
 
             SyncSourceContainersJSON = children.ToString(Formatting.None);
         }
+        public string SourceContainerTreeJson => SyncSourceContainersJSON;
     }
 
     public class SyncTargetContainersModel

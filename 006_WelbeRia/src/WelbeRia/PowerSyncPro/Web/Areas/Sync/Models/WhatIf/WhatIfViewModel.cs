@@ -1,3 +1,4 @@
+using WelbeRia.PowerSyncPro.WhatIf.Dto;
 using System.Collections.Generic;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using WelbeRia.PowerSyncPro.DirectoryConfig.Dto;
@@ -11,5 +12,10 @@ namespace WelbeRia.PowerSyncPro.Web.Areas.Sync.Models.WhatIf
         public IReadOnlyCollection<SyncProfileDto> SyncProfiles { get; set; }
         public int? DirectoryId { get; set; }
         public int? SyncProfileId { get; set; }
+    }
+
+    public class WhatIfObjectViewModel
+    {
+        public WhatIfObjectDto FullObject { get; set; }
     }
 }

@@ -14,10 +14,12 @@ public class RadioOptionsViewModel
     public string ExtraInputAttributes { get; set; }
     public List<RadioOptionViewModel> RadioOptions { get; set; }
     public string GetColumnSizeClass() => IsDoubleSize ? "col-md-6" : "col-md-3";
+    public bool IsView { get => IsReadOnly; set => IsReadOnly = value; }
 }
 
 public class RadioOptionViewModel
 {
     public string Label { get; set; }
     public string Value { get; set; }
+    public string Text { get => Label; set => Label = value; }
 }

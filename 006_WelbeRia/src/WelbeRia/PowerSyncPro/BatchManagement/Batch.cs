@@ -1,0 +1,7 @@
+using Abp.Domain.Entities;
+
+namespace WelbeRia.PowerSyncPro.BatchManagement;
+
+public class Batch : Entity<Guid>
+{
+}

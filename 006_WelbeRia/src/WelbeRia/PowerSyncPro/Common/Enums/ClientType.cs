@@ -1,0 +1,6 @@
+namespace WelbeRia.PowerSyncPro.Common.Enums;
+
+public enum ClientType
+{
+    PasswordProfile
+}

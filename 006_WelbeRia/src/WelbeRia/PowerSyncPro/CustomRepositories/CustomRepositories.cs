@@ -1,0 +1,9 @@
+namespace WelbeRia.PowerSyncPro.CustomRepositories;
+
+public interface IDirectoryRepository
+{
+}
+
+public interface IRunbooksRepository
+{
+}

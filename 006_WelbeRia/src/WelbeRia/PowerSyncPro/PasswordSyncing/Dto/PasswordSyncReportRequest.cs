@@ -1,0 +1,7 @@
+using Abp.Application.Services.Dto;
+
+namespace WelbeRia.PowerSyncPro.PasswordSyncing.Dto;
+
+public class PasswordSyncReportRequest : PagedResultRequestDto
+{
+}

@@ -1,0 +1,9 @@
+namespace WelbeRia.PowerSyncPro.Scheduling.Dto;
+
+public class ScheduleDto
+{
+}
+
+public class StartTimeOptionDto
+{
+}

@@ -1,0 +1,7 @@
+using Abp.Application.Services.Dto;
+
+namespace WelbeRia.PowerSyncPro.UserProfileReport.Dto;
+
+public class GetUserProfileReportRequest : PagedResultRequestDto
+{
+}

@@ -1,0 +1,11 @@
+using Abp.AspNetCore.Mvc.ViewComponents;
+
+namespace WelbeRia.PowerSyncPro.Web.Views;
+
+public abstract class PowerSyncProViewComponent : AbpViewComponent
+{
+    protected PowerSyncProViewComponent()
+    {
+        LocalizationSourceName = PowerSyncProConsts.LocalizationSourceName;
+    }
+}

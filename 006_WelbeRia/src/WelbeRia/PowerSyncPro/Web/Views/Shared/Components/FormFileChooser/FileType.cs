@@ -1,0 +1,7 @@
+namespace WelbeRia.PowerSyncPro.Web.Views.Shared.Components.FormFileChooser;
+
+public enum FileType
+{
+    Image,
+    Zip
+}
