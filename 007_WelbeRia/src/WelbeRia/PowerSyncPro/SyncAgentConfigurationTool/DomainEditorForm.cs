@@ -19,6 +19,7 @@ public class DomainEditorForm : Form
     private readonly IDomainStateChannel _domainStateChannel;
     private readonly bool _mockExternalSystems;
     private readonly IDataProvider _dataProvider;
+    private bool _updatingDomainListBox;
 
     private IContainer components;
     private GroupBox groupBox1;
@@ -211,8 +212,13 @@ public class DomainEditorForm : Form
     {
         // Setting the source to null and back makes the list box read the display text again after
         // an entry changes.
+        // Each set raises SelectedIndexChanged, whose handler comes back here; .NET ignores a
+        // DataSource set made inside another, Mono does not, so the flag stops that loop on both.
+        if (_updatingDomainListBox) return;
+        _updatingDomainListBox = true;
         domainListBox.DataSource = null;
         domainListBox.DataSource = _domainDetails;
+        _updatingDomainListBox = false;
     }
 
     /// <summary>
