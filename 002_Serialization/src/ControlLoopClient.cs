@@ -1,25 +1,25 @@
 using System.Text.Json;
 using Microsoft.Extensions.Logging;
-using WelbeRia.PowerSyncPro.Agent;
+using WelbeRia.PowerSyncPro.Agents;
 using Grpc.Core;
 using WelbeRia.PowerSyncPro.Driver.Data;
-using WelbeRia.PowerSyncPro.Driver.Rpc;
+using WelbeRia.PowerSyncPro.Serialization;
 using WelbeRia.PowerSyncPro.GrpcClient;
 
 namespace Serialization;
 
 internal class ControlLoopClient : IAsyncSender
 {
-    private readonly AgentIdentity _agentState;
+    private readonly IAgent _agentState;
     private readonly ILogger _logger;
-    private readonly CertificateManager _certificateProvider;
-    private readonly AgentOptions _options;
-    private readonly PasswordSyncHandler _passwordSyncHandler;
+    private readonly IAgentDataEncryptor _certificateProvider;
+    private readonly IAgentApi _options;
+    private readonly IAgentCertificatesStorage _passwordSyncHandler;
     private readonly IDuplexStreamHandler _streamHandler;
 
 
-    public ControlLoopClient(ILoggerFactory loggerFactory, AgentIdentity agentState, CertificateManager certificateProvider, AgentOptions options,
-        PasswordSyncHandler passwordSyncHandler, IDuplexStreamHandler streamHandler)
+    public ControlLoopClient(ILoggerFactory loggerFactory, IAgent agentState, IAgentDataEncryptor certificateProvider, IAgentApi options,
+        IAgentCertificatesStorage passwordSyncHandler, IDuplexStreamHandler streamHandler)
     {
         _logger = loggerFactory.CreateLogger("Control Loop");
         _agentState = agentState;
@@ -29,13 +29,13 @@ internal class ControlLoopClient : IAsyncSender
         _streamHandler = streamHandler;
     }
 
-    Task IAsyncSender.SendAsync(Requests.RequestMessage commandClientProxy, Responses.ResponseMessage logProxy,
+    Task IAsyncSender.SendAsync(RemotePasswordSyncService.RemotePasswordSyncServiceClient commandClientProxy, RemoteJobLoggingProcess.RemoteJobLoggingProcessClient logProxy,
         CancellationToken cancellationToken) => RunSyncLoopAsync(commandClientProxy, logProxy, cancellationToken);
 
-    public async Task RunSyncLoopAsync(Requests.RequestMessage commandClientProxy, Responses.ResponseMessage logProxy,
+    public async Task RunSyncLoopAsync(RemotePasswordSyncService.RemotePasswordSyncServiceClient commandClientProxy, RemoteJobLoggingProcess.RemoteJobLoggingProcessClient logProxy,
         CancellationToken cancellationToken)
     {
-        using var call = commandClientProxy.RemoteCommand(null, null, default);
+        using var call = commandClientProxy.RemotePasswordStream(null, null, default);
 
         await RequestStreamIdleEvent(call.RequestStream);
 
@@ -50,19 +50,19 @@ internal class ControlLoopClient : IAsyncSender
         }
     }
 
-    private async Task RequestStreamIdleEvent(IClientStreamWriter<PasswordRequest> requestStream)
+    private async Task RequestStreamIdleEvent(IClientStreamWriter<PasswordSyncRequest> requestStream)
     {
-        var idleEvent = new PasswordRequest
+        var idleEvent = new PasswordSyncRequest
         {
-            Session = new RemoteAgentSession
+            InitialRequest = new AgentActiveRequest
             {
                 AgentType = RemoteAgentType.PasswordAgent,
                 ComputerName = _agentState.ComputerName,
                 DomainName = _agentState.DomainName,
-                AgentCertificate = _certificateProvider.SelfSignedCertificateBase64,
-                AgentVersion = _options.Version,
-                AgentId = _options.AgentId,
-                PasswordServiceCertificates = { _agentState.DomainName }
+                Thumbprint = _certificateProvider.ServerThumbprint,
+                Version = _options.Version,
+                AgentId = _agentState.AgentId.ToString(),
+                Domains = { _agentState.DomainName }
             }
         };
 
@@ -71,39 +71,39 @@ internal class ControlLoopClient : IAsyncSender
 
     private record InitialDataResult(bool MoreToCome, bool ShouldContinue);
 
-    private async Task<InitialDataResult> ReadInitialData(IAsyncStreamReader<PasswordResponse> responseStream,
+    private async Task<InitialDataResult> ReadInitialData(IAsyncStreamReader<PasswordSyncControlMessage> responseStream,
         CancellationToken cancellationToken)
     {
         byte[] payload = null;
         var result = await responseStream.MoveNext(cancellationToken);
         if (!result)
         {
-            return new InitialDataResult(MoreToCome: false, ShouldContinue: true);
+            return new InitialDataResult(MoreToCome: false, ShouldContinue: false);
         }
 
         var command = responseStream.Current;
         switch (command.CommandType)
         {
-            case RemoteCommandType.Certificate:
+            case PasswordSyncActivityType.AgentNewCertificate:
                 _logger.LogInformation("Got an updated certificate to use");
-                if (command.Nonce is null || _certificateProvider.VerifyHmacBase64(command.Nonce.Nonce, command.Nonce.Digest, ref payload) is false)
+                if (command.EncryptedPayload is null || _certificateProvider.VerifyAndDecryptData(command.EncryptedPayload.Data, command.EncryptedPayload.Signature, out payload) is false)
                 {
                     _logger.LogWarning($"Could not verify payload. Command was {command.CommandType}");
                     return new InitialDataResult(MoreToCome: false, ShouldContinue: true);
                 }
-                var commandPayload = JsonSerializer.Deserialize<AgentStatus>(payload, AgentJsonContracts.RemoteAgentSerilizationOptions);
-                _certificateProvider.UpdatePasswordAgentCertificate(commandPayload.Certificate);
+                var commandPayload = JsonSerializer.Deserialize<UpdatedCertificatePayload>(payload, DefaultJsonSerializerOptions.RemoteAgentSerilizationOptions);
+                _certificateProvider.StoreServerCertificate(commandPayload.Certificate);
                 return new InitialDataResult(MoreToCome: true, ShouldContinue: true);
-            case RemoteCommandType.PasswordChangeSet:
-                if (command.Nonce is null || _certificateProvider.VerifyHmacBase64(command.Nonce.Nonce, command.Nonce.Digest, ref payload) is false)
+            case PasswordSyncActivityType.AgentNotifySetterCerts:
+                if (command.EncryptedPayload is null || _certificateProvider.VerifyAndDecryptData(command.EncryptedPayload.Data, command.EncryptedPayload.Signature, out payload) is false)
                 {
                     _logger.LogWarning($"Could not verify payload. Command was {command.CommandType}");
                     return new InitialDataResult(MoreToCome: false, ShouldContinue: true);
                 }
-                var ppcs = JsonSerializer.Deserialize<AgentDetailsResponse>(payload, AgentJsonContracts.RemoteAgentSerilizationOptions);
-                _passwordSyncHandler.QueuePasswordChanges(ppcs);
+                var ppcs = JsonSerializer.Deserialize<AgentPublicDetailsHeader>(payload, DefaultJsonSerializerOptions.RemoteAgentSerilizationOptions);
+                _passwordSyncHandler.StoreCertificates(ppcs);
                 return new InitialDataResult(MoreToCome: false, ShouldContinue: true);
-            case RemoteCommandType.NotApproved:
+            case PasswordSyncActivityType.NotApproved:
                 _logger.LogWarning("Password agent not yet approved. Waiting a minute before trying again.");
                 await Task.Delay(TimeSpan.FromMinutes(1));
                 return new InitialDataResult(MoreToCome: false, ShouldContinue: false);

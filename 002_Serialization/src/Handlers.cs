@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Grpc.Core;
+using WelbeRia.PowerSyncPro.Driver.Data;
 
 namespace Serialization;
 
@@ -28,7 +29,7 @@ internal interface IEntryResolver
 /// </summary>
 internal interface IAsyncSender
 {
-    Task SendAsync(Requests.RequestMessage request, Responses.ResponseMessage response, CancellationToken cancellationToken);
+    Task SendAsync(RemotePasswordSyncService.RemotePasswordSyncServiceClient request, RemoteJobLoggingProcess.RemoteJobLoggingProcessClient response, CancellationToken cancellationToken);
 }
 
 /// <summary>
@@ -36,7 +37,7 @@ internal interface IAsyncSender
 /// </summary>
 public interface IAsyncHandler
 {
-    Task HandleAsync(Requests.RequestMessage request, CancellationToken cancellationToken);
+    Task HandleAsync(RemotePasswordSyncService.RemotePasswordSyncServiceClient request, CancellationToken cancellationToken);
 }
 
 /// <summary>
@@ -46,5 +47,5 @@ public interface IDuplexStreamHandler
 {
     void Close();
 
-    Task StreamAsync(AsyncDuplexStreamingCall<PasswordRequest, PasswordResponse> call, Responses.ResponseMessage response, CancellationToken cancellationToken);
+    Task StreamAsync(AsyncDuplexStreamingCall<PasswordSyncRequest, PasswordSyncControlMessage> call, RemoteJobLoggingProcess.RemoteJobLoggingProcessClient response, CancellationToken cancellationToken);
 }

@@ -7,13 +7,15 @@ using System.Threading;
 using System.Threading.Tasks;
 using WelbeRia.PowerSyncPro.Agents.Dtos.PasswordAgent;
 using WelbeRia.PowerSyncPro.Driver.Data;
+using WelbeRia.PowerSyncPro.Agents;
+using WelbeRia.PowerSyncPro.Serialization;
 using Google.Protobuf;
 using Grpc.Core;
 using Microsoft.Extensions.Logging;
 
 namespace Serialization;
 
-internal class PasswordProcessor : IDuplexStreamHandler, IPasswordSyncHandler
+internal class PasswordProcessor : IDuplexStreamHandler
 {
     private static readonly TimeSpan[] DelaySchedule =
     [
@@ -30,7 +32,7 @@ internal class PasswordProcessor : IDuplexStreamHandler, IPasswordSyncHandler
     private static readonly TimeSpan UnknownReceiverDelay = TimeSpan.FromHours(1);
 
     private readonly IMessageQueue _credentialsStore;
-    private readonly CertificateManager _cryptoService;
+    private readonly IAgentDataEncryptor _cryptoService;
     private readonly ILogger _logger;
     private readonly IAgentNotifier _defaultLogger;
     private readonly IEntryResolver _entryResolver;
@@ -39,7 +41,7 @@ internal class PasswordProcessor : IDuplexStreamHandler, IPasswordSyncHandler
     private bool _queueVerySizeWarningRaised;
     private readonly PriorityQueue<string, long> _retryQueue = new();
 
-    public PasswordProcessor(ILoggerFactory loggerFactory, IMessageQueue credentialsStore, CertificateManager cryptoService, IAgentNotifier defaultLogger, IEntryResolver entryResolver)
+    public PasswordProcessor(ILoggerFactory loggerFactory, IMessageQueue credentialsStore, IAgentDataEncryptor cryptoService, IAgentNotifier defaultLogger, IEntryResolver entryResolver)
     {
         _logger = loggerFactory.CreateLogger("PasswordProcessor");
         _credentialsStore = credentialsStore;
@@ -48,7 +50,7 @@ internal class PasswordProcessor : IDuplexStreamHandler, IPasswordSyncHandler
         _entryResolver = entryResolver;
     }
 
-    public async Task StreamAsync(AsyncDuplexStreamingCall<PasswordRequest, PasswordResponse> grpcStream, Responses.ResponseMessage logClient, CancellationToken cancellationToken)
+    public async Task StreamAsync(AsyncDuplexStreamingCall<PasswordSyncRequest, PasswordSyncControlMessage> grpcStream, RemoteJobLoggingProcess.RemoteJobLoggingProcessClient logClient, CancellationToken cancellationToken)
     {
         _defaultLogger.AuditLogError(_logger, logClient, cancellationToken);
 
@@ -127,7 +129,7 @@ internal class PasswordProcessor : IDuplexStreamHandler, IPasswordSyncHandler
         }
     }
 
-    private async Task ProcessFile(string headerFile, AsyncDuplexStreamingCall<PasswordRequest, PasswordResponse> grpcStream, CancellationToken cancellationToken)
+    private async Task ProcessFile(string headerFile, AsyncDuplexStreamingCall<PasswordSyncRequest, PasswordSyncControlMessage> grpcStream, CancellationToken cancellationToken)
     {
         var tempDirectory = Path.GetDirectoryName(headerFile)!;
 
@@ -245,35 +247,35 @@ internal class PasswordProcessor : IDuplexStreamHandler, IPasswordSyncHandler
         return (headerData, headerSignature);
     }
 
-    private AgentCommandResult ReadHeaderJsonDataFromFile(string pathToheaderEnvelope)
+    private PasswordSetHeaderVersion ReadHeaderJsonDataFromFile(string pathToheaderEnvelope)
     {
         var headerJson = File.ReadAllBytes(pathToheaderEnvelope + ".v");
-        return JsonSerializer.Deserialize<AgentCommandResult>(headerJson, AgentJsonContracts.RemoteAgentSerilizationOptions)!;
+        return JsonSerializer.Deserialize<PasswordSetHeaderVersion>(headerJson, DefaultJsonSerializerOptions.RemoteAgentSerilizationOptions)!;
     }
 
-    private async Task<T?> SendHeaderToServer<T>(string requestId, AgentPayload unverifiedHeaderEnvelope, AsyncDuplexStreamingCall<PasswordRequest, PasswordResponse> grpcStream, CancellationToken cancellationToken)
+    private async Task<T?> SendHeaderToServer<T>(string requestId, PasswordHeaderWithUsn unverifiedHeaderEnvelope, AsyncDuplexStreamingCall<PasswordSyncRequest, PasswordSyncControlMessage> grpcStream, CancellationToken cancellationToken)
         where T : class
     {
-        var headersToTranslate = JsonSerializer.SerializeToUtf8Bytes(unverifiedHeaderEnvelope, AgentJsonContracts.RemoteAgentSerilizationOptions);
+        var headersToTranslate = JsonSerializer.SerializeToUtf8Bytes(unverifiedHeaderEnvelope, DefaultJsonSerializerOptions.RemoteAgentSerilizationOptions);
 
-        var encryptedMessage = _cryptoService.PreProcessFromDriver(headersToTranslate, out var headerSignature);
+        var encryptedMessage = _cryptoService.EncryptAndSignData(headersToTranslate, out var headerSignature);
 
         // sending to the server
         var response = await SendToServer<T>(PasswordSyncActivityType.ProcessHeaders, requestId, encryptedMessage, headerSignature, grpcStream, cancellationToken);
         return response;
     }
 
-    private async Task<T?> SendToServer<T>(PasswordSyncActivityType requestType, string requestId, byte[] data, byte[] signature, AsyncDuplexStreamingCall<PasswordRequest, PasswordResponse> grpcStream, CancellationToken cancellationToken)
+    private async Task<T?> SendToServer<T>(PasswordSyncActivityType requestType, string requestId, byte[] data, byte[] signature, AsyncDuplexStreamingCall<PasswordSyncRequest, PasswordSyncControlMessage> grpcStream, CancellationToken cancellationToken)
         where T : class
     {
-        await grpcStream.RequestStream.WriteAsync(new PasswordRequest
+        await grpcStream.RequestStream.WriteAsync(new PasswordSyncRequest
         {
             RequestType = requestType,
-            Message = new PasswordPayload
+            EncryptedPayload = new EncyrptedDataEnvelope
             {
-                RequestId = requestId,
-                PayLoadEnvelope = ByteString.CopyFrom(data),
-                PayLoadEnvelopeSignature = ByteString.CopyFrom(signature)
+                CommandCorrelationId = requestId,
+                Data = ByteString.CopyFrom(data),
+                Signature = ByteString.CopyFrom(signature)
             }
         });
 
@@ -285,28 +287,28 @@ internal class PasswordProcessor : IDuplexStreamHandler, IPasswordSyncHandler
         }
 
         var response = grpcStream.ResponseStream.Current;
-        if (response.RequestType != requestType)
+        if (response.CommandType != requestType)
         {
-            _defaultLogger.Warn($"Did not receive the right response type for request. Expected {requestType}, got {response.RequestType}.", requestId);
+            _defaultLogger.Warn($"Did not receive the right response type for request. Expected {requestType}, got {response.CommandType}.", requestId);
             return null;
         }
 
-        if (!_cryptoService.TryGetPostprocessFromDriver(response.Message.PayLoadEnvelope, response.Message.PayLoadEnvelopeSignature, out var plainDecrypted))
+        if (!_cryptoService.VerifyAndDecryptData(response.EncryptedPayload.Data, response.EncryptedPayload.Signature, out var plainDecrypted))
         {
             _defaultLogger.Warn($"Could not decrypt or verify message from server for {requestType} request.", requestId);
             return null;
         }
 
-        return JsonSerializer.Deserialize<T>(plainDecrypted, AgentJsonContracts.RemoteAgentSerilizationOptions);
+        return JsonSerializer.Deserialize<T>(plainDecrypted, DefaultJsonSerializerOptions.RemoteAgentSerilizationOptions);
     }
 
-    private void HandleUnsuccessfulProcessing(string headerFile, AgentEvent response, int totalAgents, int missingAgents)
+    private void HandleUnsuccessfulProcessing(string headerFile, TranslateHeaderResponse response, int totalAgents, int missingAgents)
     {
         if (response.Result == TranslateHeaderResult.UsnDoesNotMatch)
         {
             _logger.LogError("Processing initial header file: {file} failed, USN does not match", headerFile);
         }
-        else if (response.Result == TranslateHeaderResult.TimeDrift)
+        else if (response.Result == TranslateHeaderResult.TimeIsDrifting)
         {
             _logger.LogError("Processing initial header file: {file} failed, current machine time is drifting.", headerFile);
         }
@@ -319,7 +321,7 @@ internal class PasswordProcessor : IDuplexStreamHandler, IPasswordSyncHandler
         }
     }
 
-    private async Task ProcessInitialHeaderFile(string headerFile, long usn, AsyncDuplexStreamingCall<PasswordRequest, PasswordResponse> grpcStream, CancellationToken cancellationToken)
+    private async Task ProcessInitialHeaderFile(string headerFile, long usn, AsyncDuplexStreamingCall<PasswordSyncRequest, PasswordSyncControlMessage> grpcStream, CancellationToken cancellationToken)
     {
         _logger.LogInformation("Processing initial header file: {0}", headerFile);
         var (tempDirectory, requestId) = GetDirectoryAndRequestIdFromFile(headerFile);
@@ -333,14 +335,14 @@ internal class PasswordProcessor : IDuplexStreamHandler, IPasswordSyncHandler
 
         var (headerData, headerSignature) = ReadHeaderDataFromFile(headerFile);
 
-        var unverifiedHeaderEnvelope = new AgentPayload
+        var unverifiedHeaderEnvelope = new PasswordHeaderWithUsn
         {
             HeaderData = headerData,
             HeaderSignature = headerSignature,
             Usn = usn,
         };
 
-        var response = await SendHeaderToServer<AgentEvent>(requestId, unverifiedHeaderEnvelope, grpcStream, cancellationToken);
+        var response = await SendHeaderToServer<TranslateHeaderResponse>(requestId, unverifiedHeaderEnvelope, grpcStream, cancellationToken);
 
         if (response is null)
         {
@@ -451,7 +453,7 @@ internal class PasswordProcessor : IDuplexStreamHandler, IPasswordSyncHandler
     private bool WriteTranslatedHeadersToDisk(
         string tempDirectory,
         string requestId,
-        ILookup<Guid, AgentConfiguration> translatedPasswordHeaders,
+        ILookup<Guid, TranslatedPasswordHeader> translatedPasswordHeaders,
         bool includeExisting)
     {
         foreach (var translatedPasswordHeader in translatedPasswordHeaders)
@@ -477,7 +479,7 @@ internal class PasswordProcessor : IDuplexStreamHandler, IPasswordSyncHandler
                     counter++;
                     File.WriteAllBytes(filePath, translated.Header.Data);
                     File.WriteAllBytes(sigFile, translated.Header.Signature);
-                    File.WriteAllBytes(jsonPath, JsonSerializer.SerializeToUtf8Bytes(translated.HeaderVersion, AgentJsonContracts.RemoteAgentSerilizationOptions));
+                    File.WriteAllBytes(jsonPath, JsonSerializer.SerializeToUtf8Bytes(translated.HeaderVersion, DefaultJsonSerializerOptions.RemoteAgentSerilizationOptions));
                 }
                 catch (Exception exc)
                 {
@@ -490,7 +492,7 @@ internal class PasswordProcessor : IDuplexStreamHandler, IPasswordSyncHandler
         return true;
     }
 
-    private async Task SendTranslatedHeadersToServer(ILookup<Guid, AgentConfiguration> translatedPasswordHeaders, string tempDirectory, string requestId, AsyncDuplexStreamingCall<PasswordRequest, PasswordResponse> grpcStream, CancellationToken cancellationToken)
+    private async Task SendTranslatedHeadersToServer(ILookup<Guid, TranslatedPasswordHeader> translatedPasswordHeaders, string tempDirectory, string requestId, AsyncDuplexStreamingCall<PasswordSyncRequest, PasswordSyncControlMessage> grpcStream, CancellationToken cancellationToken)
     {
         foreach (var translated in translatedPasswordHeaders)
         {
@@ -550,7 +552,7 @@ internal class PasswordProcessor : IDuplexStreamHandler, IPasswordSyncHandler
         }
     }
 
-    private async Task ProcessHeaderFile(string file, AsyncDuplexStreamingCall<PasswordRequest, PasswordResponse> grpcStream, CancellationToken cancellationToken)
+    private async Task ProcessHeaderFile(string file, AsyncDuplexStreamingCall<PasswordSyncRequest, PasswordSyncControlMessage> grpcStream, CancellationToken cancellationToken)
     {
         _logger.LogInformation("Processing header file: {file}", file);
 
@@ -577,14 +579,14 @@ internal class PasswordProcessor : IDuplexStreamHandler, IPasswordSyncHandler
         var (receivingToken, receivingTokenSignature) = ReadHeaderDataFromFile(tokenFile);
         var (headerData, headerSignature) = ReadHeaderDataFromFile(file);
 
-        var request = new AgentInventoryData
+        var request = new SyncPasswordRequest
         {
-            Header = new SyncHeader
+            Header = new DataWithSignature
             {
                 Data = headerData,
                 Signature = headerSignature,
             },
-            Token = new SyncHeader
+            Token = new DataWithSignature
             {
                 Data = receivingToken,
                 Signature = receivingTokenSignature,
@@ -594,8 +596,8 @@ internal class PasswordProcessor : IDuplexStreamHandler, IPasswordSyncHandler
             HeaderVersion = ReadHeaderJsonDataFromFile(file)
         };
 
-        var data = JsonSerializer.SerializeToUtf8Bytes(request, AgentJsonContracts.RemoteAgentSerilizationOptions);
-        var encrypted = _cryptoService.PreProcessFromDriver(data, out var signature);
+        var data = JsonSerializer.SerializeToUtf8Bytes(request, DefaultJsonSerializerOptions.RemoteAgentSerilizationOptions);
+        var encrypted = _cryptoService.EncryptAndSignData(data, out var signature);
 
         var response = await SendToServer<SyncPasswordResponse>(PasswordSyncActivityType.SyncPassword, requestId, encrypted, signature, grpcStream, cancellationToken);
         if (response is null)
@@ -610,7 +612,7 @@ internal class PasswordProcessor : IDuplexStreamHandler, IPasswordSyncHandler
             _logger.LogInformation("Request Id: {requestId}. Password synced successfully", requestId);
             CleanUpProcessedFiles(file, onlyHeader ? tokenFile : null, tempDirectory, requestId);
         }
-        else if (response.SyncPasswordResult == SyncPasswordResult.Redundant)
+        else if (response.SyncPasswordResult == SyncPasswordResult.NewerPasswordSynced)
         {
             _defaultLogger.Info("A newer password has already been synced", requestId);
             CleanUpProcessedFiles(file, onlyHeader ? tokenFile : null, tempDirectory, requestId);

@@ -3,10 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
+using WelbeRia.PowerSyncPro.Logging;
 
 namespace Serialization
 {
-    class PasswordSyncHandler2 : IEntryResolver, IRequestValidator
+    class PasswordSyncHandler2 : IEntryResolver
     {
         private readonly IEntityLocator entityLocator;
         private readonly Dictionary<Guid, long> latestUsns = new Dictionary<Guid, long>();
@@ -32,7 +33,7 @@ namespace Serialization
             }
             if (latestUsns.TryGetValue(objectGuid, out long cachedUsn) && cachedUsn > requestUsn)
             {
-                context.Log($"Password sync request is not the latest so skipping: {folderName}", folderName, ExceptionHolder.Error);
+                context.Log($"Password sync request is not the latest so skipping: {folderName}", folderName, LogEntryType.Error);
                 return new PasswordRequestValidationResult(false, usnToSend);
             }
             long? currentUsn = GetCurrentUsn(objectGuid, folderName, context);
@@ -42,7 +43,7 @@ namespace Serialization
             }
             if (!currentUsn.HasValue || currentUsn != requestUsn)
             {
-                context.Log($"Password sync request is not the latest so skipping: {folderName}", folderName, ExceptionHolder.Error);
+                context.Log($"Password sync request is not the latest so skipping: {folderName}", folderName, LogEntryType.Error);
                 return new PasswordRequestValidationResult(false, usnToSend);
             }
             return new PasswordRequestValidationResult(true, currentUsn);

@@ -1,18 +1,19 @@
 using Grpc.Core;
 using Microsoft.Extensions.Logging;
+using WelbeRia.PowerSyncPro.Agents;
 
 namespace Serialization;
 
 public class PasswordSyncWorker : Microsoft.Extensions.Hosting.BackgroundService
 {
-    private readonly RegistrationService _RegistrationService;
+    private readonly IAgentRegistration _RegistrationService;
     private readonly ILogger _Logger;
     private readonly IServerConnection _ServerConnection;
     private readonly IMessageQueue _MessageQueue;
-    private readonly RetryScheduler _RetryScheduler;
+    private readonly IRealTimeDelay _RetryScheduler;
     private readonly IDuplexStreamHandler _DuplexStreamHandler;
 
-    public PasswordSyncWorker(RegistrationService registrationService, ILoggerFactory loggerFactory, IServerConnection serverConnection, IMessageQueue messageQueue, RetryScheduler retryScheduler, IDuplexStreamHandler duplexStreamHandler)
+    public PasswordSyncWorker(IAgentRegistration registrationService, ILoggerFactory loggerFactory, IServerConnection serverConnection, IMessageQueue messageQueue, IRealTimeDelay retryScheduler, IDuplexStreamHandler duplexStreamHandler)
     {
         _RegistrationService = registrationService;
         _Logger = loggerFactory.CreateLogger("Password Sync Worker");
@@ -25,7 +26,7 @@ public class PasswordSyncWorker : Microsoft.Extensions.Hosting.BackgroundService
     public override Task StopAsync(CancellationToken cancellationToken)
     {
         _MessageQueue.Reset();
-        return Task.CompletedTask;
+        return base.StopAsync(cancellationToken);
     }
 
     protected override async Task ExecuteAsync(CancellationToken stoppingToken)
@@ -38,7 +39,7 @@ public class PasswordSyncWorker : Microsoft.Extensions.Hosting.BackgroundService
                 break;
             }
             _Logger.LogInformation("Waiting 4 hours until next register attempt.");
-            await _RetryScheduler.DelayAsync(TimeSpan.FromHours(4.0), stoppingToken);
+            await _RetryScheduler.DelayForRealTime(TimeSpan.FromHours(4.0), stoppingToken);
         }
         if (stoppingToken.IsCancellationRequested)
         {

@@ -3,20 +3,23 @@ using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.EventLog;
 using Serialization;
+using System.Text.Json.Serialization.Metadata;
+using WelbeRia.PowerSyncPro.Agents;
+using WelbeRia.PowerSyncPro.Serialization;
 
-AgentJsonContracts.RemoteAgentSerilizationOptions.TypeInfoResolver = AgentJsonContext.Default;
-AgentJsonContracts.RegisterAgentSerilizationOptions.TypeInfoResolver = AgentJsonContext.Default;
+DefaultJsonSerializerOptions.RemoteAgentSerilizationOptions.TypeInfoResolver = JsonTypeInfoResolver.Combine(AgentJsonContext.Default, new DefaultJsonTypeInfoResolver());
+DefaultJsonSerializerOptions.RegisterAgentSerilizationOptions.TypeInfoResolver = JsonTypeInfoResolver.Combine(AgentJsonContext.Default, new DefaultJsonTypeInfoResolver());
 
 IHost host = Host.CreateDefaultBuilder(args)
-    .ConfigureLogging(l => l.AddEventLog(c => c.SourceName = "PowerSyncPro Password Agent"))
+    .ConfigureLogging(l => { if (OperatingSystem.IsWindows()) l.AddEventLog(c => c.SourceName = "PowerSyncPro Password Agent"); })
     .ConfigureServices(s =>
     {
         AgentCoreServices.AddCoreServices(s);
         ServiceConfigurator.AddCommonServices(s);
 
-        s.AddSingleton(sp => sp.GetService<AgentSettingsSource>().Configuration);
+        s.AddSingleton(sp => sp.GetService<IAgent>().Settings);
 
-        ServiceConfigurator.AddAgentServices(s);
+        ServicesRegistration.AddAgentServices(s);
 
         s.AddHostedService<PasswordSyncWorker>();
     })
