@@ -11,7 +11,7 @@ using WelbeRia.PowerSyncPro.Driver.Data;
 namespace ActiveDirectoryImport
 {
 internal partial class ActiveDirectoryExportProcess:GrpcCommandHandlerBase<WelbeRia.PowerSyncPro.Driver.Data.ExportObjectsProcess.ExportObjectsProcessClient,
-WelbeRia.PowerSyncPro.Driver.ExportObjectsRemoteData>,ActiveDirectoryExportProcess.IExportObjectsHandler,ICommandHandler<WelbeRia.PowerSyncPro.Driver.Data.ExportObjectsProcess.ExportObjectsProcessClient,
+WelbeRia.PowerSyncPro.Driver.ExportObjectsRemoteData>,IExportObjectsHandler,ICommandHandler<WelbeRia.PowerSyncPro.Driver.Data.ExportObjectsProcess.ExportObjectsProcessClient,
 WelbeRia.PowerSyncPro.Driver.ExportObjectsRemoteData>
 {private readonly IActiveDirectoryExportObjectDriverLocal exportDriver;
 public ActiveDirectoryExportProcess(ILoggerFactory loggerFactory,IDomainStorage domainStorage,IAgent agent,IAgentDataEncryptor dataEncryptor, IActiveDirectoryExportObjectDriverLocal driver):
@@ -46,7 +46,7 @@ while(responseStream.MoveNext(cancellationToken).Result)
 // The normal end: the server sends an explicit completion flag, so we return without logging an
 // error.
 return;}
-PagedExportObjectCommand page=this.DecryptEnvelope<PagedExportObjectCommand>(responseStream.Current.DataEnvelope);
+PagedExportObjectCommand page=this.VerifyAndDecryptDataEnvelope<PagedExportObjectCommand>(responseStream.Current.DataEnvelope);
 // Pages build up until one is marked PagedSendComplete. For example, three pages with the flag on
 // the third become one export command.
 pages.Add(page);
@@ -62,12 +62,12 @@ else
 logger.LogError(ResourceStrings.GetString(2197));}
 private void ExportAndSend(ExportObjectCommand exportCommand,IClientStreamWriter<ExportObjectCreatedRequest>requestStream)
 {ExportObjectOutput output=(exportDriver).ExportObject(exportCommand,directoryConnection,command.SyncProfile);
-(requestStream).WriteAsync(new ExportObjectCreatedRequest(){DataEnvelope=this.EncryptEnvelope<ExportObjectOutput>(output),IsInitialise=false},cancellationToken).Wait(cancellationToken);}
+(requestStream).WriteAsync(new ExportObjectCreatedRequest(){DataEnvelope=this.EncryptAndSignPayload<ExportObjectOutput>(output),IsInitialise=false},cancellationToken).Wait(cancellationToken);}
 /// <summary>
-/// The header uses SerializeEnvelope rather than EncryptEnvelope and is flagged IsInitialise=true.
+/// The header uses EncryptPayload rather than EncryptAndSignPayload and is flagged IsInitialise=true.
 /// Every result message uses false.
 /// </summary>
 private void SendHeader(IClientStreamWriter<ExportObjectCreatedRequest>requestStream,RemoteAgentHeaderMessage header)
 {logger.LogInformation(ResourceStrings.GetString(2349)+header.CommandCorrelationId);
-(requestStream).WriteAsync(new ExportObjectCreatedRequest(){DataEnvelope=this.SerializeEnvelope<RemoteAgentHeaderMessage>(header),IsInitialise=true},cancellationToken).Wait(cancellationToken);}
+(requestStream).WriteAsync(new ExportObjectCreatedRequest(){DataEnvelope=this.EncryptPayload<RemoteAgentHeaderMessage>(header),IsInitialise=true},cancellationToken).Wait(cancellationToken);}
 }}

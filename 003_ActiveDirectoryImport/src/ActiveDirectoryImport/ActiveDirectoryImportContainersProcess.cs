@@ -45,9 +45,9 @@ logger.LogInformation(ResourceStrings.GetString(2527)+response.Success);}}
 /// Must be the first message, typed Initialise, before any container.
 /// </summary>
 private void SendHeader(IClientStreamWriter<ImportContainersCommand>requestStream,RemoteAgentHeaderMessage header)
-{(requestStream).WriteAsync(new ImportContainersCommand(){DataEnvelope=this.SerializeEnvelope<RemoteAgentHeaderMessage>(header),MessageType=ImportContainersMessageType.Initialise},cancellationToken).Wait(cancellationToken);}
+{(requestStream).WriteAsync(new ImportContainersCommand(){DataEnvelope=this.EncryptPayload<RemoteAgentHeaderMessage>(header),MessageType=ImportContainersMessageType.Initialise},cancellationToken).Wait(cancellationToken);}
 private void SendContainer(IClientStreamWriter<ImportContainersCommand>requestStream,ContainerDetails container)
-{(requestStream).WriteAsync(new ImportContainersCommand(){DataEnvelope=this.EncryptEnvelope<ContainerDetails>(container),MessageType=ImportContainersMessageType.ImportContainerObject},cancellationToken).Wait(cancellationToken);}
+{(requestStream).WriteAsync(new ImportContainersCommand(){DataEnvelope=this.EncryptAndSignPayload<ContainerDetails>(container),MessageType=ImportContainersMessageType.ImportContainerObject},cancellationToken).Wait(cancellationToken);}
 /// <summary>
 /// Carries only a message type, with no data envelope.
 /// </summary>

@@ -29,7 +29,7 @@ namespace ActiveDirectoryImport
                 // The header must go out before any other message; it is flagged IsInitialise so
                 // the server treats it as the announcement rather than a result.
                 SendHeader(call.RequestStream, headerMessage);
-                var connectionData = GetDirectoryConnectionData(command.SourceDirectoryName);
+                var connectionData = LoadDomainDetails(command.SourceDirectoryName);
                 if (connectionData == null)
                 {
                     throw new Exception(ResourceStrings.GetString(3052) + command.SourceDirectoryName);
@@ -68,7 +68,7 @@ namespace ActiveDirectoryImport
 
                 // Decoded only after the SendComplete check, since a completion message is not
                 // expected to carry a data envelope.
-                var passwordSyncData = ReadDataEnvelope<PasswordSyncData>(responseStream.Current.DataEnvelope);
+                var passwordSyncData = VerifyAndDecryptDataEnvelope<PasswordSyncData>(responseStream.Current.DataEnvelope);
                 var wasSuccessful = false;
                 // A failure in one account is logged and reported back as unsuccessful, so the
                 // stream keeps serving later requests instead of stopping.
@@ -87,7 +87,7 @@ namespace ActiveDirectoryImport
                 // pair each result with the request it sent.
                 requestStream.WriteAsync(new PasswordSyncCreatedRequest
                     {
-                        DataEnvelope = CreateDataEnvelope(result),
+                        DataEnvelope = EncryptAndSignPayload(result),
                         IsInitialise = false
                     }, cancellationToken)
                     .Wait(cancellationToken);
@@ -101,7 +101,7 @@ namespace ActiveDirectoryImport
             logger.LogInformation(ResourceStrings.GetString(3461) + header.CommandCorrelationId);
             requestStream.WriteAsync(new PasswordSyncCreatedRequest
                 {
-                    DataEnvelope = CreateHeaderEnvelope(header),
+                    DataEnvelope = EncryptPayload(header),
                     IsInitialise = true
                 }, cancellationToken)
                 .Wait(cancellationToken);

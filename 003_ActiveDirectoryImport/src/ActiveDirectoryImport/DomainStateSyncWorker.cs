@@ -52,7 +52,7 @@ class DomainStateSyncWorker : BackgroundService
 
                 // Settings are written before anything is read, so every client receives the
                 // current list on connecting.
-                _mgmtServicePipe.WriteMessage(new PipeMessage(PipeMessageType.Response, response));
+                _mgmtServicePipe.WriteMessage(new PipeMessage(PipeMessageType.ProvideDomains, response));
 
                 var processedMessage = _mgmtServicePipe.ReadMessage();
 
@@ -60,7 +60,7 @@ class DomainStateSyncWorker : BackgroundService
                 {
                     // Any other message type is dropped without saving, and the pipe is still
                     // disconnected afterwards.
-                    if (processedMessage.Type == PipeMessageType.Content)
+                    if (processedMessage.Type == PipeMessageType.StoreDomains)
                     {
                         // Handle saving
                         var deserialized =

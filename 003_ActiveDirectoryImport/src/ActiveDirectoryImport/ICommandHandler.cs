@@ -1,4 +1,4 @@
-using WelbeRia.PowerSyncPro.Driver.Data.RemoteJobLoggingProcess;
+using static WelbeRia.PowerSyncPro.Driver.Data.RemoteJobLoggingProcess;
 using WelbeRia.PowerSyncPro.SyncAgent;
 using Grpc.Core;
 

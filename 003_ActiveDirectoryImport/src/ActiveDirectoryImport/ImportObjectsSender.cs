@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using WelbeRia.PowerSyncPro.Agents;
 using WelbeRia.PowerSyncPro.Driver;
 using WelbeRia.PowerSyncPro.Driver.Data;
-using WelbeRia.PowerSyncPro.Driver.Data.ImportObjectsProcess;
+using static WelbeRia.PowerSyncPro.Driver.Data.ImportObjectsProcess;
 using WelbeRia.PowerSyncPro.Driver.ActiveDirectory;
 using WelbeRia.PowerSyncPro.Driver.ActiveDirectory.Import;
 using WelbeRia.PowerSyncPro.Driver.Data.SearchResults;
@@ -104,7 +104,7 @@ namespace ActiveDirectoryImport
             // Each write is waited on before the next one starts, because a gRPC client stream
             // allows only one pending write at a time.
             Task writeTask = streamWriter.WriteAsync(new ImportObjectCommand {
-                DataEnvelope = EncryptHeader(header),
+                DataEnvelope = EncryptPayload(header),
                 MessageType = ImportObjectsMessageType.SendHeaderData
             }, cancellationToken);
             writeTask.Wait(cancellationToken);
@@ -120,7 +120,7 @@ namespace ActiveDirectoryImport
         {
             Task writeTask = streamWriter.WriteAsync(new ImportObjectCommand
             {
-                DataEnvelope = EncryptObject(directoryImportState),
+                DataEnvelope = EncryptAndSignPayload(directoryImportState),
                 MessageType = ImportObjectsMessageType.DirectoryState
             }, cancellationToken);
             writeTask.Wait(cancellationToken);
@@ -153,7 +153,7 @@ namespace ActiveDirectoryImport
         {
             Task writeTask = streamWriter.WriteAsync(new ImportObjectCommand
             {
-                DataEnvelope = EncryptObject(entry),
+                DataEnvelope = EncryptAndSignPayload(entry),
                 MessageType = iomType
             }, cancellationToken);
             writeTask.Wait(cancellationToken);

@@ -97,7 +97,7 @@ internal class RealTimePasswordSyncProcessor : IRealTimePasswordSyncProcessor
             catch (Exception e)
             {
                 loggingSink.LogError($"[RealTimePasswordSyncProcessor.Run] PasswordSyncStream failed.", exception: e);
-                syncPasswordResponse.SyncPasswordResult = SyncPasswordResult.Failed;
+                syncPasswordResponse.SyncPasswordResult = SyncPasswordResult.GeneralFailure;
             }
 
             // The reply is serialized with the same options used to read requests, then encrypted
@@ -125,14 +125,14 @@ internal class RealTimePasswordSyncProcessor : IRealTimePasswordSyncProcessor
         // call is made in that case.
         if (passwordSetHeader is null || token is null)
         {
-            return SyncPasswordResult.Failed;
+            return SyncPasswordResult.GeneralFailure;
         }
 
         // The token has passed its signature check, but it must also match the header before any
         // password is set.
         if (_tokenValidator.VerifyRequest(passwordSetHeader, token, syncLog) is false)
         {
-            return SyncPasswordResult.Failed;
+            return SyncPasswordResult.GeneralFailure;
         }
 
         // Connection data is loaded once per target domain and kept for the life of this
@@ -141,7 +141,7 @@ internal class RealTimePasswordSyncProcessor : IRealTimePasswordSyncProcessor
 
         var syncResult = _directoryPasswordSync.SyncPassword(passwordSetHeader, token, directoryConnectionData);
 
-        return syncResult ? SyncPasswordResult.Success : SyncPasswordResult.Failed;
+        return syncResult ? SyncPasswordResult.Success : SyncPasswordResult.GeneralFailure;
     }
 
     private SyncPasswordRequest? DecryptAndVerifyRequest(PasswordSyncCommand syncRequestData)

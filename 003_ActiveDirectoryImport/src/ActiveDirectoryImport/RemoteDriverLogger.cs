@@ -105,7 +105,7 @@ namespace ActiveDirectoryImport
             }
         }
 
-        public void LogError(string message, string name, string messageDetail, Exception exception)
+        public void LogError(string message, string name = null, string messageDetail = null, Exception exception = null)
         {
             logger.LogError(exception, message);
             SendLogMessage(
@@ -162,7 +162,7 @@ namespace ActiveDirectoryImport
         {
             logger.LogInformation(message);
             SendLogMessage(
-                LogEntryType.Information,
+                LogEntryType.Info,
                 message,
                 exportObjectCommand.SourceObjectName,
                 exportObjectCommand.MasterSourceObjectUid,
@@ -175,7 +175,7 @@ namespace ActiveDirectoryImport
         {
             logger.LogInformation(message);
             SendLogMessage(
-                LogEntryType.Information,
+                LogEntryType.Info,
                 message,
                 exportObjectCommand.SourceObjectName,
                 exportObjectCommand.MasterSourceObjectUid,
@@ -183,11 +183,11 @@ namespace ActiveDirectoryImport
                 exportObjectCommand.ObjectUid);
         }
 
-        public void LogInfo(string message, string objectName, string messageDetail)
+        public void LogInfo(string message, string objectName = null, string messageDetail = null)
         {
             logger.LogInformation(message);
             SendLogMessage(
-                LogEntryType.Information,
+                LogEntryType.Info,
                 message,
                 objectName,
                 messageDetail: messageDetail);
@@ -198,7 +198,7 @@ namespace ActiveDirectoryImport
         {
             logger.LogInformation(message);
             SendLogMessage(
-                LogEntryType.Information,
+                LogEntryType.Info,
                 message,
                 sourceObjectName,
                 sourceObjectGuid,
@@ -314,7 +314,7 @@ namespace ActiveDirectoryImport
                 return;
             // Information entries go to the master agent only when OpenLogStream was given
             // logInformation; errors, warnings and skips are always forwarded.
-            if (logEntryType == LogEntryType.Information && sendInformation == false)
+            if (logEntryType == LogEntryType.Info && sendInformation == false)
                 return;
 
             try
@@ -485,7 +485,7 @@ namespace ActiveDirectoryImport
         public void LogInfo(string message, string targetObjectName)
         {
             logger.LogInformation(message);
-            SendPasswordSyncLogMessage(LogEntryType.Information, message, targetObjectName);
+            SendPasswordSyncLogMessage(LogEntryType.Info, message, targetObjectName);
         }
 
         /// <summary>
@@ -495,7 +495,7 @@ namespace ActiveDirectoryImport
         public void LogSkip(string message, string targetObjectGuid, string targetSamAccountName)
         {
             logger.LogInformation(message);
-            SendPasswordSyncLogMessage(LogEntryType.Information, message, targetSamAccountName ?? targetObjectGuid);
+            SendPasswordSyncLogMessage(LogEntryType.Info, message, targetSamAccountName ?? targetObjectGuid);
         }
 
         public void LogWarning(string message, string targetObjectName, Exception ex)

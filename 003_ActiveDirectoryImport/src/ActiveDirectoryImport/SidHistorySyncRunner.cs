@@ -2,7 +2,7 @@ using WelbeRia.PowerSyncPro.Agents;
 using WelbeRia.PowerSyncPro.Driver;
 using WelbeRia.PowerSyncPro.Driver.ActiveDirectory.Export;
 using WelbeRia.PowerSyncPro.Driver.Data;
-using WelbeRia.PowerSyncPro.Driver.Data.SidHistorySyncProcess;
+using static WelbeRia.PowerSyncPro.Driver.Data.SidHistorySyncProcess;
 using WelbeRia.PowerSyncPro.SyncAgent;
 using WelbeRia.PowerSyncPro.SyncAgent.Resources;
 using Microsoft.Extensions.Logging;
@@ -48,7 +48,7 @@ namespace ActiveDirectoryImport;
 
 
                     var domainDetails =
-                        FindDomainDetailsForSource(command.SourceDirectoryName);
+                        LoadDomainDetails(command.SourceDirectoryName);
 
                     // Without matching domain details there is nothing to connect to, so the whole
                     // job fails here rather than per account.
@@ -108,7 +108,7 @@ namespace ActiveDirectoryImport;
                 // Each response carries one source and target account pair inside an encrypted
                 // envelope.
                 var currentSidHistorySyncData
-                    = DecryptDataEnvelope<SidHistorySyncData>(streamResponseStream.Current.DataEnvelope);
+                    = VerifyAndDecryptDataEnvelope<SidHistorySyncData>(streamResponseStream.Current.DataEnvelope);
 
                 SidHistorySyncResult result;
                 // A failure on one account is turned into an unsuccessful result, so the loop goes
@@ -129,7 +129,7 @@ namespace ActiveDirectoryImport;
                 //send the result back up
                 streamRequestStream.WriteAsync(new SidHistorySyncCreatedRequest
                 {
-                    DataEnvelope = EncryptDataToString(result),
+                    DataEnvelope = EncryptAndSignPayload(result),
                     IsInitialise = false
                 }, cancellationToken).Wait(cancellationToken);
             }
@@ -149,7 +149,7 @@ namespace ActiveDirectoryImport;
 
             streamRequestStream.WriteAsync(new SidHistorySyncCreatedRequest
             {
-                DataEnvelope = EncryptDataEnvelope(header),
+                DataEnvelope = EncryptPayload(header),
                 IsInitialise = true
             }, cancellationToken).Wait(cancellationToken);
         }

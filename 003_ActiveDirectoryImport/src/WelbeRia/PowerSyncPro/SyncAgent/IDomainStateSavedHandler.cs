@@ -1,7 +1,6 @@
 using WelbeRia.PowerSyncPro.Agents;
 using WelbeRia.PowerSyncPro.Driver.Data;
-using WelbeRia.PowerSyncPro.Driver.Data.AgentControlLoop;
-using WelbeRia.PowerSyncPro.Driver.Data.DomainStateProcess;
+using static WelbeRia.PowerSyncPro.Driver.Data.AgentControlLoop;
 using WelbeRia.PowerSyncPro.SyncAgent.Resources;
 
 namespace WelbeRia.PowerSyncPro.SyncAgent

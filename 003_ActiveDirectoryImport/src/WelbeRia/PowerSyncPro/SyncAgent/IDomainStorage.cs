@@ -1,7 +1,6 @@
 using System.Security.Cryptography;
 using WelbeRia.PowerSyncPro.Driver;
 using WelbeRia.PowerSyncPro.Driver.Data;
-using WelbeRia.PowerSyncPro.Driver.Data.AgentConfigurationProcess;
 using WelbeRia.PowerSyncPro.SyncAgent.Resources;
 using WelbeRia.PowerSyncPro.SyncAgentConfigurationTool.Data.Model;
 using Google.Protobuf;

@@ -1,7 +1,6 @@
 using WelbeRia.PowerSyncPro.Driver.Data;
-using WelbeRia.PowerSyncPro.Driver.Data.AgentControlLoop;
-using WelbeRia.PowerSyncPro.Driver.Data.AgentMessage;
-using WelbeRia.PowerSyncPro.Driver.Data.RemotePasswordSyncService;
+using static WelbeRia.PowerSyncPro.Driver.Data.AgentControlLoop;
+using static WelbeRia.PowerSyncPro.Driver.Data.RemotePasswordSyncService;
 using WelbeRia.PowerSyncPro.SyncAgent.Processors;
 using WelbeRia.PowerSyncPro.SyncAgent.Resources;
 using Grpc.Core;

@@ -1,4 +1,4 @@
-using WelbeRia.PowerSyncPro.Driver.Data.RemotePasswordSyncService;
+using static WelbeRia.PowerSyncPro.Driver.Data.RemotePasswordSyncService;
 using WelbeRia.PowerSyncPro.SyncAgent.Resources;
 
 namespace WelbeRia.PowerSyncPro.SyncAgent

@@ -1,5 +1,5 @@
-using WelbeRia.PowerSyncPro.Driver.Data.OfflineDomainJoinProcess;
-using WelbeRia.PowerSyncPro.Driver.Data.RemoteJobLoggingProcess;
+using static WelbeRia.PowerSyncPro.Driver.Data.OfflineDomainJoinProcess;
+using static WelbeRia.PowerSyncPro.Driver.Data.RemoteJobLoggingProcess;
 
 namespace WelbeRia.PowerSyncPro.SyncAgent.Processors;
 

@@ -1,5 +1,5 @@
-using WelbeRia.PowerSyncPro.Driver.Data.RemoteJobLoggingProcess;
-using WelbeRia.PowerSyncPro.Driver.Data.RemotePasswordSyncService;
+using static WelbeRia.PowerSyncPro.Driver.Data.RemoteJobLoggingProcess;
+using static WelbeRia.PowerSyncPro.Driver.Data.RemotePasswordSyncService;
 
 namespace WelbeRia.PowerSyncPro.SyncAgent.Processors
 {

@@ -3,12 +3,14 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
+using WelbeRia.PowerSyncPro.Agents;
+using WelbeRia.PowerSyncPro.Driver.Data;
 
-namespace ServiceDiscovery
+namespace WelbeRia.PowerSyncPro.SyncAgent
 {
-    public abstract class PeriodicRelatedAgentUpdater
+    public abstract class BasePeriodicCertificateUpdater
     {
-        private readonly ICertificateProvider _certificateProvider;
+        private readonly IAgentCertificatesStorage _certificateStorage;
         private readonly ILogger _logger;
         private TimeSpan? _checkPeriod;
 
@@ -16,9 +18,9 @@ namespace ServiceDiscovery
         /// A missing or non-integer Options:RelatedAgentCheckPeriodMinutes leaves the period unset,
         /// and the loop then never runs. A value of "15" waits 15 minutes between fetches.
         /// </summary>
-        public PeriodicRelatedAgentUpdater(IConfiguration configuration, ICertificateProvider certificateProvider, ILoggerFactory loggerFactory)
+        public BasePeriodicCertificateUpdater(IConfiguration configuration, IAgentCertificatesStorage certificateStorage, ILoggerFactory loggerFactory)
         {
-            _certificateProvider = certificateProvider;
+            _certificateStorage = certificateStorage;
             _logger =  loggerFactory.CreateLogger("Periodic Related Agent Updated");
             _checkPeriod = default;
 
@@ -28,7 +30,7 @@ namespace ServiceDiscovery
             }
         }
 
-        protected async Task RunLoopAsync(CancellationToken cancellationToken)
+        protected async Task Run(CancellationToken cancellationToken)
         {
             if (!_checkPeriod.HasValue)
             {
@@ -52,11 +54,11 @@ namespace ServiceDiscovery
                 // period.
                 try
                 {
-                    var agent = await GetLatestAgent();
+                    var agent = await GetLatestAgents();
                     // A null result stores nothing.
                     if (agent != null)
                     {
-                        _certificateProvider.StoreCertificate(agent);
+                        _certificateStorage.StoreCertificates(agent);
                         _logger.LogInformation("Updated latest related agent details");
                     }
                 }
@@ -67,6 +69,6 @@ namespace ServiceDiscovery
             }
         }
 
-        protected abstract Task<CertificateInfo?> GetLatestAgent();
+        protected abstract Task<AgentPublicDetailsHeader?> GetLatestAgents();
     }
 }
