@@ -1,4 +1,3 @@
-using ActiveDirectoryImport;
 using EmbeddedResources;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
@@ -14,45 +13,49 @@ using WelbeRia.PowerSyncPro.SyncAgent;
 using WelbeRia.PowerSyncPro.SyncAgent.Processors;
 using WelbeRia.PowerSyncPro.SyncAgentConfigurationTool.Data.Pipes;
 
-IHost host = Host.CreateDefaultBuilder(args)
-    // Elsewhere the default console logger writes the log.
-    .ConfigureLogging(l => { if (OperatingSystem.IsWindows()) l.AddEventLog(c => c.SourceName = "PowerSyncPro Sync Agent"); })
-    .ConfigureServices((context, s) =>
-    {
-        s.AddAgentServices();
-        s.AddServiceConnectionPointSupport(context);
-        s.AddHttpClient();
+namespace ActiveDirectoryImport;
 
-        s.AddSingleton<IAgent, SyncAgent>();
-        s.AddSingleton(sp => sp.GetRequiredService<IAgent>().Settings);
+internal static class Program
+{
+    public static void Main(string[] args) => CreateHostBuilder(args).Build().Run();
 
-        s.AddTransient<IDomainStorage, RegistryDomainStorage>();
-        s.AddTransient<IDomainStateChannel, PipeStateChannel>();
-        s.AddSingleton<IDomainStateSavedHandler, DomainStateSavedHandler>();
-        s.AddSingleton<IControlLoopListener, ControlLoopListener>();
-        s.AddSingleton<IGrpcAgentRunner, GrpcAgentRunner>();
-        s.AddTransient<IRealTimePasswordSyncProcessor, RealTimePasswordSyncProcessor>();
-        s.AddTransient<IOfflineDomainJoinProcessRunner, OfflineDomainJoinRunner>();
-        s.AddTransient<ISyncAgentPeriodicCertificateUpdater, RemoteCertificateUpdater>();
-        s.AddTransient<IPasswordTokenValidator, PasswordTokenValidator>();
+    public static IHostBuilder CreateHostBuilder(string[] args) => Host.CreateDefaultBuilder(args)
+        // Elsewhere the default console logger writes the log.
+        .ConfigureLogging(l => { if (OperatingSystem.IsWindows()) l.AddEventLog(c => c.SourceName = "PowerSyncPro Sync Agent"); })
+        .ConfigureServices((context, s) =>
+        {
+            s.AddAgentServices();
+            s.AddServiceConnectionPointSupport(context);
+            s.AddHttpClient();
 
-        s.AddTransient<IImportStreamHandler, ImportObjectsSender>();
-        s.AddTransient<ICommandProcessor, RefreshSchemaHandler>();
-        s.AddTransient<IExportObjectsHandler, ActiveDirectoryExportProcess>();
-        s.AddTransient<IImportContainersHandler, ActiveDirectoryImportContainersProcess>();
-        s.AddTransient<IPasswordSyncProcessHost, ActiveDirectoryPasswordSyncProcess>();
-        s.AddTransient<ISyncStreamHandler, SidHistorySyncRunner>();
+            s.AddSingleton<IAgent, SyncAgent>();
+            s.AddSingleton(sp => sp.GetRequiredService<IAgent>().Settings);
 
-        s.AddTransient<IActiveDirectoryConnectionHelper, ActiveDirectoryConnectionHelper>();
-        s.AddTransient<IActiveDirectoryRefreshSchemaDriverLocal, ActiveDirectoryRefreshSchemaDriverLocal>();
-        s.AddTransient<IActiveDirectoryImportContainersDriverLocal, ActiveDirectoryImportContainersDriverLocal>();
-        s.AddTransient<IActiveDirectoryDeletedObjectsDriverLocal, ActiveDirectoryDeletedObjectsDriverLocal>();
-        s.AddTransient<IActiveDirectoryOfflineDomainJoinDriverLocal, ActiveDirectoryOfflineDomainJoinDriverLocal>();
+            s.AddTransient<IDomainStorage, RegistryDomainStorage>();
+            s.AddTransient<IDomainStateChannel, PipeStateChannel>();
+            s.AddSingleton<IDomainStateSavedHandler, DomainStateSavedHandler>();
+            s.AddSingleton<IControlLoopListener, ControlLoopListener>();
+            s.AddSingleton<IGrpcAgentRunner, GrpcAgentRunner>();
+            s.AddTransient<IRealTimePasswordSyncProcessor, RealTimePasswordSyncProcessor>();
+            s.AddTransient<IOfflineDomainJoinProcessRunner, OfflineDomainJoinRunner>();
+            s.AddTransient<ISyncAgentPeriodicCertificateUpdater, RemoteCertificateUpdater>();
+            s.AddTransient<IPasswordTokenValidator, PasswordTokenValidator>();
 
-        s.AddHostedService<Worker>();
-        s.AddHostedService<DomainStateSyncWorker>();
-    })
-    .UseWindowsService()
-    .Build();
+            s.AddTransient<IImportStreamHandler, ImportObjectsSender>();
+            s.AddTransient<ICommandProcessor, RefreshSchemaHandler>();
+            s.AddTransient<IExportObjectsHandler, ActiveDirectoryExportProcess>();
+            s.AddTransient<IImportContainersHandler, ActiveDirectoryImportContainersProcess>();
+            s.AddTransient<IPasswordSyncProcessHost, ActiveDirectoryPasswordSyncProcess>();
+            s.AddTransient<ISyncStreamHandler, SidHistorySyncRunner>();
 
-host.Run();
+            s.AddTransient<IActiveDirectoryConnectionHelper, ActiveDirectoryConnectionHelper>();
+            s.AddTransient<IActiveDirectoryRefreshSchemaDriverLocal, ActiveDirectoryRefreshSchemaDriverLocal>();
+            s.AddTransient<IActiveDirectoryImportContainersDriverLocal, ActiveDirectoryImportContainersDriverLocal>();
+            s.AddTransient<IActiveDirectoryDeletedObjectsDriverLocal, ActiveDirectoryDeletedObjectsDriverLocal>();
+            s.AddTransient<IActiveDirectoryOfflineDomainJoinDriverLocal, ActiveDirectoryOfflineDomainJoinDriverLocal>();
+
+            s.AddHostedService<Worker>();
+            s.AddHostedService<DomainStateSyncWorker>();
+        })
+        .UseWindowsService();
+}

@@ -88,11 +88,11 @@ internal class RealTimePasswordSyncProcessor : IRealTimePasswordSyncProcessor
                 // reply goes out with a null correlation id.
                 syncPasswordResponse.RequestId = passwordSetHeader?.RequestId;
 
-                _logger.LogInformation("Password Sync Request {RequestId} - Sync Password {Id}", syncPasswordResponse.RequestId ?? string.Empty);
+                _logger.LogInformation("Password Sync Request {RequestId} - Sync Password", syncPasswordResponse.RequestId ?? string.Empty);
 
                 syncPasswordResponse.SyncPasswordResult = TrySyncPassword(passwordSetHeader, passwordToken, loggingSink);
 
-                _logger.LogInformation("Password Sync Request {RequestId} - Synching Password Result {Id} - End", syncPasswordResponse.RequestId ?? string.Empty);
+                _logger.LogInformation("Password Sync Request {RequestId} - Synching Password Result - End", syncPasswordResponse.RequestId ?? string.Empty);
             }
             catch (Exception e)
             {
