@@ -13,14 +13,14 @@ internal static class Lookups
 
 /// <summary>
 /// Reads an attribute's replication metadata (msDS-ReplAttributeMetaData) of an object, found by its GUID, from the
-/// domain controller the agent runs on, and gives its local USN (usnLocalChange).
+/// domain controller the agent runs on (this machine), and gives its local USN (usnLocalChange).
 /// </summary>
 internal class DirectoryEntityLocator : IEntityLocator
 {
     private const string MetaDataAttribute = "msDS-ReplAttributeMetaData";
     private readonly string _server;
 
-    public DirectoryEntityLocator() : this("localhost")
+    public DirectoryEntityLocator() : this(Environment.MachineName)
     {
     }
 
