@@ -59,9 +59,9 @@ public class AccountController : PowerSyncProControllerBase
         var token = _antiforgery.GetAndStoreTokens(HttpContext);
         string E(string text) => WebUtility.HtmlEncode(text ?? "");
         var html = $@"<!DOCTYPE html>
-<html><head><meta charset=""utf-8""><title>{E(L("LogIn"))} / PowerSyncPro</title></head>
+<html><head><meta charset=""utf-8""><title>{E(L("LogIn"))}</title></head>
 <body>
-<h1>PowerSyncPro</h1>
+<h1>{E(L("LogIn"))}</h1>
 <form method=""post"" action=""{E(Url.Action(nameof(Login)))}"">
 <input type=""hidden"" name=""{E(token.FormFieldName)}"" value=""{E(token.RequestToken)}"">
 <input type=""hidden"" name=""returnUrl"" value=""{E(returnUrl)}"">
