@@ -5,9 +5,10 @@ using WelbeRia.PowerSyncPro.Agents;
 namespace Serialization;
 
 /// <summary>
-/// Watches the folder the domain controller's password filter writes its change folders into. Header files
-/// already there when it starts go to the subscribers (their retry counts stand); initial headers written
-/// later go to <see cref="Queue"/>. The filter writes the initial header last.
+/// Watches the folder the domain controller's password filter writes its change folders into, from its
+/// creation on: initial headers written while it watches go to <see cref="Queue"/>. On <see cref="Complete"/>
+/// the header files that were there before go to the subscribers (their retry counts stand). The filter
+/// writes the initial header last.
 /// </summary>
 internal class DropFolderQueue : IMessageQueue, IDisposable
 {
@@ -24,6 +25,7 @@ internal class DropFolderQueue : IMessageQueue, IDisposable
         _logger = loggerFactory.CreateLogger("Password Change Folder");
         Folder = settings.GetValue(FolderSetting) as string
             ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "WelbeRia", "Password Agent", "Changes");
+        Watch();
     }
 
     public string Folder { get; }
@@ -33,6 +35,28 @@ internal class DropFolderQueue : IMessageQueue, IDisposable
     public void Subscribe(Action<string> handler) => _handlers.Add(handler);
 
     public void Complete()
+    {
+        if (_watcher == null)
+        {
+            Watch();
+        }
+
+        foreach (var headerFile in Directory.EnumerateFiles(Folder, HeaderFileHelper.HeaderFilePattern, SearchOption.AllDirectories))
+        {
+            // initial headers written since the watch began are queued already
+            if (_queue.Contains(headerFile))
+            {
+                continue;
+            }
+
+            foreach (var handler in _handlers)
+            {
+                handler(headerFile);
+            }
+        }
+    }
+
+    private void Watch()
     {
         Directory.CreateDirectory(Folder);
         _watcher = new FileSystemWatcher(Folder, HeaderFileHelper.HeaderFilePattern)
@@ -45,14 +69,6 @@ internal class DropFolderQueue : IMessageQueue, IDisposable
         _watcher.Error += (_, e) => _logger.LogError(e.GetException(), "Watching {folder} failed", Folder);
         _watcher.EnableRaisingEvents = true;
         _logger.LogInformation("Watching {folder} for password changes", Folder);
-
-        foreach (var headerFile in Directory.EnumerateFiles(Folder, HeaderFileHelper.HeaderFilePattern, SearchOption.AllDirectories))
-        {
-            foreach (var handler in _handlers)
-            {
-                handler(headerFile);
-            }
-        }
     }
 
     public void Reset()
