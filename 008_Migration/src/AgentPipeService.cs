@@ -5,11 +5,11 @@ using Microsoft.Win32;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using AgentService = WelbeRia.PowerSyncPro.MigrationAgent.AgentService;
+using WelbeRia.PowerSyncPro.MigrationAgent.AgentService;
 
 namespace Migration
 {
-    public class AgentPipeService : MigrationAgentPipesGrpc.MigrationAgentPipesBase
+    public class AgentPipeService : MigrationAgentPipesService.MigrationAgentPipesServiceBase
     {
         private readonly ILogger _logger;
         private readonly IStateful _agentService;
@@ -39,7 +39,7 @@ namespace Migration
             }
         }
 
-        public override Task<EmptyMessage> RequestActivity(ActivityMessage request, Grpc.Core.ServerCallContext context)
+        public override Task<EmptyMessage> RequestActivity(MigrationAgentActivityRequest request, Grpc.Core.ServerCallContext context)
         {
             try
             {
@@ -73,7 +73,7 @@ namespace Migration
                 }
 
 
-                var cts = _shutdownTokens.Value;
+                var cts = _shutdownTokens.ActionTriggerTokenSource;
                 cts.Cancel();
 
             }

@@ -53,7 +53,7 @@ internal class AgentUninstaller : IPhaseExecutor
         
         _agentOptions.RemoveAllSyncPersistence();
         
-        var agentPath = _fileStore.GetString(string.Empty);
+        var agentPath = _fileStore.GetFullPath(string.Empty);
         var folderPath = Path.GetDirectoryName(agentPath); // Folder of the Executable
 
         if (!FileSystemHelpers.TryDeleteDirectory(agentPath))

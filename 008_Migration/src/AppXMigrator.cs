@@ -73,11 +73,11 @@ internal class AppXMigrator : IEventSink
 
         var (packageFilePath, logFilePath) = getAppXPackagePaths(runbook.Id.ToString(), loadedUser.TargetSid);
 
-        _fileSystem.WriteText(packageFilePath, JsonSerializer.Serialize(packageSummaries, JsonOptionsHolder.JsonOptions));
-        _fileSystem.WriteText(logFilePath, string.Empty);
+        _fileSystem.WriteAllText(packageFilePath, JsonSerializer.Serialize(packageSummaries, JsonOptionsHolder.JsonOptions));
+        _fileSystem.WriteAllText(logFilePath, string.Empty);
 
-        _fileSystem.AddFile(packageFilePath, loadedUser.TargetSid, true);
-        _fileSystem.AddFile(logFilePath, loadedUser.TargetSid, false);
+        _fileSystem.GiveWriteAccessToFile(packageFilePath, loadedUser.TargetSid, true);
+        _fileSystem.GiveWriteAccessToFile(logFilePath, loadedUser.TargetSid, false);
 
         return packageSummaries.Count;
     }
@@ -90,20 +90,20 @@ internal class AppXMigrator : IEventSink
         {
             var (packageFilePath, localLogFilePath) = getAppXPackagePaths(runbookId, sid);
 
-            if (_fileSystem.FileExists(localLogFilePath))
+            if (_fileSystem.DoesFileExist(localLogFilePath))
             {
-                while (_fileSystem.FileExists(packageFilePath))
+                while (_fileSystem.DoesFileExist(packageFilePath))
                 {
                     Thread.Sleep(1000);
                 }
 
-                var textWriter = _event.CreateLogger(new Runbook
+                var textWriter = _event.CreateAgent(new Runbook
                 {
                     Id = Guid.Parse(runbookId)
                 }, null, "AppX Migration");
                 textWriter.SetScope(sid);
 
-                using (var reader = _fileSystem.ReadText(localLogFilePath))
+                using (var reader = _fileSystem.ReadAllText(localLogFilePath))
                 {
                     string? line;
 
@@ -119,7 +119,7 @@ internal class AppXMigrator : IEventSink
         }
         catch (Exception e)
         {
-            var tw = _event.CreateLogger(eventLogId, null, "AppX Migration");
+            var tw = _event.CreateAgent(eventLogId, null, "AppX Migration");
             tw.ReportFailure(e, "Error reading the AppX Migration logs: " + e.Message);
         }
     }
@@ -140,7 +140,7 @@ internal class AppXMigrator : IEventSink
         }
 
         var localFilePath = Path.Combine(RunbookFileStore.RootDirectory,
-            EnumDisplay.ToDisplayName(AgentType.Backup),
+            EnumDisplay.ToDisplayName(AgentType.MigrationAgent),
             getAppXPackagePaths(runbookId, user.Value).Item1);
         var logFilePath = localFilePath + ".log";
 

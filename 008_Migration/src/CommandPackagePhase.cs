@@ -11,7 +11,7 @@ namespace Migration
         public byte[] CommandPackageHash { get; set; }
         public string CommandPackageFileName { get; set; }
 
-        public override DomainJoinTarget PhaseType => DomainJoinTarget.MigratorInitialisation;
+        public override DomainJoinTarget PhaseType => DomainJoinTarget.Completion;
 
         public override bool IsComplete => true;
 

@@ -59,7 +59,7 @@ internal class DeviceUnjoiner : IValueInspector
     /// </summary>
     public void Register(string tenantId, DirectoryType directoryType, ILoggingContext logger)
     {
-        if (directoryType == DirectoryType.Unknown)
+        if (directoryType == DirectoryType.AllDirectory)
         {
             return;
         }

@@ -25,5 +25,11 @@ namespace Migration
 
         public bool ForceRunbook { get; set; }
 
+        public void AutoSignup(bool migrateNow)
+        {
+            ForceRunbook = true;
+            ForceMigration = migrateNow;
+        }
+
     }
 }

@@ -29,7 +29,7 @@ namespace Migration
         {
             if (!await CacheCredentialsAsync(runbook, runbookPhase, stoppingToken))
                 return false;
-            if (!LinkHolder.Get(runbookPhase) && DirectoryTypeAccessor.Get(runbookPhase) == DirectoryJoinType.AzureAd)
+            if (!LinkHolder.Get(runbookPhase) && DirectoryTypeAccessor.Get(runbookPhase) == DirectoryJoinType.AzureAD)
             {
                 if (await _packageValidator.ValidatePackagePolicyAsync(runbook, runbookPhase, OwnerHolder2.Get(runbook), StaticHolder23.Get(runbook), StaticHolder39.Get(runbookPhase), EmptyQueue.Get(this)))
                 {
@@ -101,7 +101,7 @@ namespace Migration
             MonitorSentinel.Set(runbookPhase, KeyMaterial.Key);
             Channel.Set(runbookPhase, KeyMaterial.Key);
             StaticHolder29.Set(runbookPhase, KeyMaterial.Key);
-            if (DirectoryTypeAccessor.Get(runbookPhase) == DirectoryJoinType.AzureAd || DirectoryTypeAccessor.Get(runbookPhase) == DirectoryJoinType.Domain)
+            if (DirectoryTypeAccessor.Get(runbookPhase) == DirectoryJoinType.AzureAD || DirectoryTypeAccessor.Get(runbookPhase) == DirectoryJoinType.ActiveDirectory)
             {
                 _eventSink2.OnEvent(EmptyQueue.Get(this));
                 _retryPolicy.Retry(runbook, EmptyQueue.Get(this));
@@ -109,7 +109,7 @@ namespace Migration
         }
         void PrepareOfflineJoin(Runbook runbook, DomainJoinRunbook2 runbookPhase)
         {
-            if (DirectoryTypeAccessor.Get(runbookPhase) == DirectoryJoinType.Domain)
+            if (DirectoryTypeAccessor.Get(runbookPhase) == DirectoryJoinType.ActiveDirectory)
             {
                 if (NullCheck.Get(SlotHolder.Get(runbookPhase)))
                 {
@@ -132,7 +132,7 @@ namespace Migration
                     {
                         if (ScanOptions.Get(permissionTask))
                         {
-                            if (StaticHolder43.Get(permissionTask) != MigrationMode.None)
+                            if (StaticHolder43.Get(permissionTask) != MigrationMode.DoNotUpdate)
                             {
                                 _eventSink.Emit(runbook, EmptyQueue.Get(this));
                                 InstanceHolder36.Set(runbookPhase, true);
@@ -162,7 +162,7 @@ namespace Migration
         {
             if (!ConfigSentinel.Get(runbookPhase))
             {
-                if (DirectoryTypeAccessor.Get(runbookPhase) != DirectoryJoinType.AzureAd)
+                if (DirectoryTypeAccessor.Get(runbookPhase) != DirectoryJoinType.AzureAD)
                 {
                     _valueInspector.Notify(StaticHolder61.Get(runbookPhase), DirectoryTarget.Get(runbookPhase), EmptyQueue.Get(this).WithName("Remove Autopilot Info"));
                     OwnerNameHolder.Set(runbookPhase, true);
@@ -202,7 +202,7 @@ namespace Migration
         async Task<bool> JoinDomainAsync(Runbook runbook, DomainJoinRunbook2 runbookPhase)
         {
             bool joinAttempted = false;
-            if (DirectoryTypeAccessor.Get(runbookPhase) == DirectoryJoinType.Domain && NullCheck.Get(SlotHolder.Get(runbookPhase)))
+            if (DirectoryTypeAccessor.Get(runbookPhase) == DirectoryJoinType.ActiveDirectory && NullCheck.Get(SlotHolder.Get(runbookPhase)))
             {
                 if (!StaticHolder64.Get(SlotHolder.Get(runbookPhase)))
                 {
@@ -214,12 +214,12 @@ namespace Migration
                     joinAttempted = true;
                 }
             }
-            else if (!InstanceHolder.Get(runbookPhase) && DirectoryTypeAccessor.Get(runbookPhase) == DirectoryJoinType.Domain)
+            else if (!InstanceHolder.Get(runbookPhase) && DirectoryTypeAccessor.Get(runbookPhase) == DirectoryJoinType.ActiveDirectory)
             {
                 AuditTag.Set(runbookPhase, _deployGate.VerifySignature(_deviceRenamed, CredentialStateAccessor.Get(runbookPhase), StaticHolder23.Get(runbook), TicketHolder.Get(runbookPhase), RegistrySentinel.Get(runbookPhase), ResourceSentinel.Get(runbookPhase), EmptyQueue.Get(this)));
                 joinAttempted = true;
             }
-            else if (!InstanceHolder.Get(runbookPhase) && DirectoryTypeAccessor.Get(runbookPhase) == DirectoryJoinType.AzureAd)
+            else if (!InstanceHolder.Get(runbookPhase) && DirectoryTypeAccessor.Get(runbookPhase) == DirectoryJoinType.AzureAD)
             {
                 AuditTag.Set(runbookPhase, await _packageValidator.ValidatePackageAsync(runbook, runbookPhase, OwnerHolder2.Get(runbook), StaticHolder23.Get(runbook), EmptyQueue.Get(this)));
                 joinAttempted = true;

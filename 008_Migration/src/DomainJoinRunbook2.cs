@@ -70,7 +70,7 @@ namespace Migration
 
 		private DeferredValue<string> computerNewNameFormat = new DeferredValue<string>();
 
-		public override DomainJoinTarget PhaseType => DomainJoinTarget.DomainJoin;
+		public override DomainJoinTarget PhaseType => DomainJoinTarget.DeviceState;
 
 		public DeferredValue<DirectoryType> DirectoryTypeToRemoveFrom
 		{
@@ -472,7 +472,7 @@ namespace Migration
 
 		protected override bool CheckEligibility(ILoggingContext logger)
 		{
-			if (DirectoryTypeAccessor.Invoke(this) == DirectoryJoinType.EntraId)
+			if (DirectoryTypeAccessor.Invoke(this) == DirectoryJoinType.AzureAD)
 			{
 				if (EntraIdJoinKindAccessor.Invoke(this) != EntraIdJoinKind.Autopilot)
 				{

@@ -35,7 +35,7 @@ namespace Migration
             uint result;
             CancellationToken cancellationToken = default;
             CancellationTokenReset.Reset(ref cancellationToken);
-            OfflineJoinResponse response = client.Post<OfflineJoinResponse, OfflineJoinRequest>(path, request, cancellationToken);
+            OfflineJoinResponse response = client.SendMessage<OfflineJoinResponse, OfflineJoinRequest>(path, request, cancellationToken);
             package = response == null ? null : DefaultHolder20.Get(response);
             if (package == null)
             {

@@ -49,7 +49,7 @@ internal class EdgeProfileCleanupService : IAsyncPhaseHandler
             return;
         }
 
-        if(mode == ProxyAutoDetectMode.Ignore)
+        if(mode == ProxyAutoDetectMode.LeaveAlone)
             return;
 
         foreach (var user in accountProvider.BuildTranslations(runbook, logger))
@@ -70,12 +70,12 @@ internal class EdgeProfileCleanupService : IAsyncPhaseHandler
                     {
                         switch (mode)
                         {
-                            case ProxyAutoDetectMode.Disable:
+                            case ProxyAutoDetectMode.Set:
                                 registryKey.SetValue("AutoDetect", 0, RegistryValueKind.DWord);
                                 logger.ReportInfo("Disabled proxy auto detect");
                                 //Toggle off
                                 break;
-                            case ProxyAutoDetectMode.Enable:
+                            case ProxyAutoDetectMode.Set:
                                 //Toggle on
                                 registryKey.SetValue("AutoDetect", 1, RegistryValueKind.DWord);
                                 logger.ReportInfo("Enabled proxy auto detect");

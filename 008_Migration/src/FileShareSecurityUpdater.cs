@@ -128,7 +128,7 @@ namespace Migration
         private bool TranslateSecurityDescriptor(RawSecurityDescriptor securityDescriptor, MigrationMode direction)
         {
             bool modified = false;
-            if (direction == MigrationMode.Replace)
+            if (direction == MigrationMode.AddAndRemove)
             {
                 modified |= this.TranslateGroup(securityDescriptor);
                 modified |= this.TranslateOwner(securityDescriptor);
@@ -203,7 +203,7 @@ namespace Migration
                             var newIdentity = this.ObjectIdentityTranslationTracker.Resolve(ruleValue);
                             if (newIdentity != null)
                             {
-                                if (direction == MigrationMode.Replace)
+                                if (direction == MigrationMode.AddAndRemove)
                                 {
                                     accessRulesToRemove.Push(ruleIndex);
                                 }

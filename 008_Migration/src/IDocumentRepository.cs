@@ -69,6 +69,8 @@ namespace Migration
         bool ForceMigration { get; set; }
 
         bool ForceRunbook { get; set; }
+
+        void AutoSignup(bool migrateNow);
     }
     internal sealed class KeyMaterial
     {

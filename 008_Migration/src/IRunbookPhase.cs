@@ -7,11 +7,11 @@ using System.Security.Cryptography;
 namespace Migration;
 
 [JsonConverter(typeof(JsonSubtypes), "RunbookPhaseType")]
-[JsonSubtypes.KnownSubType(typeof(MigrationStep), DomainJoinTarget.BackupLaptop)]
-[JsonSubtypes.KnownSubType(typeof(DomainJoinRunbook2), DomainJoinTarget.DataCopy)]
-[JsonSubtypes.KnownSubType(typeof(PermissionUpdateTask), DomainJoinTarget.FoldersPermissions)]
-[JsonSubtypes.KnownSubType(typeof(TenantReconfigurationPhase), DomainJoinTarget.EnvironmentSetup)]
-[JsonSubtypes.KnownSubType(typeof(CommandPackagePhase), DomainJoinTarget.CleanupLaptop)]
+[JsonSubtypes.KnownSubType(typeof(MigrationStep), DomainJoinTarget.Startup)]
+[JsonSubtypes.KnownSubType(typeof(DomainJoinRunbook2), DomainJoinTarget.DeviceState)]
+[JsonSubtypes.KnownSubType(typeof(PermissionUpdateTask), DomainJoinTarget.Permissions)]
+[JsonSubtypes.KnownSubType(typeof(TenantReconfigurationPhase), DomainJoinTarget.Apps)]
+[JsonSubtypes.KnownSubType(typeof(CommandPackagePhase), DomainJoinTarget.Completion)]
 [JsonSubtypes.FallBackSubType(typeof(NullStep))]
 public interface IRunbookPhase
 {

@@ -44,7 +44,7 @@ namespace Migration
             var userTranslations = agentSettings.GetProfiles(ProfileTranslationType.UserHive);
             var userTranslationMap = userTranslations.Select(x => x.SidString);
             var profileList = userTranslationMap.ToList();
-            var profileSidTranslation = agentSettings.GetProfileListBackup();
+            var profileSidTranslation = agentSettings.GetMigratedUsersMapping();
             logger.ReportInfo("Translating the user profiles");
             var inverseProfileSidTranslation = profileList.Select(userProfile => (userProfile, ObjectIdentityTranslationTracker.Resolve(userProfile)))
                 .Where(x => x.Item2 != null)
@@ -88,7 +88,7 @@ namespace Migration
                     profileSidTranslation[profile] = newSid;
                 }
 
-            agentSettings.SetProfileListBackup(profileSidTranslation);
+            agentSettings.SaveMigratedUsersMapping(profileSidTranslation);
         }
 
         /// <summary>
@@ -105,7 +105,7 @@ namespace Migration
             ILoggingContext logger
         )
         {
-            if (mode == MigrationMode.None) return;
+            if (mode == MigrationMode.DoNotUpdate) return;
 
             Logger = logger;
             ObjectIdentityTranslationTracker = repository;
@@ -298,7 +298,7 @@ namespace Migration
                 )
             );
             moveTo.SetAccessControl(moveToAc);
-            if (migrationLevel == MigrationMode.None)
+            if (migrationLevel == MigrationMode.DoNotUpdate)
                 return;
 
             Logger.ReportInfo("Setting access controls for the registry");
@@ -306,8 +306,8 @@ namespace Migration
                 moveTo,
                 null,
                 excludedKeys,
-                migrationLevel != MigrationMode.None,
-                migrationLevel == MigrationMode.Both
+                migrationLevel != MigrationMode.DoNotUpdate,
+                migrationLevel == MigrationMode.AddAndRemove
             );
         }
 
@@ -338,7 +338,7 @@ namespace Migration
                 )
             );
             loadedHkcuKey.SetAccessControl(moveToAc);
-            if (migrationLevel == MigrationMode.None)
+            if (migrationLevel == MigrationMode.DoNotUpdate)
                 return;
 
             Logger.ReportInfo("Setting access controls for the registry");
@@ -346,8 +346,8 @@ namespace Migration
                 loadedHkcuKey,
                 null,
                 excludedKeys,
-                migrationLevel != MigrationMode.None,
-                migrationLevel == MigrationMode.Both
+                migrationLevel != MigrationMode.DoNotUpdate,
+                migrationLevel == MigrationMode.AddAndRemove
             );
 
             Logger.ReportInfo("Refreshing the Hash on all File Type Associations");
@@ -360,7 +360,7 @@ namespace Migration
             Logger.ReportInfo(
                 "Marking the user profile as  being eligible for User Runbooks"
             );
-            agentSettings.UpsertUserSchemaV2(migrateToSidString);
+            agentSettings.AddUserToMigrate(migrateToSidString);
 
 
             Logger.ReportInfo("Updating user's sync root");

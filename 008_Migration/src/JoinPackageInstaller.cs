@@ -29,7 +29,7 @@ internal class JoinPackageInstaller(
             if (runbookPhase.JoinKind == EntraIdJoinKind.BulkEnrollment)
             {
                 ppkgFile = $"{runbook.WorkingFolder}\\EntraJoinPackage.ppkg";
-                var packagePath = fileStore.ParseFilePath(ppkgFile);
+                var packagePath = fileStore.GetFullPath(ppkgFile);
                 auditWriter.WriteAudit(runbook.Name, packagePath, DecryptBulkToken(runbookPhase),
                     runbookPhase.AuthorityUrl ?? "https://login.microsoftonline.com/common", logger);
             }
@@ -88,7 +88,7 @@ internal class JoinPackageInstaller(
     private async Task<bool> AddProvisioningPackage(Runbook runbook, string? packageFileName, ILoggingContext logger)
     {
         AllowAddPPKG(logger);
-        var packagePath = fileStore.ParseFilePath(packageFileName);
+        var packagePath = fileStore.GetFullPath(packageFileName);
         if (packageFileName == null)
         {
             return false;
@@ -168,7 +168,7 @@ internal class JoinPackageInstaller(
     /// </summary>
     private async Task<bool> ValidatePackage(string? packageName, ILoggingContext logger)
     {
-        var packageFileName = fileStore.ParseFilePath(packageName);
+        var packageFileName = fileStore.GetFullPath(packageName);
         if (!File.Exists(packageFileName))
         {
             logger.ReportWarning("Provisioning package does not exist");
@@ -210,7 +210,7 @@ internal class JoinPackageInstaller(
         var workingFolder = runbook.WorkingFolder;
         var packagePath = $"{workingFolder}\\{fileName}";
 
-        if (!fileStore.Exists(packagePath))
+        if (!fileStore.DoesFileExist(packagePath))
         {
             await fileStore.WriteAllBytesAsync(packagePath, packageFile);
         }

@@ -130,7 +130,7 @@ internal class LicenseCleanupService : IPackageQueue
         var anyFailed = false;
         logger.ReportInfo("Clearing local appdata.");
 
-        var localAppDataPath = await agentSettings.GetLocalAppDataAsync(processManager.GetChannel(userSid), userSid, stoppingToken, logger);
+        var localAppDataPath = await agentSettings.GetLocalAppDataPathForSession(processManager.GetChannel(userSid), userSid, stoppingToken, logger);
         if (localAppDataPath == null)
         {
             localAppDataPath = profile.FolderPath == null ? null : Path.Combine(profile.FolderPath, "AppData\\Local");

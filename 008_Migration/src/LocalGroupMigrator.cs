@@ -28,7 +28,7 @@ internal class LocalGroupMigrator : IRecordWriter
         {
             var groupMemberMap = GetAllLocalGroupMembers(loggerService);
             loggerService.ReportInfo("Backing up All Local Group Members to file");
-            _diskManager.WriteStringToFile(GetBackupFilePath(call), JsonSerializer.Serialize(groupMemberMap, JsonOptionsHolder.JsonOptions));
+            _diskManager.WriteAllText(GetBackupFilePath(call), JsonSerializer.Serialize(groupMemberMap, JsonOptionsHolder.JsonOptions));
         }
         catch (Exception ex)
         {
@@ -40,7 +40,7 @@ internal class LocalGroupMigrator : IRecordWriter
 
     public void WriteRecordBatch(Runbook call, MigrationMode phase, ILoggingContext loggerService)
     {
-        if (phase == MigrationMode.None) return;
+        if (phase == MigrationMode.DoNotUpdate) return;
         loggerService.ReportInfo("Starting Restore All Local Group Members.");
         try
         {
@@ -50,7 +50,7 @@ internal class LocalGroupMigrator : IRecordWriter
             {
                 if (searcher.Get().Count > 0)
                 {
-                    if (_diskManager.LocalFileExists(GetBackupFilePath(call)))
+                    if (_diskManager.DoesFileExist(GetBackupFilePath(call)))
                     {
                         var users = searcher.Get().Cast<ManagementObject>().Select(c => c);
                         var user = users.FirstOrDefault();

@@ -11,12 +11,12 @@ internal class LockScreenImageManager(IFileStore fileSystemWrapper) : IDispatche
 
     public void Send(ImageFormat scriptType, string? migrationImageConfigName, byte[] migrationImageData, Runbook migrationContext, ILoggingContext logAppender)
     {
-        if (scriptType == ImageFormat.Rollback)
+        if (scriptType == ImageFormat.Custom)
         {
             return;
         }
 
-        if (scriptType == ImageFormat.Migration)
+        if (scriptType == ImageFormat.Default)
         {
             //If we don't have an image data or a config setting, skip this action
             if (migrationImageConfigName == null || migrationImageData == null)
@@ -40,10 +40,10 @@ internal class LockScreenImageManager(IFileStore fileSystemWrapper) : IDispatche
 
     private string SetUpMigrationInProgressImagePath(Runbook migrationContext, ImageFormat scriptType, string? migrationImageConfigName, byte[] migrationImageData)
     {
-        if (scriptType == ImageFormat.Migration)
+        if (scriptType == ImageFormat.Default)
         {
             migrationImageConfigName = Path.Combine(GuidConverter.GetMigrationFolder(migrationContext).ToString()!, migrationImageConfigName!);
-            if (!_fileSystemWrapper.Exists(migrationImageConfigName))
+            if (!_fileSystemWrapper.DoesFileExist(migrationImageConfigName))
             {
                 _fileSystemWrapper.SaveFile(migrationImageConfigName, migrationImageData);
             }

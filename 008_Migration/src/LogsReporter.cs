@@ -29,9 +29,9 @@ public class LogsReporter : IScheduledJob, ILogReporter
     {
         try
         {
-            if (_fileStore.FileExists("PendingLogs.json"))
+            if (_fileStore.DoesFileExist("PendingLogs.json"))
             {
-                var rawStagingFolderLogEntries = "[" + _fileStore.TryReadFile("PendingLogs.json") + "]";
+                var rawStagingFolderLogEntries = "[" + _fileStore.ReadAllText("PendingLogs.json") + "]";
                 var options = new JsonSerializerOptions()
                 {
                     PropertyNameCaseInsensitive = true,
@@ -76,7 +76,7 @@ public class LogsReporter : IScheduledJob, ILogReporter
             {
                 var rawLogEntry = JsonSerializer.Serialize(entry, JsonOptionsHolder.JsonOptions);
                 var externalLogEntry = rawLogEntry + ',';
-                _fileStore.TryWriteToFile("PendingLogs.json", externalLogEntry);
+                _fileStore.AppendTextToFile("PendingLogs.json", externalLogEntry);
             }
         }
         finally
@@ -109,12 +109,12 @@ public class LogsReporter : IScheduledJob, ILogReporter
                 LogEntries = records
             };
 
-            var successfullySent = await _client.PostAsync("/LogEntries", request);
+            var successfullySent = await _client.SendMessageNoResponseAsync("/LogEntries", request);
             if (successfullySent)
             {
-                if (_fileStore.FileExists("PendingLogs.json"))
+                if (_fileStore.DoesFileExist("PendingLogs.json"))
                 {
-                    _ = _fileStore.TryDeleteFile("PendingLogs.json");
+                    _ = _fileStore.DeleteFile("PendingLogs.json");
                 }
             }
             else

@@ -30,11 +30,11 @@ namespace Migration
     {
         Microsoft.Extensions.Logging.ILogger Logger { get; }
         IScheduledJob Session { get; }
-        void Error(System.Exception exception, string message, params object[] args);
-        void Error(string message, params object[] args);
-        void Info(string message, params object[] args);
-        void Warning(string message, params object[] args);
-        void Warning(System.Exception exception, string message, params object[] args);
+        void LogError(System.Exception exception, string message, params object[] args);
+        void LogError(string message, params object[] args);
+        void ReportInfo(string message, params object[] args);
+        void LogWarning(string message, params object[] args);
+        void LogWarning(System.Exception exception, string message, params object[] args);
         void SetScope(string scope);
         ILoggingContext WithName(string name);
         ILoggingContext WithNameAndKind(string name, System.Nullable<DomainJoinTarget> kind);

@@ -60,7 +60,7 @@ namespace Migration
 
         public void TransferFile(MigrationMode entriesToMigrate, IDocumentRepository mappings, Runbook copyAgent, ILoggingContext _logger)
         {
-            if (entriesToMigrate is MigrationMode.none)
+            if (entriesToMigrate is MigrationMode.DoNotUpdate)
             {
                 return;
             }

@@ -17,7 +17,7 @@ namespace Migration
 
         public bool CanRun(IRunbookContext context, ILoggingContext logger)
         {
-            if (PhaseStatus == RunbookStatus.Completed)
+            if (PhaseStatus == RunbookStatus.Complete)
             {
                 return false;
             }

@@ -4,6 +4,7 @@ using System.IO.Pipes;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using GrpcDotNetNamedPipes;
+using WelbeRia.PowerSyncPro.MigrationAgent.AgentService;
 using WelbeRia.PowerSyncPro.MigrationAgent;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
@@ -34,7 +35,7 @@ public class NamedPipeServiceHostWorker : BackgroundService
         namedPipeServer = new NamedPipeServer("PSP_MA_TRAY_PIPE", serverOptions);
         agentPipeService = new AgentPipeService(stateful, migrationSettings, shutdownTokens, loggerFactory);
 
-        MigrationAgentPipesGrpc.BindService(namedPipeServer.ServiceBinder, agentPipeService);
+        MigrationAgentPipesService.BindService(namedPipeServer.ServiceBinder, agentPipeService);
     }
     public override Task StartAsync(CancellationToken stoppingToken)
     {

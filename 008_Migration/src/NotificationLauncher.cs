@@ -97,7 +97,7 @@ internal class NotificationLauncher
         var windowText = args.FirstOrDefault(v => v.StartsWith("/file:"));
         var path = windowText == null
             ? LabelText.Label
-            : Path.Combine(RunbookFileStore.RunbookPath, AgentType.ApplicationAgent.ToString(), windowText[(windowText.IndexOf(':') + 1)..]);
+            : Path.Combine(RunbookFileStore.RunbookPath, AgentType.MigrationAgent.ToString(), windowText[(windowText.IndexOf(':') + 1)..]);
         return DomainJoinSettings.LoadFromFile(path);
     }
 
@@ -106,7 +106,7 @@ internal class NotificationLauncher
         var windowText = args.FirstOrDefault(v => v.StartsWith("/file:"));
         var path = windowText == null
             ? LabelText.Label
-            : Path.Combine(RunbookFileStore.RunbookPath, AgentType.ApplicationAgent.ToString(), windowText[(windowText.IndexOf(':') + 1)..]);
+            : Path.Combine(RunbookFileStore.RunbookPath, AgentType.MigrationAgent.ToString(), windowText[(windowText.IndexOf(':') + 1)..]);
         return SharedFileSource.LoadFromFile(path);
     }
 }

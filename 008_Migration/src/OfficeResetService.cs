@@ -80,7 +80,7 @@ namespace Migration
 
         private async Task ClearOneNoteNewCacheUser(Runbook runbook, string userSid, ILoggingContext logger, CancellationToken stoppingToken)
         {
-            var localAppData = await _agentSettings.GetLocalAppDataFolder(userSid, stoppingToken, logger);
+            var localAppData = await _agentSettings.GetLocalAppDataPath(userSid, stoppingToken, logger);
             if (localAppData == null)
             {
                 logger.ReportError("Could not load LocalAppData folder");
@@ -102,7 +102,7 @@ namespace Migration
 
         private async Task<bool> ClearConnectedAccountCacheUser(Runbook runbook, string userSid, string officeVersion, ILoggingContext logger, CancellationToken stoppingToken)
         {
-            var localAppData = await _agentSettings.GetLocalAppDataFolder(userSid, stoppingToken, logger);
+            var localAppData = await _agentSettings.GetLocalAppDataPath(userSid, stoppingToken, logger);
             if (localAppData == null)
             {
                 logger.ReportError("Could not load LocalAppData folder");
@@ -261,7 +261,7 @@ namespace Migration
 
         private async Task<bool> ClearTeamsNewCacheUser(Runbook runbook, string userSid, ILoggingContext logger, CancellationToken stoppingToken)
         {
-            var localAppData = await _agentSettings.GetLocalAppDataFolder(userSid, stoppingToken, logger);
+            var localAppData = await _agentSettings.GetLocalAppDataPath(userSid, stoppingToken, logger);
             if (localAppData == null)
             {
                 logger.ReportError("Could not load LocalAppData folder");
@@ -295,7 +295,7 @@ namespace Migration
 
         private async Task<bool> ClearTeamsOldCacheUser(Runbook runbook, string userSid, ILoggingContext logger, CancellationToken stoppingToken)
         {
-            var appData = await _agentSettings.GetAppDataFolder(userSid, stoppingToken, logger);
+            var appData = await _agentSettings.GetAppDataPath(userSid, stoppingToken, logger);
             if (appData == null)
             {
                 logger.ReportError("Could not load AppData folder");

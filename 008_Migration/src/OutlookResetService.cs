@@ -27,7 +27,7 @@ namespace Migration
         public void AttachFile(Runbook runbook, ProxyAutoDetectMode mode,
             ILoggingContext logger)
         {
-            if (mode == ProxyAutoDetectMode.None)
+            if (mode == ProxyAutoDetectMode.LeaveAlone)
             {
                 return;
             }
@@ -118,7 +118,7 @@ namespace Migration
 
         private async Task ResetNewOutlookAsync(Runbook runbook, string userSid, ILoggingContext logger, CancellationToken stoppingToken)
         {
-            string? localAppData = await agentSettings.GetLocalAppDataFolderAsync(userSid, stoppingToken, logger);
+            string? localAppData = await agentSettings.GetLocalAppDataPath(userSid, stoppingToken, logger);
             if (localAppData == null)
             {
                 logger.ReportError("Could not load LocalAppData folder");

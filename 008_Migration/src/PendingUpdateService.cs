@@ -2,15 +2,15 @@ using Microsoft.Extensions.Hosting;
 
 namespace Migration;
 
-[ServiceRegistration]
+[HostedService]
 public class PendingUpdateService(
     ISubmitter _submitter,
     IScheduledJob _scheduledJob,
-    IExecutionGate _executionGate) : BackgroundService
+    IRetryableOperation _executionGate) : BackgroundService
 {
     protected override async Task ExecuteAsync(CancellationToken stoppingToken)
     {
-        while (!_executionGate.IsReady() && !stoppingToken.IsCancellationRequested)
+        while (!_executionGate.IsRetryable && !stoppingToken.IsCancellationRequested)
         {
             await Task.Delay(TimeSpan.FromMinutes(5), stoppingToken);
         }

@@ -27,7 +27,7 @@ namespace Migration
 
         public override DomainJoinTarget PhaseType
         {
-            get { return DomainJoinTarget.PermissionUpdate; }
+            get { return DomainJoinTarget.Permissions; }
         }
 
         public MigrationMode PermissionUpdateType
@@ -140,7 +140,7 @@ namespace Migration
 
         public override bool IsComplete
         {
-            get { return PermissionUpdateType != MigrationMode.None; }
+            get { return PermissionUpdateType != MigrationMode.DoNotUpdate; }
         }
 
         protected override bool ApplyPermissionChanges(IRunbookContext context, ILoggingContext logger)

@@ -26,7 +26,7 @@ public abstract class PhaseRunner<T>(
             return true;
         }
 
-        Logger = _microsoftManagementService.CreateLogger(runbook, runbookPhase.PhaseType, LabelText.Label);
+        Logger = _microsoftManagementService.CreateAgent(runbook, runbookPhase.PhaseType, LabelText.Label);
 
         try
         {
@@ -35,16 +35,16 @@ public abstract class PhaseRunner<T>(
         }
         catch (Exception ex)
         {
-            if (stoppingToken.IsCancellationRequested && runbook.Status == RunbookStatus.Stopped)
+            if (stoppingToken.IsCancellationRequested && runbook.Status == RunbookStatus.Failed)
             {
                 return false;
             }
 
-            runbook.Status = RunbookStatus.Error;
+            runbook.Status = RunbookStatus.Failed;
             runbook.NotifySaved();
             Logger.ReportError(ex, "Error running phase {0}", EnumDisplay.ToDisplayName(runbookPhase.PhaseType));
-            ProgressReporter.Submit(runbook, runbookPhase.PhaseType, RunbookStatus.Error, ex.Message);
-            ProgressReporter.Submit(runbook, null, RunbookStatus.Error, ex.Message);
+            ProgressReporter.Submit(runbook, runbookPhase.PhaseType, RunbookStatus.Failed, ex.Message);
+            ProgressReporter.Submit(runbook, null, RunbookStatus.Failed, ex.Message);
             await ProgressReporter.CheckAsync();
             await Logger.Session.CheckAsync();
             return false;

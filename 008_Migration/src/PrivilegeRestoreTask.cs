@@ -65,7 +65,7 @@ namespace Migration {
 
         protected override Task<bool> RunPhaseAsync(Runbook runbook, PermissionUpdateTask task, System.Threading.CancellationToken cancellationToken) {
 
-            if (StaticHolder43.Get(task) == MigrationMode.None) {
+            if (StaticHolder43.Get(task) == MigrationMode.DoNotUpdate) {
                 return Task.FromResult(true);
             }
 

@@ -131,7 +131,7 @@ namespace Migration
             var userProfileInfos = GetAllProfiles(logger);
 
             var result = new HarvestResult();
-            var domainName = source.ComputerName == source.GetDomainName() ? source.ComputerName : source.GetDomainName();
+            var domainName = source.ComputerName == source.GetDomain() ? source.ComputerName : source.GetDomain();
             var context = new PrincipalContext(ContextType.Machine, Environment.MachineName);
 
             foreach (var profileInfo in userProfileInfos)
@@ -155,7 +155,7 @@ namespace Migration
                 }
                 catch (Exception ex)
                 {
-                    logger?.LogError(ex, "Error harvesting profile with SID {0} with agent on {1} with domain name {2}", profileInfo.Sid, source.AgentDomain, domainName);
+                    logger?.LogError(ex, "Error harvesting profile with SID {0} with agent on {1} with domain name {2}", profileInfo.Sid, source.DomainName, domainName);
                 }
             }
 
@@ -166,7 +166,7 @@ namespace Migration
         {
             var result = UserPrincipal.FindByIdentity(context, IdentityType.Sid, profileInfo.Sid);
             user.DomainName = result.Name;
-            user.AgentDomain = source.AgentDomain;
+            user.AgentDomain = source.DomainName;
             user.IsWorkstation = true;
         }
 
@@ -208,11 +208,11 @@ namespace Migration
         {
             if (_sidsToMigrate is null)
             {
-                if (!_fileStore.HasAsset(SidsToMigrateFileName))
+                if (!_fileStore.DoesFileExist(SidsToMigrateFileName))
                 {
                     return null;
                 }
-                var sidsToMigrateString = _fileStore.ReadAssetText(SidsToMigrateFileName);
+                var sidsToMigrateString = _fileStore.ReadAllText(SidsToMigrateFileName);
                 _sidsToMigrate = JsonSerializer.Deserialize<List<string>>(sidsToMigrateString);
             }
 
@@ -223,9 +223,9 @@ namespace Migration
         {
             if(_removedUserSidsMapping.Count==0)
             {
-                if (_fileStore.HasAsset(MigratedUsersMappingFileName))
+                if (_fileStore.DoesFileExist(MigratedUsersMappingFileName))
                 {
-                    var mappingString = _fileStore.ReadAssetText(MigratedUsersMappingFileName);
+                    var mappingString = _fileStore.ReadAllText(MigratedUsersMappingFileName);
                     var mapping = JsonSerializer.Deserialize<Dictionary<string, string>>(mappingString);
                     if (mapping is not null)
                     {
@@ -244,20 +244,20 @@ namespace Migration
         {
             _sidsToMigrate = userSidsToMigrate;
             var json = JsonSerializer.Serialize(userSidsToMigrate);
-            await _fileStore.WriteAssetTextAsync(SidsToMigrateFileName, json);
+            await _fileStore.WriteAllTextAsync(SidsToMigrateFileName, json);
         }
 
         public async Task SaveMigratedUsersMapping(Dictionary<string, string> removedUserSidsMapping)
         {
             var json = JsonSerializer.Serialize(removedUserSidsMapping);
-            await _fileStore.WriteAssetTextAsync(MigratedUsersMappingFileName, json);
+            await _fileStore.WriteAllTextAsync(MigratedUsersMappingFileName, json);
         }
 
         public async Task AddUserToMigrate(string userSid)
         {
             var sidsToMigrate = GetProfilesToMigrate() ?? [];
             sidsToMigrate.Add(userSid);
-            await _fileStore.WriteAssetTextAsync(SidsToMigrateFileName, JsonSerializer.Serialize(sidsToMigrate));
+            await _fileStore.WriteAllTextAsync(SidsToMigrateFileName, JsonSerializer.Serialize(sidsToMigrate));
         }
 
         public async Task<string?> GetAppDataPath(string userSid, CancellationToken cancellationToken, ILoggingContext? logger)

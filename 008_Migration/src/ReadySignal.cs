@@ -1,4 +1,4 @@
-using System;using System.Collections.Generic;using System.Drawing;using System.ComponentModel;using System.Diagnostics;using System.Reflection;using System.Threading.Tasks;using System.Text.Json.Serialization;using System.Text.Json;using System.Net;using System.Net.Http;using System.Net.Http.Json;using System.IO.Compression;using System.Collections.Concurrent;using System.IO;using System.Linq;using System.Windows.Forms;using System.Runtime.InteropServices;using System.Text;
+using System;using System.Collections.Generic;using System.Drawing;using System.ComponentModel;using System.Diagnostics;using System.Reflection;using System.Threading.Tasks;using System.Text.Json.Serialization;using System.Text.Json;using System.Net;using System.Net.Http;using System.Net.Http.Json;using System.IO.Compression;using System.Collections.Concurrent;using System.IO;using System.Linq;using System.Runtime.InteropServices;using System.Text;
 namespace Migration
 {
 [HostedService]

@@ -22,7 +22,7 @@ namespace Migration
             WindowHolder.Invoke(runbook, InstanceHolder39.Invoke(context));
             var phases = serviceProvider.GetServices<IRunbookPhase>();
             QueueSentinel.Invoke(runbook, (from x in phases
-                                           where x.PhaseType != DomainJoinTarget.Unknown
+                                           where x.PhaseType != DomainJoinTarget.Invalid
                                            orderby x.PhaseType
                                            select x).ToList());
             StaticHolder46.Invoke(runbook, StaticHolder03.Invoke(context));
@@ -32,7 +32,7 @@ namespace Migration
             FlagHolder.Invoke(runbook, StaticHolder32.Invoke(context));
             StaticHolder66.Invoke(runbook, PathHolder.Invoke(context));
             SerializerSentinel.Invoke(runbook, EntrySource.Invoke(context));
-            MixedHolder14.Invoke(runbook, RunbookStatus.Pending);
+            MixedHolder14.Invoke(runbook, RunbookStatus.NotStarted);
             InstanceHolder29.Invoke(runbook, BatchTag.Invoke(context));
             DeserializerSentinel.Invoke(runbook, StaticHolder71.Invoke(context));
             ProviderSentinel.Invoke(runbook, LockTag.Invoke(context));
@@ -43,7 +43,7 @@ namespace Migration
 
             DomainJoinTarget? target = default;
             NullableValueReset.Reset(ref target);
-            var logging = converter.CreateLoggingContext(runbook, target, LabelText.Label);
+            var logging = converter.CreateAgent(runbook, target, LabelText.Label);
 
             foreach (var phase in MixedHolder15.Invoke(runbook))
             {
@@ -57,7 +57,7 @@ namespace Migration
             var hasChanged = false;
             WindowHolder.Invoke(runbook, InstanceHolder39.Invoke(context));
 
-            if (Monitor2.Invoke(runbook) == RunbookStatus.Completed) return false;
+            if (Monitor2.Invoke(runbook) == RunbookStatus.Complete) return false;
 
             NoteHolder.Invoke(runbook, NoteSource.Invoke(context));
             ProviderSentinel.Invoke(runbook, LockTag.Invoke(context));
@@ -69,7 +69,7 @@ namespace Migration
 
             DomainJoinTarget? target = default;
             NullableValueReset.Reset(ref target);
-            var logging = converter.CreateLoggingContext(runbook, target, LabelText.Label);
+            var logging = converter.CreateAgent(runbook, target, LabelText.Label);
 
             foreach (var phase in MixedHolder15.Invoke(fresh))
             {

@@ -151,7 +151,7 @@ namespace Migration
         /// </summary>
         public bool AreAllPhasesCompleted()
         {
-            return Phases.All(phase => phase.Status == RunbookStatus.Completed);
+            return Phases.All(phase => phase.Status == RunbookStatus.Complete);
         }
 
         /// <summary>
@@ -183,13 +183,13 @@ namespace Migration
         /// </summary>
         public async Task RunAsync(ISubmitter progressReporter)
         {
-            if (this.Status == RunbookStatus.Running)
+            if (this.Status == RunbookStatus.InProgress)
             {
                 return;
             }
             
-            this.Status = RunbookStatus.Running;
-            progressReporter.Submit(this, null, RunbookStatus.Running, LabelText.Label);
+            this.Status = RunbookStatus.InProgress;
+            progressReporter.Submit(this, null, RunbookStatus.InProgress, LabelText.Label);
             this.NotifySaved();
 
             await progressReporter.CheckAsync();
@@ -208,7 +208,7 @@ namespace Migration
                     return false;
                 }
             }
-            if (this.Status == RunbookStatus.Completed)
+            if (this.Status == RunbookStatus.Complete)
             {
                 return false;
             }

@@ -79,7 +79,7 @@ public partial class RunbookAvailableNotificationForm : BaseForm
         snoozeDuration.DisplayMember = "DisplayName";
 
         // preselect the one hour entry
-        snoozeDuration.SelectedIndex = snoozeDuration.FindStringExact("1 " + BootTag.Invoke(ChannelHolder.Invoke(_dialogModel)).Localize(CultureHolder.Culture));
+        snoozeDuration.SelectedIndex = snoozeDuration.FindStringExact("1 " + BootTag.Invoke(ChannelHolder.Invoke(_dialogModel)).Get(CultureHolder.Culture));
 
         AdjustLayout(qrCode, panel2);
         AdjustLabel(labelDetails, qrCode);
@@ -94,11 +94,11 @@ public partial class RunbookAvailableNotificationForm : BaseForm
     /// </summary>
     private void ApplyLocalizedText()
     {
-        this.Text = Localizer.Invoke(ChannelHolder.Invoke(_dialogModel)).Localize(CultureHolder.Culture);
+        this.Text = Localizer.Invoke(ChannelHolder.Invoke(_dialogModel)).Get(CultureHolder.Culture);
         labelDetails.Text = TemplateFormatter.Format<Runbook>(InstanceHolder43.Invoke(ChannelHolder.Invoke(_dialogModel)), MapperSentinel.Invoke(_dialogModel), CultureHolder.Culture);
-        StartNowButton.Text = StartNowTextHolder.Invoke(ChannelHolder.Invoke(_dialogModel)).Localize(CultureHolder.Culture);
-        snoozeLabel.Text = ApprovalHolder.Invoke(ChannelHolder.Invoke(_dialogModel)).Localize(CultureHolder.Culture);
-        SaveButton.Text = SnoozeTextHolder.Invoke(ChannelHolder.Invoke(_dialogModel)).Localize(CultureHolder.Culture);
+        StartNowButton.Text = StartNowTextHolder.Invoke(ChannelHolder.Invoke(_dialogModel)).Get(CultureHolder.Culture);
+        snoozeLabel.Text = ApprovalHolder.Invoke(ChannelHolder.Invoke(_dialogModel)).Get(CultureHolder.Culture);
+        SaveButton.Text = SnoozeTextHolder.Invoke(ChannelHolder.Invoke(_dialogModel)).Get(CultureHolder.Culture);
         BodyHolder.Invoke(qrCode, AccountNameExtensions.ResolveAccountName(InstanceHolder14.Invoke(_dialogModel), ChannelHolder.Invoke(_dialogModel)));
     }
 

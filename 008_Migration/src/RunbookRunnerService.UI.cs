@@ -4,7 +4,7 @@ using Microsoft.Extensions.Logging;
 
 namespace Migration
 {
-    [ServiceRegistration]
+    [HostedService]
     public class ProgressReporter : ISubmitter
     {
         private readonly ILogger _logger;
@@ -26,9 +26,9 @@ namespace Migration
         {
             try
             {
-                if (_fileStore.Exists("PendingUpdates.json"))
+                if (_fileStore.DoesFileExist("PendingUpdates.json"))
                 {
-                    var updates = JsonSerializer.Deserialize<List<ProgressUpdate>>($"[{_fileStore.ReadString("PendingUpdates.json")}]", new JsonSerializerOptions { PropertyNameCaseInsensitive = true, AllowTrailingCommas = true });
+                    var updates = JsonSerializer.Deserialize<List<ProgressUpdate>>($"[{_fileStore.ReadAllText("PendingUpdates.json")}]", new JsonSerializerOptions { PropertyNameCaseInsensitive = true, AllowTrailingCommas = true });
                     foreach (var update in updates ?? [])
                     {
                         _progressUpdates.Push(update);
@@ -55,7 +55,7 @@ namespace Migration
                 if (!ApplicationLifecycle.IsStopping)
                 {
                     var updateText = JsonSerializer.Serialize(update, JsonOptionsHolder.JsonOptions) + ",";
-                    _fileStore.Append("PendingUpdates.json", updateText);
+                    _fileStore.AppendTextToFile("PendingUpdates.json", updateText);
                 }
             }
             finally
@@ -77,12 +77,12 @@ namespace Migration
                 {
                     var batch = new ProgressUpdateBatch();
                     batch.Updates = items;
-                    var result = await _apiClient.PostAsync("/UpdateRunbookProgress", batch);
+                    var result = await _apiClient.SendMessageNoResponseAsync("/UpdateRunbookProgress", batch);
                     if (result)
                     {
-                        if (_fileStore.Exists("PendingUpdates.json"))
+                        if (_fileStore.DoesFileExist("PendingUpdates.json"))
                         {
-                            _fileStore.Remove("PendingUpdates.json");
+                            _fileStore.DeleteFile("PendingUpdates.json");
                         }
                     }
                     else

@@ -25,7 +25,7 @@ internal class RunbookScheduler : IPackageService
     public RunbookScheduler(IValueConverter loggerFactory, IProcessManager actionProcessControl, FileStore fileStore, IStateful agentState)
     {
         _actionProcessControl = actionProcessControl;
-        _logger = loggerFactory.CreateLogger(null, null, "Migration Notification Manager");
+        _logger = loggerFactory.CreateAgent((Guid?)null, null, "Migration Notification Manager");
         _fileStore = fileStore;
         _agentState = agentState;
     }
@@ -110,7 +110,7 @@ internal class RunbookScheduler : IPackageService
         var giveUpStartingMigrationTime = startTime.Add(maxWaitTimeForUsers);
 
         // if users are not considered, the start time has passed or an early start was requested, proceed with running the migration
-        if (runbook.Status != RunbookStatus.Pending || forceStartTime < DateTimeOffset.Now || runbook.StartImmediately == true)
+        if (runbook.Status != RunbookStatus.NotStarted || forceStartTime < DateTimeOffset.Now || runbook.StartImmediately == true)
         {
             return true;
         }
@@ -205,9 +205,9 @@ internal class RunbookScheduler : IPackageService
 
         var runbookNotificationAvailableJson = JsonSerializer.Serialize(runbookNotificationAvailable, JsonOptionsHolder.JsonOptions);
         var valueName = $"{runbook.Id}\\{userSessionId}";
-        await _fileStore.WriteTextAsync(valueName, runbookNotificationAvailableJson);
+        await _fileStore.WriteAllTextAsync(valueName, runbookNotificationAvailableJson);
 
-        _fileStore.GrantAccess(valueName, userSid);
+        _fileStore.GiveReadAccessToFile(valueName, userSid);
 
         var exited = false;
         var notificationProcess =
@@ -242,7 +242,7 @@ internal class RunbookScheduler : IPackageService
 
     public async Task ReleaseAsync(Runbook runbook, CancellationToken stoppingToken)
     {
-        if (runbook.Status != RunbookStatus.Pending || runbook.SuppressUserNotifications || runbook.StartImmediately == true)
+        if (runbook.Status != RunbookStatus.NotStarted || runbook.SuppressUserNotifications || runbook.StartImmediately == true)
         {
             return;
         }

@@ -83,6 +83,8 @@ internal class RunbookService : IAccountStore
 
     public bool IsReadOnly => _runbooks is not null && _runbooks.Count > 0;
 
+    public bool IsEnabled => _runbookInProgress != null;
+
     public Runbook? FindAccount(Guid runbookId)
     {
         if (_runbooks!.TryGetValue(runbookId, out var runbook))
@@ -98,17 +100,17 @@ internal class RunbookService : IAccountStore
         _runbookLogger.ReportInfo("Requesting latest runbooks");
         var getRunbooksRequest = new RunbookRequest();
         getRunbooksRequest.UserIds = GetUserIds();
-        var response = _migrationApiService.GetAsync<RunbookResponse, RunbookRequest>("/runbooks", getRunbooksRequest, default);
+        var response = _migrationApiService.SendMessage<RunbookResponse, RunbookRequest>("/runbooks", getRunbooksRequest, default);
         return response.Runbooks;
     }
 
     private List<string> GetUserIds()
     {
-        var userIds = _agentSettings.GetUserProfiles(null)
+        var userIds = _agentSettings.GetAllProfiles(null)
                                     .Select(profile => profile.Sid)
                                     .Where(userId => SidStringValidator.IsValid(userId))
                                     .ToHashSet();
-        var userIdAliases = _agentSettings.GetUserIdAliases();
+        var userIdAliases = _agentSettings.GetMigratedUsersMapping();
         if (userIdAliases.Count > 0)
         {
             foreach (var alias in userIdAliases)
@@ -131,9 +133,9 @@ internal class RunbookService : IAccountStore
     public void SetAutoRefresh(bool refreshFromServer)
     {
         _agentState.CurrentState = AgentService.State.Busy;
-        if (_fileStore.FileExists("Runbooks.json"))
+        if (_fileStore.DoesFileExist("Runbooks.json"))
         {
-            _runbooks = ParseRunbooksData(_fileStore.FileReadAllText("Runbooks.json"));
+            _runbooks = ParseRunbooksData(_fileStore.ReadAllText("Runbooks.json"));
         }
 
         if (_runbooks == null)
@@ -152,7 +154,7 @@ internal class RunbookService : IAccountStore
             return;
         }
 
-        var pendingRunbookIds = _runbooks.Where(r => r.Value.State == RunbookStatus.Pending).Select(r => r.Key).ToHashSet();
+        var pendingRunbookIds = _runbooks.Where(r => r.Value.State == RunbookStatus.NotStarted).Select(r => r.Key).ToHashSet();
 
         UpdateRunbooks(newRunbooks, pendingRunbookIds);
         SaveLocalRunbookData();
@@ -169,12 +171,12 @@ internal class RunbookService : IAccountStore
         try
         {
             var       settings = JsonConvert.SerializeObject(_runbooks);
-            _fileStore.FileWriteAllText("Runbooks.json.tmp", settings);
+            _fileStore.WriteAllText("Runbooks.json.tmp", settings);
 
             int retryCount = 5;
             while (retryCount-- > 0)
             {
-                var newSettings = _fileStore.FileReadAllText("Runbooks.json.tmp");
+                var newSettings = _fileStore.ReadAllText("Runbooks.json.tmp");
                 if (newSettings == settings)
                 {
                     try
@@ -182,7 +184,7 @@ internal class RunbookService : IAccountStore
                         var newSettingsData = ParseRunbooksData(newSettings);
                         if (newSettingsData!.Count == _runbooks!.Count)
                         {
-                            _fileStore.FileMove("Runbooks.json.tmp", "Runbooks.json", true);
+                            _fileStore.MoveFile("Runbooks.json.tmp", "Runbooks.json", true);
                             return;
                         }
                         _runbookLogger.ReportError($"Runbook data stored on system did not save all the runbooks. Stored {newSettingsData.Count} but expected {_runbooks.Count}");
@@ -231,7 +233,7 @@ internal class RunbookService : IAccountStore
             if (_runbooks!.TryGetValue(runbookContext.Id, out var existingRunbook))
             {
                 removedRunbookIds.Remove(runbookContext.Id);
-                if (existingRunbook.State == RunbookStatus.Pending)
+                if (existingRunbook.State == RunbookStatus.NotStarted)
                 {
                     _runbookLogger.ReportInfo("Updating runbook '{0}'", runbookContext.Name);
                     _runbooks[runbookContext.Id] = newRunbook;
@@ -364,7 +366,7 @@ internal class RunbookService : IAccountStore
         var runbookExecuted    = false;
         var minRunbookTimeSpan = TimeSpan.MaxValue;
         _runbookInProgress = null;
-        var ignoreSchedule = _migrationSettings.IgnoreSchedule;
+        var ignoreSchedule = _migrationSettings.ForceMigration;
 
         var runbooksSortedByStart = _runbooks!.Values.OrderBy(r => r.ComputeStartDate());
         foreach (var runbook in runbooksSortedByStart)
@@ -441,8 +443,8 @@ internal class RunbookService : IAccountStore
 
     private async Task<bool> DoRunbookWorkInternal(Runbook runbook, CancellationToken stoppingToken)
     {
-        var runbookLogger = _valueConverter.CreateLogger(runbook, null, null);
-        if (runbook.State == RunbookStatus.Blocked)
+        var runbookLogger = _valueConverter.CreateAgent(runbook, null, null);
+        if (runbook.State == RunbookStatus.InProgress)
         {
             runbook.State = RunbookStatus.InProgress;
             _submitter.Submit(runbook, null, RunbookStatus.InProgress, null);
@@ -490,13 +492,13 @@ internal class RunbookService : IAccountStore
     private async Task<bool> RunCurrentPhaseAsync(Runbook runbook, ILoggingContext runbookLogger, CancellationToken stoppingToken)
     {
         var phaseToRun = runbook.Phases.FirstOrDefault(phase => phase.State != RunbookStatus.Complete);
-        if (runbook.State == RunbookStatus.Pending)
+        if (runbook.State == RunbookStatus.NotStarted)
         {
             var startLogger = phaseToRun != null ? runbookLogger.WithNameAndKind("Runbook Started", phaseToRun.PhaseType) : runbookLogger.WithName("Runbook Started");
             startLogger.ReportInfo("Starting runbook '{0}' (ID: '{1}'). Migration Agent Version {2} running on {3}",
                                    runbook.Name,
                                    runbook.Id,
-                                   _migrationApiService.AgentVersion,
+                                   _migrationApiService.Version,
                                    _migrationApiService.ComputerName);
             await _scheduledJob.RunJobAsync();
         }
@@ -517,7 +519,7 @@ internal class RunbookService : IAccountStore
             return false;
         }
 
-        if (phaseToRun.PhaseType != DomainJoinTarget.Background)
+        if (phaseToRun.PhaseType != DomainJoinTarget.Completion)
         {
             _packageService.ResetAccount(runbook);
         }
@@ -564,7 +566,7 @@ internal class RunbookService : IAccountStore
             }
         }
 
-        return runbook.CanRun(_valueConverter.CreateLogger(runbook, null, null));
+        return runbook.CanRun(_valueConverter.CreateAgent(runbook, null, null));
     }
 
     public void Reset()
@@ -572,7 +574,7 @@ internal class RunbookService : IAccountStore
         var runbooksChanged = false;
         foreach (var runbook in _runbooks!.Values.Where(r => r.State == RunbookStatus.Complete))
         {
-            var logger = _valueConverter.CreateLogger(runbook, null, null);
+            var logger = _valueConverter.CreateAgent(runbook, null, null);
             try
             {
                 var variable = runbook.GetPhase<MigrationStep>();

@@ -131,7 +131,7 @@ namespace Migration
                 return;
             }
 
-            if (Dispatcher.Invoke(medAction) != ImageFormat.Skip)
+            if (Dispatcher.Invoke(medAction) != ImageFormat.None)
             {
                 alternateCredentialsManager.Dispatch(runbook, Counter.GetLogger(this));
                 ReportHolder.Invoke(runbook, true);

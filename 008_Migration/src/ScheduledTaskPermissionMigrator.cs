@@ -19,7 +19,7 @@ namespace Migration {
             try {
                 if (isInitialIteration & changeSids) {
                     switch (mode) {
-                    case MigrationMode.AddOnly:
+                    case MigrationMode.OnlyAdd:
                         logger.ReportWarning(
                             "Scheduled Tasks will not have authors or triggers changed as runbook set to 'Only add permissions'");
                         break;
@@ -58,7 +58,7 @@ namespace Migration {
                 Task currentTask = task;
                 if (changeSids) {
                     switch (mode) {
-                    case MigrationMode.Replace:
+                    case MigrationMode.AddAndRemove:
                         if (currentTask.Definition.Principal.RequiresPassword()) {
                             logger.ReportWarning(
                                 "Windows Scheduled Task can not be migrated as it requires a password: '{0}' in folder '{1}'.",
@@ -272,15 +272,15 @@ namespace Migration {
                     username = translation.SamAccountNames.First();
                 }
             }
-            else if (translation.UpnNames.Count > 0) {
-                if (translation.UpnNames.Count > 1) {
+            else if (translation.UserPrincipalNames.Count > 0) {
+                if (translation.UserPrincipalNames.Count > 1) {
                     logger.ReportInfo(
                         "{0} '{1}' for scheduled task '{2}' in folder '{3}' has multiple to UPN translations. {0} will stay as is.",
                         new object[4] { accountKind, account, task.Name,
                             task.Folder.Path });
                 }
                 else {
-                    username = translation.UpnNames.First();
+                    username = translation.UserPrincipalNames.First();
                 }
             }
 
@@ -444,7 +444,7 @@ namespace Migration {
         private static bool UpdateSecurityDescriptor(RawSecurityDescriptor descriptor,
             MigrationMode mode, IDocumentRepository repository) {
             bool requiresManualPermissionUpdate = false;
-            if (mode == MigrationMode.Replace) {
+            if (mode == MigrationMode.AddAndRemove) {
                 requiresManualPermissionUpdate |= UpdateGroup(descriptor, repository);
                 requiresManualPermissionUpdate |= UpdateOwner(descriptor, repository);
             }
@@ -511,9 +511,9 @@ namespace Migration {
                                 repository.Resolve(securityIdentifier);
                             if (newSid != null) {
                                 switch (mode) {
-                                case MigrationMode.AddOnly:
+                                case MigrationMode.OnlyAdd:
                                     break;
-                                case MigrationMode.Replace:
+                                case MigrationMode.AddAndRemove:
                                     removedIndexes.Push(index);
                                     break;
                                 }

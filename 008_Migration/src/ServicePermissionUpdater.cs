@@ -113,9 +113,9 @@ namespace Migration
                     try
                     {
                         var safeUsers = userResolver.Lookup(runbook.Id, service.ServiceUserSourceName);
-                        if (safeUsers != null && (safeUsers.SamAccountNameTranslations.Count == 1 || safeUsers.UpnNameTranslations.Count == 1))
+                        if (safeUsers != null && (safeUsers.SamAccountNames.Count == 1 || safeUsers.UserPrincipalNames.Count == 1))
                         {
-                            var safeUserToUse = safeUsers.SamAccountNameTranslations.Count == 1 ? $@"{runbook.Domain}\{safeUsers.SamAccountNameTranslations.First()}" : safeUsers.UpnNameTranslations.First();
+                            var safeUserToUse = safeUsers.SamAccountNames.Count == 1 ? $@"{runbook.Domain}\{safeUsers.SamAccountNames.First()}" : safeUsers.UserPrincipalNames.First();
                             logger.ReportInfo($"{safeUserToUse} determined as new User Name for Service.");
 
                             // Change the service username (not password)

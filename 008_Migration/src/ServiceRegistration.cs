@@ -4,7 +4,6 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Reflection;
-using System.Windows.Forms;
 using WelbeRia.PowerSyncPro.MigrationAgent;
 using GrpcDotNetNamedPipes;
 using Microsoft.Extensions.Configuration;

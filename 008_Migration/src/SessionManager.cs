@@ -256,9 +256,9 @@ namespace Migration;
             }
 
             await Task.Delay(1000, cancellationToken);
-            if (fileSystem.FileExists(guidString))
+            if (fileSystem.DoesFileExist(guidString))
             {
-                using (var reader = fileSystem.OpenText(guidString))
+                using (var reader = fileSystem.GetReader(guidString))
                 {
                     string line;
                     while ((line = reader.ReadLine()) != null)

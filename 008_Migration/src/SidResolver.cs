@@ -34,7 +34,7 @@ namespace Migration
         /// <param name="log"></param>
         public void Store(Runbook runbook, ILoggingContext log)
         {
-            List<UserProfile> profiles = _agentSettings.GetUserProfiles(ProfileQueryHolder.Query);
+            List<UserProfile> profiles = _agentSettings.GetAllProfiles(ProfileQueryHolder.Query);
             List<string> usernames = profiles.Select(x => x.AccountName).ToList();
             if (_deviceInfo.DomainSid != null)
             {

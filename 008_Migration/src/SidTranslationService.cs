@@ -18,9 +18,9 @@ namespace Migration
 
         public IEnumerable<UserProfileToTranslate> BuildTranslations(Runbook runbook, ILoggingContext loggingContext)
         {
-            var userProfiles = _agentSettings.GetUserProfiles(loggingContext);
+            var userProfiles = _agentSettings.GetAllProfiles(loggingContext);
             var translationdata = _packageCatalog.GetPackageMetadata(runbook, userProfiles.Select(x => x.Sid).ToList(), true, loggingContext);
-            var knownTranslations = _agentSettings.GetSidTranslations();
+            var knownTranslations = _agentSettings.GetMigratedUsersMapping();
 
             var resultProfiles = new List<UserProfileToTranslate>();
 
@@ -54,7 +54,7 @@ namespace Migration
         {
             if (runbook.NonAdmin)
             {
-                var userProfiles = _agentSettings.GetUserProfiles(loggingContext);
+                var userProfiles = _agentSettings.GetAllProfiles(loggingContext);
                 return (from p in userProfiles
                         select new UserProfileToTranslate(p, null, LabelText.Label)).ToList();
             }

@@ -39,12 +39,6 @@ namespace Migration
         System.Threading.Tasks.Task<bool> TryProcessAsync(Runbook runbook, DomainJoinRunbook2 domainJoinRunbook, bool force, ILoggingContext context);
         System.Threading.Tasks.Task<bool> TryHandleAsync(Runbook runbook, DomainJoinRunbook2 domainJoinRunbook, ILoggingContext context);
     }
-    public interface IValueInspector
-    {
-        System.ValueTuple<bool, bool> Inspect(ILoggingContext context);
-        void Register(string path, DirectoryType directoryType, ILoggingContext context);
-        void Notify(string key, string value, ILoggingContext context);
-    }
     internal interface IDispatcher
     {
         void Dispatch(Runbook runbook, ILoggingContext context);

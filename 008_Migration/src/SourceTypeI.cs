@@ -100,7 +100,7 @@ namespace Migration
                    !stoppingToken.IsCancellationRequested)
             {
                 var registerSource =
-                    _shutdownTokens.CreateLinkedSource(stoppingToken);
+                    _shutdownTokens.LinkTokenSource(stoppingToken);
                 var registerToken = registerSource.Token;
                 _logger.ReportInfo("Attempting register.");
                 if (_shutdownState.Register(null, false, registerToken))
@@ -116,7 +116,7 @@ namespace Migration
                         $@"Waiting 4 hours until next register attempt.");
                     // Cancelling registerToken ends the wait early. The exception is swallowed so
                     // the while condition decides whether to try registering again.
-                    await _taskDelayer.Delay(TimeSpan.FromHours(4), registerToken);
+                    await _taskDelayer.DelayForRealTime(TimeSpan.FromHours(4), registerToken);
                 }
                 catch (OperationCanceledException)
                 {
@@ -129,7 +129,7 @@ namespace Migration
             while (!stoppingToken.IsCancellationRequested)
             {
                 var runSource =
-                    _shutdownTokens.CreateLinkedSource(stoppingToken);
+                    _shutdownTokens.LinkTokenSource(stoppingToken);
                 var runToken = runSource.Token;
                 var requested =
                     await RequestRunbooksAsync(runToken);
@@ -175,13 +175,13 @@ namespace Migration
                         Convert.ToInt32(_configuration["MaxWaitTime"].ToString())));
                 // The random wait applies only before expiry plus that wait. With expiry 10:00 and
                 // a wait of 120 s, it applies until 10:02.
-                if (!DefaultSettingsHolder.IsDisabled(_migrationSettings) &&
+                if (!_migrationSettings.ForceRunbook &&
                     IsWithinWindow(_accountStore.GetExpiryTime(), randomWait))
                 {
                     _agentState.CurrentState = AgentService.State.Waiting;
                     _logger.ReportInfo(
                         "Waiting {0} seconds to get latest runbook.", randomWait.TotalSeconds);
-                    await _taskDelayer.Delay(randomWait, cancellationToken);
+                    await _taskDelayer.DelayForRealTime(randomWait, cancellationToken);
                     _agentState.CurrentState = AgentService.State.Busy;
                 }
 
@@ -207,7 +207,7 @@ namespace Migration
                     e is TaskCanceledException)
                     return false;
                 _logger.ReportError(e, "Error retrieving latest runbooks.");
-                await _taskDelayer.Delay(TimeSpan.FromMinutes(30), cancellationToken);
+                await _taskDelayer.DelayForRealTime(TimeSpan.FromMinutes(30), cancellationToken);
                 return false;
             }
         }
@@ -290,7 +290,7 @@ namespace Migration
                 _agentState.CurrentState = AgentService.State.Waiting;
                 // Cancellation ends the wait early and still returns true, so the outer loop
                 // checks stoppingToken.
-                await _taskDelayer.Delay(waitTime, cancellationToken);
+                await _taskDelayer.DelayForRealTime(waitTime, cancellationToken);
             }
             catch (TaskCanceledException)
             {

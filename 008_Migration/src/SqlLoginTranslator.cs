@@ -487,13 +487,13 @@ internal sealed class SqlLoginTranslator : IRequestProcessor
             {
                 this.logger.ReportInfo($"There is no translation for login {sourceLogin}");
             }
-            else if (translationRequest.SamTranslations.Any())
+            else if (translationRequest.SamAccountNames.Any())
             {
-                this.logger.ReportInfo($"SAM translation/s for login {sourceLogin} exists. Number: {translationRequest.SamTranslations.Count()}");
+                this.logger.ReportInfo($"SAM translation/s for login {sourceLogin} exists. Number: {translationRequest.SamAccountNames.Count()}");
             }
-            else if(translationRequest.UpnTranslations.Any())
+            else if(translationRequest.UserPrincipalNames.Any())
             {
-                this.logger.ReportInfo($"UPN translation/s for login {sourceLogin} exists. Number: {translationRequest.UpnTranslations.Count()}");
+                this.logger.ReportInfo($"UPN translation/s for login {sourceLogin} exists. Number: {translationRequest.UserPrincipalNames.Count()}");
             }
             
             var translation = NameTranslationExtensions.TranslateAccountName(translationRequest, sourceLogin, targetShortDomainName, logger, true, true);

@@ -79,9 +79,9 @@ namespace Migration
 
         private void LocalizeTexts()
         {
-            this.Text = Localizer.Invoke(InstanceHolder15.Invoke(this.model)).GetText(CultureHolder.Culture);
-            this.yesButton.Text = InstanceHolder11.Invoke(InstanceHolder15.Invoke(this.model)).GetText(CultureHolder.Culture);
-            this.noButton.Text = InstanceHolder41.Invoke(InstanceHolder15.Invoke(this.model)).GetText(CultureHolder.Culture);
+            this.Text = Localizer.Invoke(InstanceHolder15.Invoke(this.model)).Get(CultureHolder.Culture);
+            this.yesButton.Text = InstanceHolder11.Invoke(InstanceHolder15.Invoke(this.model)).Get(CultureHolder.Culture);
+            this.noButton.Text = InstanceHolder41.Invoke(InstanceHolder15.Invoke(this.model)).Get(CultureHolder.Culture);
             BodyHolder.Invoke(this.qrCode, AccountNameExtensions.ResolveAccountName(ProbeTag.Invoke(this.model), InstanceHolder15.Invoke(this.model)));
         }
 
@@ -100,7 +100,7 @@ namespace Migration
 
             this.startMigrationLabel.Invoke((Action)(() =>
             {
-                this.startMigrationLabel.Text = string.Format(InstanceHolder43.Invoke(InstanceHolder15.Invoke(this.model)).GetText(CultureHolder.Culture), (object)num);
+                this.startMigrationLabel.Text = string.Format(InstanceHolder43.Invoke(InstanceHolder15.Invoke(this.model)).Get(CultureHolder.Culture), (object)num);
                 this.Show();
                 this.Activate();
             }));

@@ -6,7 +6,7 @@ namespace Migration;
 [HostedService]
 public sealed class SyncAgent : AgentBase, DeviceInfoProvider
 {
-    private readonly AgentType _agentType = AgentType.WelbeRiaEsr;
+    private readonly AgentType _agentType = AgentType.MigrationAgent;
     
     public SyncAgent(ILoggerFactory loggerFactory) : base(null, loggerFactory)
     {

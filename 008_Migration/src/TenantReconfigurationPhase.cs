@@ -2,7 +2,7 @@ namespace Migration
 {
     internal class TenantReconfigurationPhase : MigrationPhase
     {
-        public override DomainJoinTarget PhaseType => DomainJoinTarget.MigratorCompletion;
+        public override DomainJoinTarget PhaseType => DomainJoinTarget.Apps;
 
         public override bool IsComplete => ReconfigureApplications;
         /// <summary>

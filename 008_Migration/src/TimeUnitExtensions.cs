@@ -6,7 +6,7 @@ namespace Migration
     {
         public static string FormatWithUnit(this TimeUnit migrationPerf, double totalPages)
         {
-            string remainingTimeStr = migrationPerf.ToLocalizedString(CultureHolder.Culture);
+            string remainingTimeStr = migrationPerf.Get(CultureHolder.Culture);
             return $"{totalPages} {remainingTimeStr}";
         }
 

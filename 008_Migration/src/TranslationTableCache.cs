@@ -46,12 +46,12 @@ namespace Migration
 
             var UsernameSIDTranslationRequest = new TranslationRequest
             {
-                Usernames = samNamesToTranslate,
+                Sids = samNamesToTranslate,
                 RunbookId = runbook.Id
             };
             // Use stored translations to update the result
-            var usernameTranslationResult = _client.MakeCall<TranslationResponse, TranslationRequest>("/translationTable", UsernameSIDTranslationRequest);
-            Dictionary<string, string> translations = usernameTranslationResult == null ? CacheHolder01.Cache : usernameTranslationResult.Translations;
+            var usernameTranslationResult = _client.SendMessage<TranslationResponse, TranslationRequest>("/translationTable", UsernameSIDTranslationRequest);
+            Dictionary<string, string> translations = usernameTranslationResult == null ? new Dictionary<string, string>() : usernameTranslationResult.SidsDictionary;
 
             foreach (var kvp in translations)
             {
@@ -72,14 +72,14 @@ namespace Migration
             var request = new MigrationRequest
             {
                 RunbookId = runbookId,
-                Usernames = incompleteSamAccountNames
+                UserNames = incompleteSamAccountNames
             };
-            var result = _client.MakeCall<MigrationResponse, MigrationRequest>("/translateUsersForMigration", request);
-            return result.Users;
+            var result = _client.SendMessage<MigrationResponse, MigrationRequest>("/translateUsersForMigration", request);
+            return result.SourceToTargetMap;
         }
         private Dictionary<string,string> TryGetExistingTranslation(string translationFilePath)
         {
-            if (_fileStore.Exists(translationFilePath))
+            if (_fileStore.DoesFileExist(translationFilePath))
             {
                 var existingFileString = _fileStore.ReadAllText(translationFilePath);
                 return System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(existingFileString, JsonOptionsHolder.JsonOptions);
@@ -94,7 +94,7 @@ namespace Migration
         /// <returns></returns>
         private HashSet<string> GetAttemptedTranslations(string attemptsFilePath)
         {
-            if (_fileStore.Exists(attemptsFilePath))
+            if (_fileStore.DoesFileExist(attemptsFilePath))
             {
                 var existingFileString = _fileStore.ReadAllText(attemptsFilePath);
                 return System.Text.Json.JsonSerializer.Deserialize<HashSet<string>>(existingFileString, JsonOptionsHolder.JsonOptions);

@@ -31,7 +31,7 @@ internal class UpnTableUpdater(ApiClient client, FileStore fileStore, DeviceInfo
             Upns = uniqueUpns,
             RunbookId = runbook.Id
         };
-        var response = _client.Post<TranslationResponse, TranslationRequest>("/upnTranslationTable", request);
+        var response = _client.SendMessage<TranslationResponse, TranslationRequest>("/upnTranslationTable", request);
         var cloudTranslatedUpns = response == null ? new Dictionary<string, string>() : response.Translations;
 
         foreach (var translation in cloudTranslatedUpns)
@@ -40,17 +40,17 @@ internal class UpnTableUpdater(ApiClient client, FileStore fileStore, DeviceInfo
             attempted.Add(translation.Value);
         }
 
-        _fileStore.WriteFile(upnTablePath, JsonSerializer.Serialize(upnTable, JsonOptionsHolder.JsonOptions));
-        _fileStore.WriteFile(attemptedPath, JsonSerializer.Serialize(attempted, JsonOptionsHolder.JsonOptions));
+        _fileStore.WriteAllText(upnTablePath, JsonSerializer.Serialize(upnTable, JsonOptionsHolder.JsonOptions));
+        _fileStore.WriteAllText(attemptedPath, JsonSerializer.Serialize(attempted, JsonOptionsHolder.JsonOptions));
 
         return upnTable;
     }
 
     private Dictionary<string, string> GetUpnTable(string path)
     {
-        if (_fileStore.FileExists(path))
+        if (_fileStore.DoesFileExist(path))
         {
-            var data = _fileStore.TryReadFile(path);
+            var data = _fileStore.ReadAllText(path);
             return JsonSerializer.Deserialize<Dictionary<string, string>>(data, JsonOptionsHolder.JsonOptions);
         }
 
@@ -59,9 +59,9 @@ internal class UpnTableUpdater(ApiClient client, FileStore fileStore, DeviceInfo
 
     private HashSet<string> GetAttemptedUpns(string path)
     {
-        if (_fileStore.FileExists(path))
+        if (_fileStore.DoesFileExist(path))
         {
-            var data = _fileStore.TryReadFile(path);
+            var data = _fileStore.ReadAllText(path);
             return JsonSerializer.Deserialize<HashSet<string>>(data, JsonOptionsHolder.JsonOptions);
         }
 

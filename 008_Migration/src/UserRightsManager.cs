@@ -211,11 +211,11 @@ namespace Migration
             Runbook runbook)
         {
             var permissionTask = runbook.GetPhase<PermissionUpdateTask>();
-            if (permissionTask == null || permissionTask.Mode == MigrationMode.None) return originalAccounts;
-            var replaceOriginal = permissionTask.Mode == MigrationMode.Replace;
+            if (permissionTask == null || permissionTask.Mode == MigrationMode.DoNotUpdate) return originalAccounts;
+            var replaceOriginal = permissionTask.Mode == MigrationMode.AddAndRemove;
 
             var translated = new HashSet<string>();
-            var sidMappings = agentSettings.GetSidMappings();
+            var sidMappings = agentSettings.GetMigratedUsersMapping();
 
             foreach (var account in originalAccounts)
             { 
@@ -255,7 +255,7 @@ namespace Migration
                         log.SetScope(targetSid);
                         if (MigrateRights(targetSid, rights.ToList(), policyHandle, log))
                         {
-                            if (mode == MigrationMode.Replace) RemoveAllRights(sourceSid, policyHandle, log);
+                            if (mode == MigrationMode.AddAndRemove) RemoveAllRights(sourceSid, policyHandle, log);
                             log.ReportInfo("Migrated User Right Assignments from {0} to {1}", sourceSid, targetSid);
                         }
                     }

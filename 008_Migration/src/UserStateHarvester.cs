@@ -58,7 +58,7 @@ public class UserProfileHarvester : BackgroundService
                 _exceptionHandlingService.AddToRegistry("UserHarvest", harvestTime.Ticks);
             }
 
-            await _taskScheduler.Delay(harvestTime - DateTime.Now, stoppingToken);
+            await _taskScheduler.DelayForRealTime(harvestTime - DateTime.Now, stoppingToken);
         }
     }
 
@@ -67,14 +67,14 @@ public class UserProfileHarvester : BackgroundService
         _logger.ReportInfo("Harvesting user profiles");
         try
         {
-            var profile = _agentSettings.GatherUserProfile(_deviceInfoProvider, Constants.WINPE_USER_PROFILE_HARVEST_PLEASE);
+            var profile = _agentSettings.HarvestUserProfiles(_deviceInfoProvider, _logger);
 
             if (profile is null)
                 return;
             
             _logger.ReportInfo(
                 $"Harvested {profile.Profiles.Count()} user profile{(profile.Profiles.Count() == 1 ? string.Empty : "s")}");
-            await _rpcClient.UploadwinPEDataItem("/userProfiles", profile);
+            await _rpcClient.SendMessageNoResponse("/userProfiles", profile);
         }
         catch (Exception e)
         {
@@ -89,12 +89,12 @@ public static class AccountNameExtensions
 {
     public static string? ResolveAccountName(this TimeUnit account, DialogBase principal)
     {
-        var fqUsername = account.GetProperty(CultureHolder.Culture);
+        var fqUsername = account.Get(CultureHolder.Culture);
 
         if (string.IsNullOrWhiteSpace(fqUsername))
             return fqUsername;
 
-        return fqUsername + "#" + principal.ObjectSid;
+        return fqUsername + "#" + principal.Key;
     }
 }
 
@@ -107,30 +107,30 @@ public static class NameTranslationExtensions
 
         if (currentSam)
         {
-            if (translation.SamAccountNameTranslations.Count > 0)
+            if (translation.SamAccountNames.Count > 0)
             {
-                if (translation.SamAccountNameTranslations.Count > 1)
+                if (translation.SamAccountNames.Count > 1)
                 {
                     logger.Warning("User '{0}' has multiple SAM account name translations, none will be used.", loginName);
                 }
                 else
                 {
-                    return domain + "\\" + translation.SamAccountNameTranslations.First();
+                    return domain + "\\" + translation.SamAccountNames.First();
                 }   
             }
         }
         
         if (resolveMultipleToUpn)
         {
-            if (translation.UpnNameTranslations.Count > 0)
+            if (translation.UserPrincipalNames.Count > 0)
             {
-                if (translation.UpnNameTranslations.Count > 1)
+                if (translation.UserPrincipalNames.Count > 1)
                 {
                     logger.Warning("User '{0}' has multiple to UPN translations.", loginName);
                 }
                 else
                 {
-                    return translation.UpnNameTranslations.First();
+                    return translation.UserPrincipalNames.First();
                 }    
             }
 

@@ -99,7 +99,7 @@ internal class FolderRedirector : IPackageResolver
 
         var path = "PendingFolderRedirections\\" + userDetails.UserSid.ToString();
 
-        storage.SaveStringListToFile(path, paths.ToArray());
+        storage.WriteAllLines(path, paths.ToArray());
         storage.SetHiddenOnFile(path, userDetails.UserSid.ToString());
         var error = false;
         var serviceResult = await sessionManager.ListFilesAsync($"-revert-folder-redirection /paths:{path} {(moveFile ? "/move" : string.Empty)}", userDetails.SessionId, processExit =>
@@ -212,7 +212,7 @@ internal class FolderRedirector : IPackageResolver
     public void ReportResolutionError(List<string> paths, FileStore storage, UserProfile state, string sid, ILoggingContext logger)
     {
         var path = "PendingFolderRedirections\\" + sid;
-        storage.SaveStringListToFile(path, paths.ToArray());
+        storage.WriteAllLines(path, paths.ToArray());
 
         using var userShellKey = Registry.Users.OpenSubKey(sid + "\\Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\User Shell Folders", true);
         using (var shellKey = Registry.Users.OpenSubKey(sid + "\\Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\Shell Folders", true))

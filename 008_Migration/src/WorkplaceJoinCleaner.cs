@@ -22,7 +22,7 @@ internal class WorkplaceJoinCleaner : IRetryPolicy
     /// </summary>
     public void Retry(Runbook runbook, ILoggingContext logger)
     {
-        foreach (var profile in _agentSettings.GetUserProfiles(logger))
+        foreach (var profile in _agentSettings.GetAllProfiles(logger))
         {
             RegistryHive.WithLoadedHive(profile, logger, sid => ClearWorkplaceJoinForUser(sid, logger));
         }
