@@ -192,7 +192,7 @@ namespace Migration
 			}
 		}
 
-		public override bool IsComplete => !NullCheck.Get(StatusHolder.Invoke(this)) && DirectoryTypeAccessor.Invoke(this) == DirectoryJoinType.None ? PathSentinel.Get(MixedHolder02.Invoke(this)) != DirectoryType.None : true;
+		public override bool IsComplete => !CacheUserCredentials.Value && DirectoryTypeToJoinTo == DirectoryJoinType.None ? DirectoryTypeToRemoveFrom.Value != DirectoryType.None : true;
 
 		public DeferredValue<bool> OfflineDomainJoin
 		{
@@ -472,11 +472,11 @@ namespace Migration
 
 		protected override bool CheckEligibility(ILoggingContext logger)
 		{
-			if (DirectoryTypeAccessor.Invoke(this) == DirectoryJoinType.AzureAD)
+			if (DirectoryTypeToJoinTo == DirectoryJoinType.AzureAD)
 			{
-				if (EntraIdJoinKindAccessor.Invoke(this) != EntraIdJoinKind.Autopilot)
+				if (EntraIdJoinType != EntraIdJoinKind.Autopilot)
 				{
-					if (ReasonHolder.Invoke(this) == null || MixedHolder06.Invoke(this) == null || !EmptyTimer.Invoke(this).HasValue)
+					if (EntraIdBulkEnrollmentPackageUser == null || EntraIdBulkEnrollmentToken == null || !EntraIdBulkEnrollmentTokenExpiryDate.HasValue)
 					{
 						if (logger != null)
 						{
@@ -484,7 +484,7 @@ namespace Migration
 						}
 						return false;
 					}
-					if (DateTimeLessThanComparer.IsLessThan(EmptyTimer.Invoke(this).Value, DateTime.UtcNow.Date))
+					if (EntraIdBulkEnrollmentTokenExpiryDate.Value < DateTime.UtcNow.Date)
 					{
 						if (logger != null)
 						{
@@ -494,7 +494,7 @@ namespace Migration
 					}
 				}
 			}
-			else if (DirectoryTypeAccessor.Invoke(this) == DirectoryJoinType.ActiveDirectory && (!NullCheck.Get(SlotHolder.Invoke(this)) && (RegistrySentinel.Invoke(this) == null || ResourceSentinel.Invoke(this) == null)))
+			else if (DirectoryTypeToJoinTo == DirectoryJoinType.ActiveDirectory && (!OfflineDomainJoin.Value && (AdDomainJoinUsername == null || AdDomainJoinPassword == null)))
 			{
 				if (logger != null)
 				{
@@ -508,21 +508,21 @@ namespace Migration
 		protected override bool ApplyPermissionChanges(IRunbookContext context, ILoggingContext logger)
 		{
 			bool changed = false;
-			if (PathSentinel.Get(MixedHolder02.Invoke(this)) != ConfigHolder.Get(context))
+			if (DirectoryTypeToRemoveFrom.Value != context.DirectoryTypeToRemoveFrom)
 			{
 				changed = true;
-				MixedHolder02.Invoke(this).SetValue(ConfigHolder.Get(context));
+				DirectoryTypeToRemoveFrom.SetValue(context.DirectoryTypeToRemoveFrom);
 			}
-			changed |= DirectoryTypeAccessor.Invoke(this) != StaticHolder89.Get(context);
-			DirectoryTypeSetter.Invoke(this, StaticHolder89.Get(context));
+			changed |= DirectoryTypeToJoinTo != context.DirectoryTypeToJoinTo;
+			DirectoryTypeToJoinTo = context.DirectoryTypeToJoinTo;
 			changed |= ApplyDomainJoinAccountSettings(context);
-			changed |= TargetNameHolder.Invoke(this).TrySetValue(CredentialFlagConverter.Get(context));
+			changed |= ComputerNewNameFormat.TrySetValue(context.ComputerNewNameFormat);
 			changed |= ApplyEntraIdSettings(context, logger);
-			if (!ConfigSentinel.Invoke(this))
+			if (!IsAutoPilotInfoRemoved)
 			{
-				changed |= StringNotEqual.NotEqual(DirectoryPackageAccessor.Get(context), DirectoryTarget.Invoke(this)) || StringNotEqual.NotEqual(DirectoryPackageNameAccessor.Get(context), StaticHolder61.Invoke(this));
-				DirectoryPackageNameSetter.Invoke(this, DirectoryPackageNameAccessor.Get(context));
-				DirectoryPackageUserSetter.Invoke(this, DirectoryPackageAccessor.Get(context));
+				changed |= !string.Equals(context.AzureJoinTenantId, AzureJoinTenantId) || !string.Equals(context.AzureJoinTenantName, AzureJoinTenantName);
+				AzureJoinTenantName = context.AzureJoinTenantName;
+				AzureJoinTenantId = context.AzureJoinTenantId;
 			}
 			changed |= ApplyDeferredFlags(context, logger);
 			return changed;
@@ -531,32 +531,32 @@ namespace Migration
 		private bool ApplyEntraIdSettings(IRunbookContext context, ILoggingContext logger)
 		{
 			bool changed = false;
-			changed |= StringNotEqual.NotEqual(EventHolder.Invoke(this), InstanceHolder05.Get(context));
-			DefaultHolder27.Invoke(this, InstanceHolder05.Get(context));
-			changed |= StringNotEqual.NotEqual(JoinTargetTypeAccessor.Invoke(this), LogTag.Get(context));
+			changed |= !string.Equals(EntraIdAuthorityUrl, context.EntraIdAuthorityUrl);
+			EntraIdAuthorityUrl = context.EntraIdAuthorityUrl;
+			changed |= !string.Equals(JoinTargetTypeAccessor.Invoke(this), LogTag.Get(context));
 			KeyCache.Invoke(this, LogTag.Get(context));
-			changed |= StringNotEqual.NotEqual(JoinTargetNameAccessor.Invoke(this), StaticHolder21.Get(context));
+			changed |= !string.Equals(JoinTargetNameAccessor.Invoke(this), StaticHolder21.Get(context));
 			ModelHolder.Invoke(this, StaticHolder21.Get(context));
-			changed |= ((EmptyTimer.Invoke(this).HasValue != SchemaHolder.Get(context).HasValue) ? true : (EmptyTimer.Invoke(this).HasValue && DateTimeNotEqualComparer.IsDifferent(EmptyTimer.Invoke(this).GetValueOrDefault(), SchemaHolder.Get(context).GetValueOrDefault())));
-			EmptyCursor.Invoke(this, SchemaHolder.Get(context));
-			changed |= !ByteArrayComparer.SequenceEqual<byte>(MixedHolder06.Invoke(this), StaticHolder02.Get(context));
-			Channel.Invoke(this, StaticHolder02.Get(context));
-			changed |= !ByteArrayComparer.SequenceEqual<byte>(ReasonHolder.Invoke(this), StaticHolder59.Get(context));
-			StaticHolder29.Invoke(this, StaticHolder59.Get(context));
-			changed |= !(StaticHolder19.Invoke(this) == StaticHolder15.Get(context));
-			ToggleHolder.Invoke(this, StaticHolder15.Get(context));
-			changed |= !(EntraIdJoinKindAccessor.Invoke(this) == ScriptHolder.Get(context));
+			changed |= ((EntraIdBulkEnrollmentTokenExpiryDate.HasValue != context.EntraIdBulkEnrollmentTokenExpiryDate.HasValue) ? true : (EntraIdBulkEnrollmentTokenExpiryDate.HasValue && EntraIdBulkEnrollmentTokenExpiryDate.GetValueOrDefault() != context.EntraIdBulkEnrollmentTokenExpiryDate.GetValueOrDefault()));
+			EntraIdBulkEnrollmentTokenExpiryDate = context.EntraIdBulkEnrollmentTokenExpiryDate;
+			changed |= !ByteArrayComparer.SequenceEqual<byte>(EntraIdBulkEnrollmentToken, context.EntraIdBulkEnrollmentToken);
+			EntraIdBulkEnrollmentToken = context.EntraIdBulkEnrollmentToken;
+			changed |= !ByteArrayComparer.SequenceEqual<byte>(EntraIdBulkEnrollmentPackageUser, context.EntraIdBulkEnrollmentPackageUser);
+			EntraIdBulkEnrollmentPackageUser = context.EntraIdBulkEnrollmentPackageUser;
+			changed |= !(ShouldEnrollInIntune == context.ShouldEnrollToIntune);
+			ShouldEnrollInIntune = context.ShouldEnrollToIntune;
+			changed |= !(EntraIdJoinType == ScriptHolder.Get(context));
 			StaticHolder80.Invoke(this, ScriptHolder.Get(context));
-			if (HasPackageFileChanged(Scheduler.Invoke(this), PackageFileConverter.Get(context), EncoderSentinel.Get(context), "Join Directory Package", logger))
+			if (HasPackageFileChanged(Scheduler.Invoke(this), context.JoinDirectoryPackageFile, EncoderSentinel.Get(context), "Join Directory Package", logger))
 			{
 				changed = true;
-				PackageFileSetter.Invoke(this, PackageFileConverter.Get(context));
+				JoinDirectoryPackageFile = context.JoinDirectoryPackageFile;
 				DefaultHolder04.Invoke(this, InstanceHolder17.Get(context));
 				DefaultHolder24.Invoke(this, QueueTag.Get(context));
 			}
 			if (changed)
 			{
-				MixedHolder08.Invoke(this, false);
+				HasDoneInitialValidation = false;
 			}
 			return changed;
 		}
@@ -564,22 +564,22 @@ namespace Migration
 		private bool ApplyDomainJoinAccountSettings(IRunbookContext context)
 		{
 			bool changed = false;
-			changed |= StringNotEqual.NotEqual(TicketHolder.Invoke(this), InstanceHolder37.Get(context));
-			CredentialCacheSetter.Invoke(this, InstanceHolder37.Get(context));
-			changed |= StringNotEqual.NotEqual(RegistrySentinel.Invoke(this), PathTag.Get(context));
-			StaticHolder57.Invoke(this, PathTag.Get(context));
-			changed |= !ByteArrayComparer.SequenceEqual<byte>(ResourceSentinel.Invoke(this), InstanceHolder04.Get(context));
-			MonitorSentinel.Invoke(this, InstanceHolder04.Get(context));
-			changed |= !(TimerSentinel.Get(context) == CredentialStateAccessor.Invoke(this));
-			CredentialStateSetter.Invoke(this, TimerSentinel.Get(context));
+			changed |= !string.Equals(ComputerOrgUnit, context.ComputerOrgUnit);
+			ComputerOrgUnit = context.ComputerOrgUnit;
+			changed |= !string.Equals(AdDomainJoinUsername, context.AdDomainJoinUsername);
+			AdDomainJoinUsername = context.AdDomainJoinUsername;
+			changed |= !ByteArrayComparer.SequenceEqual<byte>(AdDomainJoinPassword, context.AdDomainJoinPassword);
+			AdDomainJoinPassword = context.AdDomainJoinPassword;
+			changed |= !(context.ReuseExistingComputerAccount == ReuseExistingComputerAccount);
+			ReuseExistingComputerAccount = context.ReuseExistingComputerAccount;
 			return changed;
 		}
 
 		private bool ApplyDeferredFlags(IRunbookContext context, ILoggingContext logger)
 		{
 			bool changed = false;
-			changed |= SlotHolder.Invoke(this).TrySetValue(AppXFlagAccessor.Get(context));
-			changed |= StatusHolder.Invoke(this).TrySetValue(StaticHolder13.Get(context));
+			changed |= OfflineDomainJoin.TrySetValue(context.OfflineDomainJoin);
+			changed |= CacheUserCredentials.TrySetValue(context.CacheUserCredentials);
 			return changed;
 		}
 	}

@@ -1,0 +1,26 @@
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using WelbeRia.PowerSyncPro.Agents;
+
+namespace Migration;
+
+internal static class Program
+{
+    public static void Main(string[] args) => CreateHostBuilder(args).Build().Run();
+
+    public static IHostBuilder CreateHostBuilder(string[] args) => Host.CreateDefaultBuilder(args)
+        .ConfigureServices((context, services) =>
+        {
+            services.AddAgentServices();
+            services.AddHttpClient("PowerSyncClient");
+            services.AddAgentHttpClient();
+            services.AddScannedServices();
+            services.AddSingleton<WelbeRia.PowerSyncPro.Agents.IAgentSettings>(sp => sp.GetRequiredService<IAgent>().Settings);
+            // The session-change events of the Windows service host (AgentServiceLifetime); elsewhere the console lifetime.
+            if (OperatingSystem.IsWindows() && WindowsServiceHelpers.IsWindowsService())
+            {
+                services.AddSingleton<IHostLifetime, AgentServiceLifetime>();
+            }
+        })
+        .UseWindowsService(o => o.ServiceName = "PowerSyncPro Migration Agent");
+}
