@@ -21,11 +21,6 @@ namespace Migration
         Task<bool> RunJobAsync();
     }
 
-    public interface ILogReporter
-    {
-        void LogMessage(string description);
-    }
-
     public interface IValueConverter
     {
         ILoggingContext CreateAgent(Runbook runbook, DomainJoinTarget? target, string? taskIdentifier);

@@ -36,3 +36,5 @@ global using MigrationResponse = WelbeRia.PowerSyncPro.Agents.Dtos.Runbooks.User
 global using TimeUnit = WelbeRia.PowerSyncPro.MigrationAgent.Dtos.UserExperienceDtos.StringDtos.LocalizedStringDto;
 global using DialogBase = WelbeRia.PowerSyncPro.MigrationAgent.Dtos.UserExperienceDtos.DialogDtos.DialogDtoBase;
 global using UserExperienceSettings = WelbeRia.PowerSyncPro.MigrationAgent.Dtos.UserExperienceDtos.UserExperienceDto;
+global using RunbookLogSeverity = WelbeRia.PowerSyncPro.Agents.Dtos.Runbooks.RunbookLogSeverity;
+global using ILogReporter = WelbeRia.PowerSyncPro.Agents.Interfaces.IAgentLogger;

@@ -29,13 +29,13 @@ namespace Migration
             isDirty |= IsInitialCompletionExecutionDone != context.IsInitialCompletionExecutionDone;
             IsInitialCompletionExecutionDone = context.IsInitialCompletionExecutionDone;
 
-            if (!SetProxyAutoDetect.IsApplied)
+            if (!SetProxyAutoDetect.IsCompleted)
             {
                 isDirty |= SetProxyAutoDetect?.Value != context.SetProxyAutoDetect;
                 SetProxyAutoDetect = new DeferredValue<ProxyAutoDetectMode>(context.SetProxyAutoDetect);
             }
 
-            if (!CommandPackage.IsApplied)
+            if (!CommandPackage.IsCompleted)
             {
                 if (HasPackageChanged(CommandPackage.Value, context.CommandPackage, context.CommandPackageSignature, "Completion Command Package", logger))
                 {

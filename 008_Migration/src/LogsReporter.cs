@@ -48,9 +48,9 @@ public class LogsReporter : IScheduledJob, ILogReporter
         {
             SetPayload(new LogEntry()
             {
-                Description = $"Could not load unsent logs: {ex.Message}",
-                Level = LogLevel.Warning,
-                Timestamp = DateTimeOffset.Now,
+                Message = $"Could not load unsent logs: {ex.Message}",
+                Severity = RunbookLogSeverity.Warning,
+                MessageDate = DateTimeOffset.Now,
             });
         }
     }
@@ -62,7 +62,7 @@ public class LogsReporter : IScheduledJob, ILogReporter
     public DateTime? GetNextRun()
     {
         if (_logQueue.TryPeek(out var record))
-            return record.Timestamp.LocalDateTime;
+            return record.MessageDate.LocalDateTime;
         return null;
     }
 
@@ -114,7 +114,7 @@ public class LogsReporter : IScheduledJob, ILogReporter
             {
                 if (_fileStore.DoesFileExist("PendingLogs.json"))
                 {
-                    _ = _fileStore.DeleteFile("PendingLogs.json");
+                    _fileStore.DeleteFile("PendingLogs.json");
                 }
             }
             else
@@ -139,13 +139,13 @@ public class LogsReporter : IScheduledJob, ILogReporter
         }
     }
 
-    public void LogMessage(string description)
+    public void LogError(string description)
     {
         var log = new LogEntry
         {
-            Description = description,
-            Timestamp = DateTimeOffset.Now,
-            Level = LogLevel.Warning
+            Message = description,
+            MessageDate = DateTimeOffset.Now,
+            Severity = RunbookLogSeverity.Warning
         };
 
         SetPayload(log);

@@ -52,31 +52,31 @@ namespace Migration
         public void LogError(Exception error, string message, params object[] arguments)
         {
             Logger.LogError(error, message, arguments);
-            _session.SetPayload(CreateMessage(LogLevel.Errors, string.Concat(FormatLogMessage(message, arguments), "\r\n", error.Message)));
+            _session.SetPayload(CreateMessage(RunbookLogSeverity.Error, string.Concat(FormatLogMessage(message, arguments), "\r\n", error.Message)));
         }
 
         public void LogError(string message, params object[] arguments)
         {
             Logger.LogError(message, arguments);
-            _session.SetPayload(CreateMessage(LogLevel.Errors, FormatLogMessage(message, arguments)));
+            _session.SetPayload(CreateMessage(RunbookLogSeverity.Error, FormatLogMessage(message, arguments)));
         }
 
         public void ReportInfo(string message, params object[] arguments)
         {
             Logger.LogInformation(message, arguments);
-            _session.SetPayload(CreateMessage(LogLevel.Information, FormatLogMessage(message, arguments)));
+            _session.SetPayload(CreateMessage(RunbookLogSeverity.Information, FormatLogMessage(message, arguments)));
         }
 
         public void LogWarning(string message, params object[] arguments)
         {
             Logger.LogWarning(message, arguments);
-            _session.SetPayload(CreateMessage(LogLevel.Warnings, FormatLogMessage(message, arguments)));
+            _session.SetPayload(CreateMessage(RunbookLogSeverity.Warning, FormatLogMessage(message, arguments)));
         }
 
         public void LogWarning(Exception error, string message, params object[] arguments)
         {
             Logger.LogWarning(error, message, arguments);
-            _session.SetPayload(CreateMessage(LogLevel.Warnings, string.Concat(FormatLogMessage(message, arguments), "\r\n", error.Message)));
+            _session.SetPayload(CreateMessage(RunbookLogSeverity.Warning, string.Concat(FormatLogMessage(message, arguments), "\r\n", error.Message)));
         }
 
         private string FormatLogMessage(string message, object[] arguments)
@@ -129,16 +129,16 @@ namespace Migration
         }
 
 
-        private LogEntry CreateMessage(LogLevel level, string message)
+        private LogEntry CreateMessage(RunbookLogSeverity level, string message)
         {
             LogEntry msg = new LogEntry();
-            msg.SecurityId = _securityId;
+            msg.LogonName = _securityId;
             msg.Message = message;
-            msg.MessageTime = DateTimeOffset.Now;
-            msg.TenantId = _tenantId;
-            msg.ErrorLevel = level;
-            msg.Target = _target;
-            msg.TaskIdentifier = _taskIdentifier;
+            msg.MessageDate = DateTimeOffset.Now;
+            msg.RunbookId = _tenantId;
+            msg.Severity = level;
+            msg.Phase = _target;
+            msg.Action = _taskIdentifier;
             return msg;
         }
     }

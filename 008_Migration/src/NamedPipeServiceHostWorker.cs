@@ -20,12 +20,16 @@ public class NamedPipeServiceHostWorker : BackgroundService
         logger = loggerFactory.CreateLogger("NamedPipeServiceHostWorker");
         statefulService = stateful;
 
-        var pipeSecurity = new PipeSecurity();
+        // Pipe ACLs are Windows-only; elsewhere the stand-in's socket has no ACL.
+        var pipeSecurity = OperatingSystem.IsWindows() ? new PipeSecurity() : null;
+        if (pipeSecurity != null)
+        {
         pipeSecurity.AddAccessRule(new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.NetworkSid, null), PipeAccessRights.FullControl, AccessControlType.Deny));
         pipeSecurity.AddAccessRule(new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null), PipeAccessRights.ReadWrite, AccessControlType.Allow));
         using (var serviceIdentity = WindowsIdentity.GetCurrent())
         {
             pipeSecurity.AddAccessRule(new PipeAccessRule(serviceIdentity.User, PipeAccessRights.FullControl, AccessControlType.Allow));
+        }
         }
         var serverOptions = new NamedPipeServerOptions
         {

@@ -46,7 +46,7 @@ public abstract class PhaseRunner<T>(
             ProgressReporter.Submit(runbook, runbookPhase.PhaseType, RunbookStatus.Failed, ex.Message);
             ProgressReporter.Submit(runbook, null, RunbookStatus.Failed, ex.Message);
             await ProgressReporter.CheckAsync();
-            await Logger.Session.CheckAsync();
+            await Logger.Session.RunJobAsync();
             return false;
         }
     }

@@ -6,7 +6,12 @@ namespace Migration;
 
 internal static class Program
 {
-    public static void Main(string[] args) => CreateHostBuilder(args).Build().Run();
+    public static void Main(string[] args)
+    {
+        var host = CreateHostBuilder(args).Build();
+        host.Services.GetRequiredService<IHostApplicationLifetime>().ApplicationStopping.Register(() => ApplicationLifecycle.IsStopping = true);
+        host.Run();
+    }
 
     public static IHostBuilder CreateHostBuilder(string[] args) => Host.CreateDefaultBuilder(args)
         .ConfigureServices((context, services) =>
@@ -17,7 +22,7 @@ internal static class Program
             services.AddScannedServices();
             services.AddSingleton<WelbeRia.PowerSyncPro.Agents.IAgentSettings>(sp => sp.GetRequiredService<IAgent>().Settings);
             // The session-change events of the Windows service host (AgentServiceLifetime); elsewhere the console lifetime.
-            if (OperatingSystem.IsWindows() && WindowsServiceHelpers.IsWindowsService())
+            if (OperatingSystem.IsWindows() && Microsoft.Extensions.Hosting.WindowsServices.WindowsServiceHelpers.IsWindowsService())
             {
                 services.AddSingleton<IHostLifetime, AgentServiceLifetime>();
             }

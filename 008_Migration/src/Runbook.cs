@@ -151,7 +151,7 @@ namespace Migration
         /// </summary>
         public bool AreAllPhasesCompleted()
         {
-            return Phases.All(phase => phase.Status == RunbookStatus.Complete);
+            return Phases.All(phase => phase.PhaseStatus == RunbookStatus.Complete);
         }
 
         /// <summary>

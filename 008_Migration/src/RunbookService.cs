@@ -408,7 +408,7 @@ internal class RunbookService : IAccountStore
                 minRunbookTimeSpan = TimeSpan.Zero;
                 _runbookInProgress = null;
 
-                if (_agentLifecycle.IsShutdownRequested || ConfigFlags.IsStopping)
+                if (_agentLifecycle.IsShuttingDown || ConfigFlags.IsStopping)
                 {
                     await _agentLifecycle.StopAsync();
                     break;
@@ -467,7 +467,7 @@ internal class RunbookService : IAccountStore
         }
 
         _topicClient.AddTopics(userIds, runbook);
-        if (!_agentLifecycle.IsShutdownRequested)
+        if (!_agentLifecycle.IsShuttingDown)
         {
             _topicClient.Connect();
         }

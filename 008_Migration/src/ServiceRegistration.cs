@@ -18,7 +18,7 @@ public static class ServiceRegistration
 {
     private static readonly Type[] ExcludedType =
     [
-        typeof(AgentService), typeof(UserPromptService), typeof(UserPromptCommunicationService), typeof(ServiceUnavailableNotifier), typeof(IUserPromptService)
+        typeof(ServiceUnavailableNotifier)
     ];
 
     public static void AddScannedServices(this IServiceCollection services)

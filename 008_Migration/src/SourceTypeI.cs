@@ -47,7 +47,7 @@ namespace Migration
             _configuration = configuration;
             _accountStore = accountStore;
             _shutdownState = shutdownState;
-            NullSentinel.Attach(_shutdownState, scheduledJob);
+            _shutdownState.AgentLogger = (ILogReporter)scheduledJob;
             _agentLifecycle = agentLifecycle;
             _topicClient = topicClient;
             _taskDelayer = taskDelayer;
@@ -250,7 +250,7 @@ namespace Migration
                 _logger.ReportError(ex, ex.Message);
             }
 
-            if (StaticHolder82.IsStopping(_agentLifecycle) || ConfigFlags.IsStopping)
+            if (_agentLifecycle.IsShuttingDown || ConfigFlags.IsStopping)
             {
                 return false;
             }
@@ -302,7 +302,7 @@ namespace Migration
         {
             // Reset is skipped while stopping or when IsEnabled is set. Exceptions are swallowed,
             // so the timer simply retries the next hour.
-            if (StaticHolder82.IsStopping(_agentLifecycle) || _accountStore.IsEnabled)
+            if (_agentLifecycle.IsShuttingDown || _accountStore.IsEnabled)
             {
                 return;
             }

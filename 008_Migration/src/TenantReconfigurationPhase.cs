@@ -37,7 +37,7 @@ namespace Migration
             isDirty |= ReconfigureMicrosoft365.TrySetValue(context.ReconfigureMicrosoft365);
             isDirty |= MakeOneDriveFilesCloudOnly.TrySetValue(context.MakeOneDriveFilesCloudOnly);
             isDirty |= ReconfigureOneDrive.TrySetValue(context.ReconfigureOneDrive);
-            if (!ReconfigureOneDrive.IsApplied)
+            if (!ReconfigureOneDrive.IsCompleted)
             {
                 isDirty |= SourceOneDriveTenantIds != context.SourceOneDriveTenantIds;
                 SourceOneDriveTenantIds = context.SourceOneDriveTenantIds;
@@ -45,7 +45,7 @@ namespace Migration
                 NewOneDriveFolderName = context.NewOneDriveFolderName;
             }
             isDirty |= ReconfigureAzureInformationProtection.TrySetValue(context.ReconfigureAzureInformationProtection);
-            if (!ReconfigureAzureInformationProtection.IsApplied)
+            if (!ReconfigureAzureInformationProtection.IsCompleted)
             {
                 isDirty |= SourceAipHosts != context.SourceAipHosts;
                 SourceAipHosts = context.SourceAipHosts;

@@ -13,8 +13,8 @@ namespace Migration
         public static TimeSpanOption ToTimedEntry(this TimeUnit migrationPerf, double totalPages, Func<double, TimeSpan> memTimeCallback)
         {
             TimeSpanOption entry = new TimeSpanOption();
-            entry.Message = FormatWithUnit(migrationPerf, totalPages);
-            entry.Remaining = memTimeCallback(totalPages);
+            entry.DisplayName = FormatWithUnit(migrationPerf, totalPages);
+            entry.Value = memTimeCallback(totalPages);
             return entry;
         }
     }
