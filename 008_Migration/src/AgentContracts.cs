@@ -155,12 +155,6 @@ namespace Migration
         public string Name { get; } = name;
     }
 
-    public enum EntraIdJoinKind
-    {
-        BulkEnrollment,
-        Autopilot
-    }
-
     public static class ActiveSetupConstants
     {
         public enum LogLevel
@@ -169,5 +163,15 @@ namespace Migration
             Warning,
             Error
         }
+    }
+}
+
+namespace Migration
+{
+    // One harvested profile (the wire item plus what the agent knows of its domain).
+    public class HarvestEntry : WelbeRia.PowerSyncPro.Agents.Dtos.UserProfileSpecificPayloadItem
+    {
+        public string AgentDomain { get; set; }
+        public bool IsWorkstation { get; set; }
     }
 }

@@ -92,3 +92,33 @@ namespace Migration
         }
     }
 }
+
+namespace Migration
+{
+    internal static class DomainUserLookup
+    {
+        // Fills the harvested profile from the domain account with this SID.
+        internal static void PopulateUser(System.DirectoryServices.AccountManagement.PrincipalContext context, string sid, HarvestEntry user)
+        {
+            var principal = System.DirectoryServices.AccountManagement.UserPrincipal.FindByIdentity(context, System.DirectoryServices.AccountManagement.IdentityType.Sid, sid);
+            if (principal == null) return;
+            user.UserName = principal.Name;
+            user.AgentDomain = context.Name;
+        }
+    }
+}
+
+namespace Migration
+{
+    internal static class StringNotEqual
+    {
+        internal static bool NotEqual(string a, string b) => !string.Equals(a, b);
+    }
+
+    internal static class ByteArrayComparer
+    {
+        internal static bool AreEqual<T>(T[] a, T[] b) => a == b || (a != null && b != null && a.SequenceEqual(b));
+
+        internal static bool SequenceEqual<T>(T[] a, T[] b) => AreEqual(a, b);
+    }
+}

@@ -23,11 +23,11 @@ namespace Migration
 
         protected override bool ApplyPermissionChanges(IRunbookContext context, ILoggingContext logger)
         {
-            bool isDirty = ShouldUninstall != context.ShouldUninstall;
-            ShouldUninstall = context.ShouldUninstall;
+            bool isDirty = ShouldUninstall != context.UninstallAgent;
+            ShouldUninstall = context.UninstallAgent;
 
-            isDirty |= IsInitialCompletionExecutionDone != context.IsInitialCompletionExecutionDone;
-            IsInitialCompletionExecutionDone = context.IsInitialCompletionExecutionDone;
+            isDirty |= IsInitialCompletionExecutionDone != context.DoNotRunCompletionPhase;
+            IsInitialCompletionExecutionDone = context.DoNotRunCompletionPhase;
 
             if (!SetProxyAutoDetect.IsCompleted)
             {
@@ -37,12 +37,12 @@ namespace Migration
 
             if (!CommandPackage.IsCompleted)
             {
-                if (HasPackageChanged(CommandPackage.Value, context.CommandPackage, context.CommandPackageSignature, "Completion Command Package", logger))
+                if (HasPackageChanged(CommandPackage.Value, context.CompletionCommandPackageFileData, context.CompletionCommandPackageFileEncryptedHash, "Completion Command Package", logger))
                 {
                     isDirty = true;
-                    CommandPackage = new DeferredValue<byte[]>(context.CommandPackage);
-                    CommandPackageHash = context.CommandPackageHash;
-                    CommandPackageFileName = context.CommandPackageFileName;
+                    CommandPackage = new DeferredValue<byte[]>(context.CompletionCommandPackageFileData);
+                    CommandPackageHash = context.CompletionCommandPackageFileDataHash;
+                    CommandPackageFileName = context.CompletionCommandPackageFileName;
                 }
             }
             return isDirty;

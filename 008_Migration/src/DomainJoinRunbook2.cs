@@ -533,10 +533,10 @@ namespace Migration
 			bool changed = false;
 			changed |= !string.Equals(EntraIdAuthorityUrl, context.EntraIdAuthorityUrl);
 			EntraIdAuthorityUrl = context.EntraIdAuthorityUrl;
-			changed |= !string.Equals(JoinTargetTypeAccessor.Invoke(this), LogTag.Get(context));
-			KeyCache.Invoke(this, LogTag.Get(context));
-			changed |= !string.Equals(JoinTargetNameAccessor.Invoke(this), StaticHolder21.Get(context));
-			ModelHolder.Invoke(this, StaticHolder21.Get(context));
+			changed |= !string.Equals(EntraIdEnterpriseRegistrationDomain, context.EntraIdEnterpriseRegistrationDomain);
+			EntraIdEnterpriseRegistrationDomain = context.EntraIdEnterpriseRegistrationDomain;
+			changed |= !string.Equals(EntraIdPolicyDomain, context.EntraIdPolicyDomain);
+			EntraIdPolicyDomain = context.EntraIdPolicyDomain;
 			changed |= ((EntraIdBulkEnrollmentTokenExpiryDate.HasValue != context.EntraIdBulkEnrollmentTokenExpiryDate.HasValue) ? true : (EntraIdBulkEnrollmentTokenExpiryDate.HasValue && EntraIdBulkEnrollmentTokenExpiryDate.GetValueOrDefault() != context.EntraIdBulkEnrollmentTokenExpiryDate.GetValueOrDefault()));
 			EntraIdBulkEnrollmentTokenExpiryDate = context.EntraIdBulkEnrollmentTokenExpiryDate;
 			changed |= !ByteArrayComparer.SequenceEqual<byte>(EntraIdBulkEnrollmentToken, context.EntraIdBulkEnrollmentToken);
@@ -545,14 +545,14 @@ namespace Migration
 			EntraIdBulkEnrollmentPackageUser = context.EntraIdBulkEnrollmentPackageUser;
 			changed |= !(ShouldEnrollInIntune == context.ShouldEnrollToIntune);
 			ShouldEnrollInIntune = context.ShouldEnrollToIntune;
-			changed |= !(EntraIdJoinType == ScriptHolder.Get(context));
-			StaticHolder80.Invoke(this, ScriptHolder.Get(context));
-			if (HasPackageFileChanged(Scheduler.Invoke(this), context.JoinDirectoryPackageFile, EncoderSentinel.Get(context), "Join Directory Package", logger))
+			changed |= !(EntraIdJoinType == context.EntraIdJoinType);
+			EntraIdJoinType = context.EntraIdJoinType;
+			if (HasPackageChanged(JoinDirectoryPackageFile, context.JoinDirectoryPackageFile, context.JoinDirectoryPackageFileEncryptedHash, "Join Directory Package", logger))
 			{
 				changed = true;
 				JoinDirectoryPackageFile = context.JoinDirectoryPackageFile;
-				DefaultHolder04.Invoke(this, InstanceHolder17.Get(context));
-				DefaultHolder24.Invoke(this, QueueTag.Get(context));
+				JoinDirectoryPackageFileHash = context.JoinDirectoryPackageFileHash;
+				JoinDirectoryPackageFileName = context.JoinDirectoryPackageFileName;
 			}
 			if (changed)
 			{

@@ -87,33 +87,33 @@ namespace Migration {
         }
         protected override bool ApplyPermissionChanges(IRunbookContext context,ILoggingContext logger) {
             bool changed = false;
-            if(!MixedHolder13.Invoke(this)) {
-                changed |= !ByteArrayComparer.SequenceEqual<byte>(StaticHolder07.Invoke(this),ValueConverter.Read(context));
-                MixedHolder04.Invoke(this,ValueConverter.Read(context));
-                changed |= StringNotEqual.NotEqual(HashReader.Invoke(this),StaticHolder86.Read(context));
-                ResolverSentinel.Invoke(this,StaticHolder86.Read(context));
-                changed |= !(ServerSentinel.Invoke(this) == ObserverSentinel.Read(context));
-                StaticHolder92.Invoke(this,ObserverSentinel.Read(context));
+            if(!HasCreatedFallbackAccount) {
+                changed |= !ByteArrayComparer.SequenceEqual<byte>(FallbackAccountPassword,context.FallbackAccountPassword);
+                FallbackAccountPassword = context.FallbackAccountPassword;
+                changed |= StringNotEqual.NotEqual(FallbackAccountUserName,context.FallbackAccountUsername);
+                FallbackAccountUserName = context.FallbackAccountUsername;
+                changed |= !(UpdateServicesPermissions == context.UpdateServicesPermissions);
+                UpdateServicesPermissions = context.UpdateServicesPermissions;
             }
-            changed |= !(InstanceHolder46.Read(context) == DeletionDelayReader.Invoke(this));
-            DefaultHolder22.Invoke(this,InstanceHolder46.Read(context));
-            changed |= MixedHolder11.Invoke(this).TrySetValue(UserCreatedConverter.Read(context));
-            changed |= StaticHolder10.Invoke(this).TrySetValue(UserNameConverter.Read(context));
-            if(UpdateFile(StaticHolder53.Invoke(this),ImageFileConverter.Read(context),StaticHolder28.Read(context),"Migration in Progress Image",logger)) {
+            changed |= !(context.FallbackAccountDeletionDelayInDays == FallbackAccountDeletionDelayInDays);
+            FallbackAccountDeletionDelayInDays = context.FallbackAccountDeletionDelayInDays;
+            changed |= PreventLogin.TrySetValue(context.PreventLogin);
+            changed |= SetLegalNotice.TrySetValue(context.SetLegalNotice);
+            if(HasPackageChanged(MigrationInProgressImageFile,context.MigrationInProgressImageFile,context.MigrationInProgressImageFileHash,"Migration in Progress Image",logger)) {
                 changed = true;
-                FilterHolder.Invoke(this,ImageFileConverter.Read(context));
-                DefaultHolder25.Invoke(this,ReaderSentinel.Read(context));
+                MigrationInProgressImageFile = context.MigrationInProgressImageFile;
+                MigrationInProgressImageFileName = context.MigrationInProgressImageFileName;
             }
-            changed |= !(Dispatcher.Invoke(this) == SkipFlagConverter.Read(context));
-            EmptyNode.Invoke(this,SkipFlagConverter.Read(context));
-            if(UpdateFile(HandlerSentinel.Invoke(this),InstanceHolder24.Read(context),StartupNameConverter.Read(context),"Startup Command Package",logger)) {
+            changed |= !(MigrationInProgressImageType == context.MigrationInProgressImageType);
+            MigrationInProgressImageType = context.MigrationInProgressImageType;
+            if(HasPackageChanged(CommandPackage,context.StartupCommandPackageFileData,context.StartupCommandPackageFileEncryptedHash,"Startup Command Package",logger)) {
                 changed = true;
-                Pool.Invoke(this,InstanceHolder24.Read(context));
-                DefaultHolder02.Invoke(this,StartupNameWriter.Read(context));
-                StageHolder.Invoke(this,StartupFlagConverter.Read(context));
+                CommandPackage = context.StartupCommandPackageFileData;
+                CommandPackageFileName = context.StartupCommandPackageFileName;
+                CommandPackageHash = context.StartupCommandPackageFileHash;
             }
-            changed |= !(DefaultHolder21.Invoke(this) == SyncTag.Read(context));
-            EmptyDescriptor.Invoke(this,SyncTag.Read(context));
+            changed |= !(SkipRunning == context.DoNotRunStartupPhase);
+            SkipRunning = context.DoNotRunStartupPhase;
             return changed;
         }
     }

@@ -83,7 +83,7 @@ namespace Migration
                     if (sid == sidStr)
                     {
                         var info = new UserProfile();
-                        info.ProfileLoadTime = GetProfileLoadTime(subKey);
+                        info.LastLogonTime = GetProfileLoadTime(subKey);
                         info.Flags = (int)(subKey.GetValue("Flags") ?? 0);
                         info.State = (int)(subKey.GetValue("State") ?? 0);
                         info.Sid = sidStr;
@@ -139,7 +139,7 @@ namespace Migration
                 var user = new HarvestEntry();
                 user.ProfilePath = profileInfo.ProfileImagePath;
                 user.Sid = profileInfo.Sid;
-                user.ProfileLoadTime = profileInfo.ProfileLoadTime;
+                user.LocalLogonTime = profileInfo.LastLogonTime;
                 try
                 {
                     if (SidStringValidator.CompareSidStrings(profileInfo.Sid, source.DomainSid)) 
@@ -151,7 +151,7 @@ namespace Migration
                         UseSpecificDomainDc(domainName, profileInfo.Sid, user, logger);
                     } 
 
-                    result.Users.Add(user);
+                    result.Profiles.Add(user);
                 }
                 catch (Exception ex)
                 {
@@ -165,7 +165,7 @@ namespace Migration
         private void PopulateUser(DeviceInfoProvider source, PrincipalContext context, UserProfile profileInfo, HarvestEntry user)
         {
             var result = UserPrincipal.FindByIdentity(context, IdentityType.Sid, profileInfo.Sid);
-            user.DomainName = result.Name;
+            user.UserName = result.Name;
             user.AgentDomain = source.DomainName;
             user.IsWorkstation = true;
         }
@@ -272,7 +272,7 @@ namespace Migration
                 }
             }
 
-            using var registryKey = Registry.Users.OpenSubKey($@"{userSid}\Software\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders");
+            using var registryKey = Registry.Profiles.OpenSubKey($@"{userSid}\Software\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders");
             if (registryKey is null)
             {
                 logger?.LogWarning($"Could not load shell folder for {userSid}");
@@ -293,7 +293,7 @@ namespace Migration
                 }
             }
 
-            using var registryKey = Registry.Users.OpenSubKey($@"{userSid}\Software\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders");
+            using var registryKey = Registry.Profiles.OpenSubKey($@"{userSid}\Software\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders");
             if (registryKey is null)
             {
                 logger?.LogWarning($"Could not load shell folder for {userSid}");
@@ -313,7 +313,7 @@ namespace Migration
                 }
             }
 
-            using var registryKey = Registry.Users.OpenSubKey($@"{userSid}\Software\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders");
+            using var registryKey = Registry.Profiles.OpenSubKey($@"{userSid}\Software\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders");
             if (registryKey is null)
             {
                 logger?.LogWarning($"Could not load shell folder for {userSid}");

@@ -81,6 +81,11 @@ namespace Migration
         /// DoNotStartBefore and AvailableFromTime parameters only.
         /// </summary> 
         public bool UserStartedEarly { get; set; } = false;
+
+        /// <summary>
+        /// When true, the runbook runs for users who are not administrators: their profiles are kept, not translated.
+        /// </summary>
+        public bool NonAdmin { get; set; } = false;
         
         /// <summary>
         /// If specified then the migration is expected to run on the specified domain, which is

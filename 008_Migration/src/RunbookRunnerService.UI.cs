@@ -47,10 +47,10 @@ namespace Migration
             {
                 var update = new ProgressUpdate();
                 update.RunbookId = runbook.Id;
-                update.Message = message;
-                update.Timestamp = DateTimeOffset.Now;
-                update.OperationType = operationType;
-                update.State = state;
+                update.LastError = message;
+                update.LastUpdate = DateTimeOffset.Now;
+                update.Phase = operationType;
+                update.Status = state;
                 _progressUpdates.Push(update);
                 if (!ApplicationLifecycle.IsStopping)
                 {
@@ -76,7 +76,7 @@ namespace Migration
                 if (items.Count > 0)
                 {
                     var batch = new ProgressUpdateBatch();
-                    batch.Updates = items;
+                    batch.RunbookStatusUpdates = items;
                     var result = await _apiClient.SendMessageNoResponseAsync("/UpdateRunbookProgress", batch);
                     if (result)
                     {
@@ -117,7 +117,7 @@ namespace Migration
             while (_progressUpdates.TryPop(out var item))
             {
                 // Skip duplicates
-                if (!result.Any(prev => item.EqualPayloadsTo(prev)))
+                if (!result.Any(prev => prev.RunbookId == item.RunbookId && prev.Phase == item.Phase && prev.Status == item.Status && prev.LastError == item.LastError))
                 {
                     result.Add(item);
                 }

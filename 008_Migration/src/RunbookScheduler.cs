@@ -32,7 +32,7 @@ internal class RunbookScheduler : IPackageService
 
     public void SetRetryCount(Runbook runbook, int userSessionId)
     {
-        if (runbook.SuppressUserNotifications)
+        if (runbook.IsSilent)
         {
             return;
         }
@@ -49,7 +49,7 @@ internal class RunbookScheduler : IPackageService
 
     public void ResetAccount(Runbook runbook)
     {
-        if (runbook.SuppressUserNotifications)
+        if (runbook.IsSilent)
         {
             return;
         }
@@ -110,7 +110,7 @@ internal class RunbookScheduler : IPackageService
         var giveUpStartingMigrationTime = startTime.Add(maxWaitTimeForUsers);
 
         // if users are not considered, the start time has passed or an early start was requested, proceed with running the migration
-        if (runbook.Status != RunbookStatus.NotStarted || forceStartTime < DateTimeOffset.Now || runbook.StartImmediately == true)
+        if (runbook.Status != RunbookStatus.NotStarted || forceStartTime < DateTimeOffset.Now || runbook.UserStartedEarly == true)
         {
             return true;
         }
@@ -139,7 +139,7 @@ internal class RunbookScheduler : IPackageService
                     {
                         if (inProgressMessageProcess.ExitCode == 0)
                         {
-                            runbook.StartImmediately = true;
+                            runbook.UserStartedEarly = true;
                             runbook.NotifySaved();
                             CleanupInProgressMessageProcesses();
                             var userName = _actionProcessControl.GetProcessName(userSessionId);
@@ -201,7 +201,7 @@ internal class RunbookScheduler : IPackageService
         }
 
         var runbookNotificationAvailable = new SharedFileSource();
-        runbookNotificationAvailable.Text = string.Format(runbook.AvailableMessage?.Replace("{StartDate}", "{0}") ?? "", forcedStartTime.LocalDateTime.ToString());
+        runbookNotificationAvailable.NotificationText = string.Format(runbook.AvailableFromNotificationText?.Replace("{StartDate}", "{0}") ?? "", forcedStartTime.LocalDateTime.ToString());
 
         var runbookNotificationAvailableJson = JsonSerializer.Serialize(runbookNotificationAvailable, JsonOptionsHolder.JsonOptions);
         var valueName = $"{runbook.Id}\\{userSessionId}";
@@ -242,7 +242,7 @@ internal class RunbookScheduler : IPackageService
 
     public async Task ReleaseAsync(Runbook runbook, CancellationToken stoppingToken)
     {
-        if (runbook.Status != RunbookStatus.NotStarted || runbook.SuppressUserNotifications || runbook.StartImmediately == true)
+        if (runbook.Status != RunbookStatus.NotStarted || runbook.IsSilent || runbook.UserStartedEarly == true)
         {
             return;
         }

@@ -99,7 +99,7 @@ internal class RunbookService : IAccountStore
     {
         _runbookLogger.ReportInfo("Requesting latest runbooks");
         var getRunbooksRequest = new RunbookRequest();
-        getRunbooksRequest.UserIds = GetUserIds();
+        getRunbooksRequest.UserSids = GetUserIds();
         var response = _migrationApiService.SendMessage<RunbookResponse, RunbookRequest>("/runbooks", getRunbooksRequest, default);
         return response.Runbooks;
     }
@@ -154,7 +154,7 @@ internal class RunbookService : IAccountStore
             return;
         }
 
-        var pendingRunbookIds = _runbooks.Where(r => r.Value.State == RunbookStatus.NotStarted).Select(r => r.Key).ToHashSet();
+        var pendingRunbookIds = _runbooks.Where(r => r.Value.Status == RunbookStatus.NotStarted).Select(r => r.Key).ToHashSet();
 
         UpdateRunbooks(newRunbooks, pendingRunbookIds);
         SaveLocalRunbookData();
@@ -213,15 +213,15 @@ internal class RunbookService : IAccountStore
     {
         foreach (var runbook in _runbooks!.Values)
         {
-            if (runbook.UserFoundHandler != null)
+            if (runbook.OnSave != null)
             {
-                if (runbook.UserFoundHandler.GetInvocationList().Length != 0)
+                if (runbook.OnSave.GetInvocationList().Length != 0)
                 {
                     continue;
                 }
             }
 
-            runbook.UserFoundHandler += RunbookOnUserFoundHandler;
+            runbook.OnSave += RunbookOnUserFoundHandler;
         }
     }
 
@@ -233,22 +233,22 @@ internal class RunbookService : IAccountStore
             if (_runbooks!.TryGetValue(runbookContext.Id, out var existingRunbook))
             {
                 removedRunbookIds.Remove(runbookContext.Id);
-                if (existingRunbook.State == RunbookStatus.NotStarted)
+                if (existingRunbook.Status == RunbookStatus.NotStarted)
                 {
                     _runbookLogger.ReportInfo("Updating runbook '{0}'", runbookContext.Name);
                     _runbooks[runbookContext.Id] = newRunbook;
-                    if (existingRunbook.RunImmediately)
+                    if (existingRunbook.UserStartedEarly)
                     {
-                        if (newRunbook.AvailableFrom.HasValue)
+                        if (newRunbook.AvailableFromTime.HasValue)
                         {
                             if (newRunbook.GetAvailableFromDateTimeOffset()!.Value < DateTimeOffset.Now)
                             {
-                                newRunbook.RunImmediately = true;
+                                newRunbook.UserStartedEarly = true;
                             }
                         }
                     }
                 }
-                else if (existingRunbook.State == RunbookStatus.Complete)
+                else if (existingRunbook.Status == RunbookStatus.Complete)
                 {
                     existingRunbook.Name = runbookContext.Name;
                     _runbookLogger.ReportInfo("Runbook '{0}' has been completed so not updating", existingRunbook.Name);
@@ -270,7 +270,7 @@ internal class RunbookService : IAccountStore
 
             if (PrivilegeHelper.HasPrivilege())
             {
-                if (!newRunbook.RunOnServers)
+                if (!newRunbook.AllowOnServerOS)
                 {
                     _runbookLogger.ReportError("Runbook '{0}' will not run on this server as per the runbook settings.", newRunbook.Name);
                 }
@@ -288,15 +288,15 @@ internal class RunbookService : IAccountStore
     {
         foreach (var runbook in _runbooks!.Values)
         {
-            if (runbook.PreRequisites is not null)
+            if (runbook.PrerequisiteRunbookIds is not null)
             {
                 List<string> missingPrerequisiteRunbooks = new List<string>();
                 var          i                           = 0;
-                while (i < runbook.PreRequisites.Count)
+                while (i < runbook.PrerequisiteRunbookIds.Count)
                 {
-                    if (!_runbooks.ContainsKey(runbook.PreRequisites[i]))
+                    if (!_runbooks.ContainsKey(runbook.PrerequisiteRunbookIds[i]))
                     {
-                        missingPrerequisiteRunbooks.Add(runbook.PreRequisites[i].ToString());
+                        missingPrerequisiteRunbooks.Add(runbook.PrerequisiteRunbookIds[i].ToString());
                     }
 
                     i++;
@@ -322,7 +322,7 @@ internal class RunbookService : IAccountStore
         {
             if (IsRunnable(runbook))
             {
-                if (runbook.State == RunbookStatus.InProgress || runbook.RunImmediately)
+                if (runbook.Status == RunbookStatus.InProgress || runbook.UserStartedEarly)
                 {
                     return null;
                 }
@@ -351,7 +351,7 @@ internal class RunbookService : IAccountStore
         {
             if (IsRunnable(runbook))
             {
-                if (runbook.State == RunbookStatus.InProgress)
+                if (runbook.Status == RunbookStatus.InProgress)
                 {
                     return true;
                 }
@@ -400,7 +400,7 @@ internal class RunbookService : IAccountStore
 
             await _packageService.ReleaseAsync(runbook, stoppingToken);
 
-            while (runbook.State != RunbookStatus.Complete && !stoppingToken.IsCancellationRequested)
+            while (runbook.Status != RunbookStatus.Complete && !stoppingToken.IsCancellationRequested)
             {
                 _runbookInProgress = runbook;
                 var success = await DoRunbookWorkInternal(runbook, stoppingToken);
@@ -444,9 +444,9 @@ internal class RunbookService : IAccountStore
     private async Task<bool> DoRunbookWorkInternal(Runbook runbook, CancellationToken stoppingToken)
     {
         var runbookLogger = _valueConverter.CreateAgent(runbook, null, null);
-        if (runbook.State == RunbookStatus.InProgress)
+        if (runbook.Status == RunbookStatus.InProgress)
         {
-            runbook.State = RunbookStatus.InProgress;
+            runbook.Status = RunbookStatus.InProgress;
             _submitter.Submit(runbook, null, RunbookStatus.InProgress, null);
         }
 
@@ -458,12 +458,12 @@ internal class RunbookService : IAccountStore
         var userIds = new HashSet<string>();
         foreach (var translation in _accountProvider.ResolveTranslations(runbook, null))
         {
-            if (translation.TranslatedSid != null)
+            if (translation.NewSid != null)
             {
-                userIds.Add(translation.TranslatedSid);
+                userIds.Add(translation.NewSid);
             }
 
-            userIds.Add(translation.Profile.Sid);
+            userIds.Add(translation.UserProfile.Sid);
         }
 
         _topicClient.AddTopics(userIds, runbook);
@@ -480,7 +480,7 @@ internal class RunbookService : IAccountStore
             return;
         }
 
-        runbook.State = RunbookStatus.Complete;
+        runbook.Status = RunbookStatus.Complete;
         var logger = phaseToRun != null ? runbookLogger.WithNameAndKind("Runbook Completed", phaseToRun.PhaseType) : runbookLogger.WithName("Runbook Completed");
         logger.ReportInfo("Runbook '{0}' (ID: '{1}') completed", runbook.Name, runbook.Id);
         _submitter.Submit(runbook, null, RunbookStatus.Complete, null);
@@ -491,15 +491,15 @@ internal class RunbookService : IAccountStore
 
     private async Task<bool> RunCurrentPhaseAsync(Runbook runbook, ILoggingContext runbookLogger, CancellationToken stoppingToken)
     {
-        var phaseToRun = runbook.Phases.FirstOrDefault(phase => phase.State != RunbookStatus.Complete);
-        if (runbook.State == RunbookStatus.NotStarted)
+        var phaseToRun = runbook.Phases.FirstOrDefault(phase => phase.PhaseStatus != RunbookStatus.Complete);
+        if (runbook.Status == RunbookStatus.NotStarted)
         {
             var startLogger = phaseToRun != null ? runbookLogger.WithNameAndKind("Runbook Started", phaseToRun.PhaseType) : runbookLogger.WithName("Runbook Started");
             startLogger.ReportInfo("Starting runbook '{0}' (ID: '{1}'). Migration Agent Version {2} running on {3}",
                                    runbook.Name,
                                    runbook.Id,
                                    _migrationApiService.Version,
-                                   _migrationApiService.ComputerName);
+                                   Environment.MachineName);
             await _scheduledJob.RunJobAsync();
         }
 
@@ -510,7 +510,7 @@ internal class RunbookService : IAccountStore
             return true;
         }
 
-        phaseToRun.State = RunbookStatus.InProgress;
+        phaseToRun.PhaseStatus = RunbookStatus.InProgress;
         runbook.NotifySaved();
 
         var engine = GetScriptEngine(phaseToRun);
@@ -530,7 +530,7 @@ internal class RunbookService : IAccountStore
         if (success)
         {
             _submitter.Submit(runbook, phaseToRun.PhaseType, RunbookStatus.Complete, null);
-            phaseToRun.State = RunbookStatus.Complete;
+            phaseToRun.PhaseStatus = RunbookStatus.Complete;
             await CompleteRunbookAsync(runbook, phaseToRun, runbookLogger);
             runbook.NotifySaved();
         }
@@ -550,13 +550,13 @@ internal class RunbookService : IAccountStore
 
     private bool IsRunnable(Runbook runbook)
     {
-        if (runbook.PreRequisites != null)
+        if (runbook.PrerequisiteRunbookIds != null)
         {
-            foreach (var prerequisiteId in runbook.PreRequisites)
+            foreach (var prerequisiteId in runbook.PrerequisiteRunbookIds)
             {
                 if (_runbooks!.TryGetValue(prerequisiteId, out var prerequisite))
                 {
-                    if (prerequisite.State == RunbookStatus.Complete)
+                    if (prerequisite.Status == RunbookStatus.Complete)
                     {
                         continue;
                     }
@@ -572,7 +572,7 @@ internal class RunbookService : IAccountStore
     public void Reset()
     {
         var runbooksChanged = false;
-        foreach (var runbook in _runbooks!.Values.Where(r => r.State == RunbookStatus.Complete))
+        foreach (var runbook in _runbooks!.Values.Where(r => r.Status == RunbookStatus.Complete))
         {
             var logger = _valueConverter.CreateAgent(runbook, null, null);
             try
@@ -580,15 +580,15 @@ internal class RunbookService : IAccountStore
                 var variable = runbook.GetPhase<MigrationStep>();
                 if (variable is not null)
                 {
-                    if (!string.IsNullOrEmpty(variable.VariableName) && variable.HasBeenAnswered)
+                    if (!string.IsNullOrEmpty(variable.FallbackAccountUserName) && variable.HasCreatedFallbackAccount)
                     {
-                        if (variable.AskFirstUser > 0)
+                        if (variable.FallbackAccountDeletionDelayInDays > 0)
                         {
-                            var answeredAt = variable.AnsweredAt ?? DateTimeOffset.Now;
-                            if (answeredAt.AddDays(variable.AskFirstUser) <= DateTimeOffset.Now)
+                            var answeredAt = variable.FallbackUserCreatedTime ?? DateTimeOffset.Now;
+                            if (answeredAt.AddDays(variable.FallbackAccountDeletionDelayInDays) <= DateTimeOffset.Now)
                             {
-                                _fileSigner.RemoveSignature(variable.VariableName, logger);
-                                variable.VariableName = null;
+                                _fileSigner.RemoveSignature(variable.FallbackAccountUserName, logger);
+                                variable.FallbackAccountUserName = null;
                                 runbooksChanged       = true;
                             }
                         }

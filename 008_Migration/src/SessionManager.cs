@@ -291,8 +291,8 @@ namespace Migration;
                             return new UserSession()
                             {
                                 SessionId = session.SessionId,
-                                UserName = session.UserName,
-                                Sid = userSid
+                                Username = session.UserName,
+                                UserSid = userSid
                             };
                         }
                     }

@@ -74,7 +74,7 @@ public class UserProfileHarvester : BackgroundService
             
             _logger.ReportInfo(
                 $"Harvested {profile.Profiles.Count()} user profile{(profile.Profiles.Count() == 1 ? string.Empty : "s")}");
-            await _rpcClient.SendMessageNoResponse("/userProfiles", profile);
+            await _rpcClient.SendMessageNoResponseAsync("/userProfiles", profile);
         }
         catch (Exception e)
         {

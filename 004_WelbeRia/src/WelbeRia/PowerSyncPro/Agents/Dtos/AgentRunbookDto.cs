@@ -73,6 +73,9 @@ namespace WelbeRia.PowerSyncPro.Agents.Dtos
         public byte[] AdDomainJoinPassword { get; set; }
         public bool ReuseExistingComputerAccount { get; set; }
         public string EntraIdAuthorityUrl { get; set; }
+        public string EntraIdEnterpriseRegistrationDomain { get; set; }
+        public string EntraIdPolicyDomain { get; set; }
+        public EntraIdJoinKind EntraIdJoinType { get; set; }
         public byte[] EntraIdBulkEnrollmentToken { get; set; }
         public DateTime? EntraIdBulkEnrollmentTokenExpiryDate { get; set; }
         public byte[] EntraIdBulkEnrollmentPackageUser { get; set; }
@@ -128,6 +131,8 @@ namespace WelbeRia.PowerSyncPro.Agents.Dtos
         public virtual byte[] StartMigrationPackageFile { get; set; }
         public virtual byte[] JoinDirectoryPackageFile { get; set; }
         public string JoinDirectoryPackageFileName { get; set; }
+        public byte[] JoinDirectoryPackageFileHash { get; set; }
+        public byte[] JoinDirectoryPackageFileEncryptedHash { get; set; }
         public string RemotePermissionsUsername { get; set; }
         public byte[] RemotePermissionsPassword { get; set; }
         public string RemotePermissionsFileShares { get; set; }
