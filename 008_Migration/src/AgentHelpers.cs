@@ -81,7 +81,7 @@ namespace Migration
 
 namespace Migration
 {
-    internal static class PrivilegeHelper
+    internal static partial class PrivilegeHelper
     {
         // True on a server edition of Windows (ProductType ServerNT or LanmanNT); never elsewhere.
         internal static bool HasPrivilege()
@@ -120,5 +120,92 @@ namespace Migration
         internal static bool AreEqual<T>(T[] a, T[] b) => a == b || (a != null && b != null && a.SequenceEqual(b));
 
         internal static bool SequenceEqual<T>(T[] a, T[] b) => AreEqual(a, b);
+    }
+}
+
+namespace Migration
+{
+    using System.Diagnostics;
+    using System.Runtime.InteropServices;
+
+    internal static class RegistryAclHelper
+    {
+        internal static bool SubKeyExists(Microsoft.Win32.RegistryKey key, string name)
+        {
+            using var subKey = key.OpenSubKey(name);
+            return subKey != null;
+        }
+    }
+
+    // advapi32 hive loading (Windows only).
+    internal static class NativeDevice
+    {
+        [DllImport("advapi32.dll", CharSet = CharSet.Unicode)]
+        internal static extern int RegLoadKey(uint hKey, string lpSubKey, string lpFile);
+
+        [DllImport("advapi32.dll", CharSet = CharSet.Unicode)]
+        internal static extern int RegUnLoadKey(uint hKey, string lpSubKey);
+
+        [DllImport("advapi32.dll")]
+        internal static extern int RegFlushKey(IntPtr hKey);
+    }
+
+    internal static partial class PrivilegeHelper
+    {
+        private const uint TokenAdjustPrivileges = 0x20, TokenQuery = 0x8, SePrivilegeEnabled = 0x2;
+
+        [StructLayout(LayoutKind.Sequential, Pack = 4)]
+        private struct TokenPrivileges
+        {
+            public int Count;
+            public long Luid;
+            public uint Attributes;
+        }
+
+        [DllImport("advapi32.dll", SetLastError = true)]
+        private static extern bool OpenProcessToken(IntPtr processHandle, uint desiredAccess, out IntPtr tokenHandle);
+
+        [DllImport("advapi32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
+        private static extern bool LookupPrivilegeValue(string systemName, string name, out long luid);
+
+        [DllImport("advapi32.dll", SetLastError = true)]
+        private static extern bool AdjustTokenPrivileges(IntPtr tokenHandle, bool disableAll, ref TokenPrivileges newState, int length, IntPtr previousState, IntPtr returnLength);
+
+        [DllImport("kernel32.dll")]
+        private static extern bool CloseHandle(IntPtr handle);
+
+        // Enables (disable = false) or disables a privilege of the process token; false where there are none.
+        internal static bool AdjustPrivilege(IntPtr processHandle, string privilege, bool disable)
+        {
+            if (!OperatingSystem.IsWindows()) return false;
+            if (!OpenProcessToken(processHandle, TokenAdjustPrivileges | TokenQuery, out var token)) return false;
+            try
+            {
+                var state = new TokenPrivileges { Count = 1, Attributes = disable ? 0 : SePrivilegeEnabled };
+                return LookupPrivilegeValue(null, privilege, out state.Luid)
+                       && AdjustTokenPrivileges(token, false, ref state, 0, IntPtr.Zero, IntPtr.Zero);
+            }
+            finally
+            {
+                CloseHandle(token);
+            }
+        }
+    }
+
+    // Starts the user-session program (the Notify executable) for a session. Off Windows the
+    // session is the agent's own display session, and a .exe runs under Mono.
+    internal static class SessionProcessLauncher
+    {
+        internal static Process StartProcessInSession(int sessionId, string path, string args)
+        {
+            path ??= NotifyPath;
+            var startInfo = !OperatingSystem.IsWindows() && path.EndsWith(".exe", StringComparison.OrdinalIgnoreCase)
+                ? new ProcessStartInfo("mono", $"\"{path}\" {args}")
+                : new ProcessStartInfo(path, args);
+            startInfo.UseShellExecute = false;
+            return Process.Start(startInfo);
+        }
+
+        internal static string NotifyPath => Path.Combine(AppContext.BaseDirectory, "WelbeRia.PowerSyncPro.MigrationAgent.Notify.exe");
     }
 }

@@ -272,7 +272,7 @@ namespace Migration
                 }
             }
 
-            using var registryKey = Registry.Profiles.OpenSubKey($@"{userSid}\Software\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders");
+            using var registryKey = Registry.Users.OpenSubKey($@"{userSid}\Software\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders");
             if (registryKey is null)
             {
                 logger?.LogWarning($"Could not load shell folder for {userSid}");
@@ -293,7 +293,7 @@ namespace Migration
                 }
             }
 
-            using var registryKey = Registry.Profiles.OpenSubKey($@"{userSid}\Software\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders");
+            using var registryKey = Registry.Users.OpenSubKey($@"{userSid}\Software\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders");
             if (registryKey is null)
             {
                 logger?.LogWarning($"Could not load shell folder for {userSid}");
@@ -313,7 +313,7 @@ namespace Migration
                 }
             }
 
-            using var registryKey = Registry.Profiles.OpenSubKey($@"{userSid}\Software\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders");
+            using var registryKey = Registry.Users.OpenSubKey($@"{userSid}\Software\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders");
             if (registryKey is null)
             {
                 logger?.LogWarning($"Could not load shell folder for {userSid}");

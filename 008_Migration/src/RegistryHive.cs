@@ -19,7 +19,7 @@ namespace Migration
                 nint handle = System.Diagnostics.Process.GetCurrentProcess().Handle;
                 bool privilegeState = PrivilegeHelper.AdjustPrivilege(handle, "SeBackupPrivilege", false);
                 bool privilegeState2 = PrivilegeHelper.AdjustPrivilege(handle, "SeRestorePrivilege", false);
-                logger.SetScope(FactorySentinel.GetSid(profile));
+                logger.SetScope(profile.Sid);
                 using IDisposable disposable = LoadUserHive(profile, HiveType.User, null, useHiveName: false, logger, out string subKey);
                 logger.SetScope(subKey);
                 if (subKey != null)
@@ -46,7 +46,7 @@ namespace Migration
             ILoggingContext logger,
             out string loadedHiveName)
         {
-            string value = FactorySentinel.GetSid(profile);
+            string value = profile.Sid;
             string obj;
             if (hiveType == HiveType.UserClasses)
             {
@@ -56,11 +56,11 @@ namespace Migration
                     hiveName = hiveName + "_Classes";
                 }
 
-                obj = ResultHolder.GetProfilePath(profile) + "\\AppData\\Local\\Microsoft\\Windows\\UsrClass.dat";
+                obj = profile.ProfileImagePath + "\\AppData\\Local\\Microsoft\\Windows\\UsrClass.dat";
             }
             else
             {
-                obj = ResultHolder.GetProfilePath(profile) + "\\NTUSER.DAT";
+                obj = profile.ProfileImagePath + "\\NTUSER.DAT";
             }
 
             if (RegistryAclHelper.SubKeyExists(Registry.Users, value))

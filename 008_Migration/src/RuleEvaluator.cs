@@ -19,33 +19,33 @@ namespace Migration
         public Runbook ResolveIdentity(IRunbookContext context)
         {
             var runbook = new Runbook();
-            WindowHolder.Invoke(runbook, InstanceHolder39.Invoke(context));
+            runbook.UserExperience = context.UserExperience;
             var phases = serviceProvider.GetServices<IRunbookPhase>();
-            QueueSentinel.Invoke(runbook, (from x in phases
+            runbook.Phases = (from x in phases
                                            where x.PhaseType != DomainJoinTarget.Invalid
                                            orderby x.PhaseType
-                                           select x).ToList());
-            StaticHolder46.Invoke(runbook, StaticHolder03.Invoke(context));
-            StaticHolder85.Invoke(runbook, MetricHolder.Invoke(context));
-            ScopeHolder.Invoke(runbook, ScopeSource.Invoke(context));
-            StaticHolder73.Invoke(runbook, LimitHolder.Invoke(context));
-            FlagHolder.Invoke(runbook, StaticHolder32.Invoke(context));
-            StaticHolder66.Invoke(runbook, PathHolder.Invoke(context));
-            SerializerSentinel.Invoke(runbook, EntrySource.Invoke(context));
-            MixedHolder14.Invoke(runbook, RunbookStatus.NotStarted);
-            InstanceHolder29.Invoke(runbook, BatchTag.Invoke(context));
-            DeserializerSentinel.Invoke(runbook, StaticHolder71.Invoke(context));
-            ProviderSentinel.Invoke(runbook, LockTag.Invoke(context));
-            NoteHolder.Invoke(runbook, NoteSource.Invoke(context));
-            InstanceHolder16.Invoke(runbook, InstanceSource.Invoke(context));
-            ProxyTag.Invoke(runbook, StaticHolder72.Invoke(context));
-            StaticHolder40.Invoke(runbook, StaticHolder83.Invoke(context));
+                                           select x).ToList();
+            runbook.Name = context.Name;
+            runbook.DoNotStartBefore = context.DoNotStartBefore;
+            runbook.AvailableFromTime = context.AvailableFromTime;
+            runbook.IsLocalTime = context.IsLocalTime;
+            runbook.PrerequisiteRunbooks = context.PrerequisiteRunbooks;
+            runbook.PrerequisiteRunbookIds = context.PrerequisiteRunbookIds;
+            runbook.AvailableFromNotificationText = context.AvailableFromNotificationText;
+            runbook.Status = RunbookStatus.NotStarted;
+            runbook.IsSilent = context.SilentMode;
+            runbook.ShowNotificationToAllUsers = context.ShowNotificationToAllUsers;
+            runbook.AllowOnServerOS = context.AllowOnServerOS;
+            runbook.TargetDomain = context.TargetDomain;
+            runbook.TargetShortDomainName = context.TargetShortDomainName;
+            runbook.TargetEntraTenantId = context.TargetEntraTenantId;
+            runbook.Id = context.Id;
 
             DomainJoinTarget? target = default;
-            NullableValueReset.Reset(ref target);
+            target = null;
             var logging = converter.CreateAgent(runbook, target, LabelText.Label);
 
-            foreach (var phase in MixedHolder15.Invoke(runbook))
+            foreach (var phase in runbook.Phases)
             {
                 var _ = phase.CanRun(context, logging);
             }
@@ -55,25 +55,25 @@ namespace Migration
         public bool IsAuthorized(Runbook runbook, IRunbookContext context)
         {
             var hasChanged = false;
-            WindowHolder.Invoke(runbook, InstanceHolder39.Invoke(context));
+            runbook.UserExperience = context.UserExperience;
 
-            if (Monitor2.Invoke(runbook) == RunbookStatus.Complete) return false;
+            if (runbook.Status == RunbookStatus.Complete) return false;
 
-            NoteHolder.Invoke(runbook, NoteSource.Invoke(context));
-            ProviderSentinel.Invoke(runbook, LockTag.Invoke(context));
-            ProxyTag.Invoke(runbook, StaticHolder72.Invoke(context));
-            InstanceHolder29.Invoke(runbook, BatchTag.Invoke(context));
-            DeserializerSentinel.Invoke(runbook, StaticHolder71.Invoke(context));
+            runbook.TargetDomain = context.TargetDomain;
+            runbook.AllowOnServerOS = context.AllowOnServerOS;
+            runbook.TargetEntraTenantId = context.TargetEntraTenantId;
+            runbook.IsSilent = context.SilentMode;
+            runbook.ShowNotificationToAllUsers = context.ShowNotificationToAllUsers;
             var fresh = ResolveIdentity(context);
             var current = new List<IRunbookPhase>();
 
             DomainJoinTarget? target = default;
-            NullableValueReset.Reset(ref target);
+            target = null;
             var logging = converter.CreateAgent(runbook, target, LabelText.Label);
 
-            foreach (var phase in MixedHolder15.Invoke(fresh))
+            foreach (var phase in fresh.Phases)
             {
-                var existing = MixedHolder15.Invoke(runbook).FirstOrDefault(x => TypeEqualityComparer.IsEqual(x.GetType(), phase.GetType()));
+                var existing = runbook.Phases.FirstOrDefault(x => x.GetType() == phase.GetType());
                 if (existing == null)
                 {
                     hasChanged = true;
@@ -85,7 +85,7 @@ namespace Migration
                     current.Add(existing);
                 }
             }
-            QueueSentinel.Invoke(runbook, current);
+            runbook.Phases = current;
 
             return hasChanged;
         }

@@ -540,7 +540,7 @@ internal class RunbookService : IAccountStore
 
     private IAccessValidator? GetScriptEngine(IRunbookPhase phase)
     {
-        var       type = typeof(TaskManagerFactory<>);
+        var       type = typeof(IRequestHandler<>);
         Type[]    typeArgs = new[] { phase.GetType() };
         Type      genericType = type.MakeGenericType(typeArgs);
         var taskManager = _serviceProvider.GetService(genericType);

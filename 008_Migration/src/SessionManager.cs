@@ -24,7 +24,7 @@ namespace Migration;
             get
             {
                 if(processPath == null)
-                    processPath = Environment.ProcessPath;
+                    processPath = SessionProcessLauncher.NotifyPath;
                 return processPath;
             }
         }
