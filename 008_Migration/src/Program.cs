@@ -21,10 +21,10 @@ internal static class Program
             services.AddAgentHttpClient();
             services.AddScannedServices();
             services.AddSingleton<WelbeRia.PowerSyncPro.Agents.IAgentSettings>(sp => sp.GetRequiredService<IAgent>().Settings);
-            // The session-change events of the Windows service host (AgentServiceLifetime); elsewhere the console lifetime.
-            if (OperatingSystem.IsWindows() && Microsoft.Extensions.Hosting.WindowsServices.WindowsServiceHelpers.IsWindowsService())
+            // The scanned AgentServiceLifetime serves the Windows service's session events; elsewhere the console lifetime.
+            if (!(OperatingSystem.IsWindows() && Microsoft.Extensions.Hosting.WindowsServices.WindowsServiceHelpers.IsWindowsService()))
             {
-                services.AddSingleton<IHostLifetime, AgentServiceLifetime>();
+                services.AddSingleton<IHostLifetime, Microsoft.Extensions.Hosting.Internal.ConsoleLifetime>();
             }
         })
         .UseWindowsService(o => o.ServiceName = "PowerSyncPro Migration Agent");
