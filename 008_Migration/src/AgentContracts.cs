@@ -143,18 +143,6 @@ namespace Migration
     // A path rule of the areas to ignore (PathPatternList).
     public class PathPattern(string pattern, System.Text.RegularExpressions.RegexOptions options) : System.Text.RegularExpressions.Regex(pattern, options);
 
-    [AttributeUsage(AttributeTargets.Property)]
-    public class DataNameAttribute(string name) : Attribute
-    {
-        public string Name { get; } = name;
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public class LookupNameAttribute(string name) : Attribute
-    {
-        public string Name { get; } = name;
-    }
-
     public static class ActiveSetupConstants
     {
         public enum LogLevel

@@ -209,3 +209,12 @@ namespace Migration
         internal static string NotifyPath => Path.Combine(AppContext.BaseDirectory, "WelbeRia.PowerSyncPro.MigrationAgent.Notify.exe");
     }
 }
+
+namespace Migration
+{
+    // Marks the agent's long-lived services: ServiceRegistration registers them as singletons.
+    [AttributeUsage(AttributeTargets.Class)]
+    public class HostedServiceAttribute : Attribute
+    {
+    }
+}

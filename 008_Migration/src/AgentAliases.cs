@@ -1,0 +1,23 @@
+// 008 names of the 004 wire DTOs and the 010 agent services (the service only).
+global using IShutdownState = WelbeRia.PowerSyncPro.Agents.IAgentRegistration;
+global using ITaskDelayer = WelbeRia.PowerSyncPro.Agents.IRealTimeDelay;
+global using TimeManager = WelbeRia.PowerSyncPro.Agents.IRealTimeDelay;
+global using DeviceInfoProvider = WelbeRia.PowerSyncPro.Agents.IAgent;
+global using FileStore = WelbeRia.PowerSyncPro.Agents.IAgentStorage;
+global using IFileStore = WelbeRia.PowerSyncPro.Agents.IAgentStorage;
+global using ApiClient = WelbeRia.PowerSyncPro.Agents.IAgentApi;
+global using IApiClient = WelbeRia.PowerSyncPro.Agents.IAgentApi;
+global using RunbookRequest = WelbeRia.PowerSyncPro.Agents.Dtos.AgentRequestRunbooksPayload;
+global using RunbookResponse = WelbeRia.PowerSyncPro.Agents.Dtos.ServerRunbooksPayload;
+global using TranslationRequest = WelbeRia.PowerSyncPro.Agents.Dtos.AgentRequestTranslationTablePayload;
+global using TranslationResponse = WelbeRia.PowerSyncPro.Agents.Dtos.ServerSidTranslationTablePayload;
+global using ProgressUpdate = WelbeRia.PowerSyncPro.Agents.Dtos.Runbooks.RunbookStatusUpdate;
+global using ProgressUpdateBatch = WelbeRia.PowerSyncPro.Agents.Dtos.Runbooks.RunbookStatusUpdatePayload;
+global using OperationType = WelbeRia.PowerSyncPro.Agents.Dtos.Runbooks.RunbookPhase;
+global using PhaseState = WelbeRia.PowerSyncPro.Agents.Dtos.RunbookStatus;
+global using LogEntry = WelbeRia.PowerSyncPro.Agents.Dtos.Runbooks.RunbookStepLogEntryDto;
+global using LogBatch = WelbeRia.PowerSyncPro.Agents.Dtos.Runbooks.AgentRunbookStepsLogPayload;
+global using HarvestResult = WelbeRia.PowerSyncPro.Agents.Dtos.UserProfilePayload;
+global using MigrationRequest = WelbeRia.PowerSyncPro.Agents.Dtos.Runbooks.UserNameSourceToTargetTranslationRequestPayload;
+global using MigrationResponse = WelbeRia.PowerSyncPro.Agents.Dtos.Runbooks.UserNameSourceToTargetTranslationResponsePayload;
+global using ILogReporter = WelbeRia.PowerSyncPro.Agents.Interfaces.IAgentLogger;
