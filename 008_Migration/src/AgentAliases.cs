@@ -15,7 +15,6 @@ global using ProgressUpdate = WelbeRia.PowerSyncPro.Agents.Dtos.Runbooks.Runbook
 global using ProgressUpdateBatch = WelbeRia.PowerSyncPro.Agents.Dtos.Runbooks.RunbookStatusUpdatePayload;
 global using OperationType = WelbeRia.PowerSyncPro.Agents.Dtos.Runbooks.RunbookPhase;
 global using PhaseState = WelbeRia.PowerSyncPro.Agents.Dtos.RunbookStatus;
-global using LogEntry = WelbeRia.PowerSyncPro.Agents.Dtos.Runbooks.RunbookStepLogEntryDto;
 global using LogBatch = WelbeRia.PowerSyncPro.Agents.Dtos.Runbooks.AgentRunbookStepsLogPayload;
 global using HarvestResult = WelbeRia.PowerSyncPro.Agents.Dtos.UserProfilePayload;
 global using MigrationRequest = WelbeRia.PowerSyncPro.Agents.Dtos.Runbooks.UserNameSourceToTargetTranslationRequestPayload;

@@ -15,7 +15,7 @@ namespace Migration
         /// </summary>
         protected void AbsorbControlWidth(QrCodeControl qrCode, Control target)
         {
-            if (string.IsNullOrWhiteSpace(DualInstanceHolder.Get(qrCode)))
+            if (string.IsNullOrWhiteSpace(qrCode.Url))
             {
                 target.Width += ((Control)qrCode).Width;
                 target.Left = 0;

@@ -64,8 +64,7 @@ internal class NotificationLauncher
         where T : DialogBase
     {
         ILoggerFactory factory = new LoggerFactory();
-        SyncAgent syncAgent = new SyncAgent(factory);
-        RunbookFileStore settingsService = new RunbookFileStore(syncAgent);
+        RunbookFileStore settingsService = new RunbookFileStore(AgentType.MigrationAgent);
         if (settingsService.DoesContainsSettingFile("Runbooks.json"))
         {
             var runbooks =
@@ -75,17 +74,17 @@ internal class NotificationLauncher
             {
                 var runbookId = Guid.Parse(windowText);
                 var runbook = runbooks[runbookId];
-                var runbookBranding = runbook.Branding.GetBranding<T>();
+                var runbookBranding = runbook.UserExperience.GetDialog<T>();
                 MergeDialogModel<Runbook, T> result = new MergeDialogModel<Runbook, T>(runbook, runbookBranding);
-                result.QrCodeUrl = runbook.Branding.QrCodeUrl;
+                result.QrCodeUrl = runbook.UserExperience.QrCodeUrl;
                 return result;
             }
             else
             {
                 var runbook = runbooks.First().Value;
-                var runbookBranding = runbook.Branding.GetBranding<T>();
+                var runbookBranding = runbook.UserExperience.GetDialog<T>();
                 MergeDialogModel<Runbook, T> result = new MergeDialogModel<Runbook, T>(runbook, runbookBranding);
-                result.QrCodeUrl = runbook.Branding.QrCodeUrl;
+                result.QrCodeUrl = runbook.UserExperience.QrCodeUrl;
                 return result;
             }
         }
@@ -97,7 +96,7 @@ internal class NotificationLauncher
         var windowText = args.FirstOrDefault(v => v.StartsWith("/file:"));
         var path = windowText == null
             ? LabelText.Label
-            : Path.Combine(RunbookFileStore.RunbookPath, AgentType.MigrationAgent.ToString(), windowText[(windowText.IndexOf(':') + 1)..]);
+            : Path.Combine(RunbookFileStore.RootDirectory, EnumDisplay.ToDisplayName(AgentType.MigrationAgent), windowText[(windowText.IndexOf(':') + 1)..]);
         return DomainJoinSettings.LoadFromFile(path);
     }
 
@@ -106,7 +105,7 @@ internal class NotificationLauncher
         var windowText = args.FirstOrDefault(v => v.StartsWith("/file:"));
         var path = windowText == null
             ? LabelText.Label
-            : Path.Combine(RunbookFileStore.RunbookPath, AgentType.MigrationAgent.ToString(), windowText[(windowText.IndexOf(':') + 1)..]);
+            : Path.Combine(RunbookFileStore.RootDirectory, EnumDisplay.ToDisplayName(AgentType.MigrationAgent), windowText[(windowText.IndexOf(':') + 1)..]);
         return SharedFileSource.LoadFromFile(path);
     }
 }

@@ -117,7 +117,7 @@ partial class RunbookAvailableNotificationForm
         qrCode.Name = "qrCode";
         qrCode.Size = new System.Drawing.Size(251, 100);
         qrCode.TabIndex = 9;
-        BodyHolder.Invoke(qrCode, LabelText.Label);
+        qrCode.Url = LabelText.Label;
         // 
         // panel2
         // 

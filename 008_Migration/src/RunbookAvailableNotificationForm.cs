@@ -1,6 +1,8 @@
 using System.Globalization;
 using GrpcDotNetNamedPipes;
 using Microsoft.Win32;
+using WelbeRia.PowerSyncPro.Agents.Dtos.UserExperienceDtos.StringDtos;
+using WelbeRia.PowerSyncPro.MigrationAgent.AgentService;
 
 namespace Migration;
 
@@ -20,9 +22,9 @@ public partial class RunbookAvailableNotificationForm : BaseForm
         TopLevel = true; // Show as a top-level window
         Environment.ExitCode = 1;
 
-        if (CacheHolder.Invoke(source) != null)
+        if (source?.NotificationText != null)
         {
-            labelDetails.Text = source != null ? CacheHolder.GetText(source) : LabelText.Label;
+            labelDetails.Text = source != null ? source.NotificationText : LabelText.Label;
         }
     }
 
@@ -47,13 +49,13 @@ public partial class RunbookAvailableNotificationForm : BaseForm
         {
             return
             [
-                TimeUnitExtensions.ToTimedEntry(ChecksumHolder.Invoke(ChannelHolder.Invoke(_dialogModel)), 5, TimeSpan.FromMinutes),
-                TimeUnitExtensions.ToTimedEntry(StaticHolder91.Invoke(ChannelHolder.Invoke(_dialogModel)), 15, TimeSpan.FromMinutes),
-                TimeUnitExtensions.ToTimedEntry(ContextHolder.Invoke(ChannelHolder.Invoke(_dialogModel)), 30, TimeSpan.FromMinutes),
-                TimeUnitExtensions.ToTimedEntry(BootTag.Invoke(ChannelHolder.Invoke(_dialogModel)), 1, TimeSpan.FromHours),
-                TimeUnitExtensions.ToTimedEntry(HoursHolder.Invoke(ChannelHolder.Invoke(_dialogModel)), 4, TimeSpan.FromHours),
-                TimeUnitExtensions.ToTimedEntry(SourceHolder.Invoke(ChannelHolder.Invoke(_dialogModel)), 1, TimeSpan.FromDays),
-                TimeUnitExtensions.ToTimedEntry(StaticHolder09.Invoke(ChannelHolder.Invoke(_dialogModel)), 1, weeks => TimeSpan.FromDays(weeks * 7)),
+                TimeUnitExtensions.ToTimedEntry(_dialogModel.Dialog.Snooze5Minutes, 5, TimeSpan.FromMinutes),
+                TimeUnitExtensions.ToTimedEntry(_dialogModel.Dialog.Snooze15Minutes, 15, TimeSpan.FromMinutes),
+                TimeUnitExtensions.ToTimedEntry(_dialogModel.Dialog.Snooze30Minutes, 30, TimeSpan.FromMinutes),
+                TimeUnitExtensions.ToTimedEntry(_dialogModel.Dialog.Snooze1Hour, 1, TimeSpan.FromHours),
+                TimeUnitExtensions.ToTimedEntry(_dialogModel.Dialog.Snooze4Hours, 4, TimeSpan.FromHours),
+                TimeUnitExtensions.ToTimedEntry(_dialogModel.Dialog.Snooze1Day, 1, TimeSpan.FromDays),
+                TimeUnitExtensions.ToTimedEntry(_dialogModel.Dialog.Snooze1Week, 1, weeks => TimeSpan.FromDays(weeks * 7)),
             ];
         }
     }
@@ -79,10 +81,10 @@ public partial class RunbookAvailableNotificationForm : BaseForm
         snoozeDuration.DisplayMember = "DisplayName";
 
         // preselect the one hour entry
-        snoozeDuration.SelectedIndex = snoozeDuration.FindStringExact("1 " + BootTag.Invoke(ChannelHolder.Invoke(_dialogModel)).Get(CultureHolder.Culture));
+        snoozeDuration.SelectedIndex = snoozeDuration.FindStringExact("1 " + _dialogModel.Dialog.Snooze1Hour.Get(CultureHolder.Culture));
 
-        AdjustLayout(qrCode, panel2);
-        AdjustLabel(labelDetails, qrCode);
+        AbsorbControlWidth(qrCode, panel2);
+        GrowHeightToFit(labelDetails, qrCode);
 
         this.PositionWindow();
 
@@ -94,12 +96,12 @@ public partial class RunbookAvailableNotificationForm : BaseForm
     /// </summary>
     private void ApplyLocalizedText()
     {
-        this.Text = Localizer.Invoke(ChannelHolder.Invoke(_dialogModel)).Get(CultureHolder.Culture);
-        labelDetails.Text = TemplateFormatter.Format<Runbook>(InstanceHolder43.Invoke(ChannelHolder.Invoke(_dialogModel)), MapperSentinel.Invoke(_dialogModel), CultureHolder.Culture);
-        StartNowButton.Text = StartNowTextHolder.Invoke(ChannelHolder.Invoke(_dialogModel)).Get(CultureHolder.Culture);
-        snoozeLabel.Text = ApprovalHolder.Invoke(ChannelHolder.Invoke(_dialogModel)).Get(CultureHolder.Culture);
-        SaveButton.Text = SnoozeTextHolder.Invoke(ChannelHolder.Invoke(_dialogModel)).Get(CultureHolder.Culture);
-        BodyHolder.Invoke(qrCode, AccountNameExtensions.ResolveAccountName(InstanceHolder14.Invoke(_dialogModel), ChannelHolder.Invoke(_dialogModel)));
+        this.Text = _dialogModel.Dialog.WindowTitle.Get(CultureHolder.Culture);
+        labelDetails.Text = _dialogModel.Dialog.MainMessage.ToReplacedString(_dialogModel.MergeObject, CultureHolder.Culture);
+        StartNowButton.Text = _dialogModel.Dialog.StartButton.Get(CultureHolder.Culture);
+        snoozeLabel.Text = _dialogModel.Dialog.SnoozeLabel.Get(CultureHolder.Culture);
+        SaveButton.Text = _dialogModel.Dialog.SnoozeButton.Get(CultureHolder.Culture);
+        qrCode.Url = AccountNameExtensions.ResolveAccountName(_dialogModel.QrCodeUrl, _dialogModel.Dialog);
     }
 
     /// <summary>
@@ -163,7 +165,7 @@ public partial class RunbookAvailableNotificationForm : BaseForm
         }
 
         var channel = new NamedPipeChannel(".", "PSP_MA_TRAY_PIPE");
-        var trayclient = new MigrationAgentPipesGrpc.MigrationAgentPipesClient(channel);
+        var trayclient = new MigrationAgentPipesService.MigrationAgentPipesServiceClient(channel);
         trayclient.RequestStatusChange(new StateMessage { State = WelbeRia.PowerSyncPro.MigrationAgent.AgentService.State.Idle });
         Environment.ExitCode = 1;
 

@@ -27,9 +27,9 @@ namespace Migration
 
         private void LocalizeTexts()
         {
-            this.Text = Localizer.Invoke(InstanceHolder31.Invoke(this.model)).Get(CultureHolder.Culture);
-            this.messageText.Text = InstanceHolder43.Invoke(InstanceHolder31.Invoke(this.model)).Get(CultureHolder.Culture);
-            this.okButton.Text = ReplayTag.Invoke(InstanceHolder31.Invoke(this.model)).Get(CultureHolder.Culture);
+            this.Text = this.model.Dialog.WindowTitle.Get(CultureHolder.Culture);
+            this.messageText.Text = this.model.Dialog.MainMessage.Get(CultureHolder.Culture);
+            this.okButton.Text = this.model.Dialog.OKButton.Get(CultureHolder.Culture);
         }
 
         private void OkButton_Click(object sender, EventArgs e)

@@ -62,7 +62,7 @@ namespace Migration
             this.qrCode.Name = "qrCode";
             this.qrCode.Size = new Size(247, 130);
             this.qrCode.TabIndex = 2;
-            BodyHolder.Invoke(this.qrCode, LabelText.Label);
+            this.qrCode.Url = LabelText.Label;
             this.buttonPanel.BackColor = SystemColors.Window;
             this.buttonPanel.Controls.Add(this.yesButton);
             this.buttonPanel.Controls.Add(this.noButton);

@@ -8,6 +8,7 @@ namespace Migration
     using System.Windows.Forms;
     using WelbeRia.PowerSyncPro.MigrationAgent;
     using GrpcDotNetNamedPipes;
+    using WelbeRia.PowerSyncPro.MigrationAgent.AgentService;
 
     public partial class StartMigrationForm : BaseForm
     {
@@ -51,7 +52,7 @@ namespace Migration
         private void NoButton_Click(object sender, EventArgs e)
         {
             NamedPipeChannel channel = new NamedPipeChannel(".", "PSP_MA_TRAY_PIPE");
-            MigrationAgentPipesGrpc.MigrationAgentPipesClient client = new MigrationAgentPipesGrpc.MigrationAgentPipesClient(channel);
+            MigrationAgentPipesService.MigrationAgentPipesServiceClient client = new MigrationAgentPipesService.MigrationAgentPipesServiceClient(channel);
             StateMessage request = new StateMessage();
             request.State = AgentService.State.Idle;
             DateTime? deadline = null;
@@ -68,8 +69,8 @@ namespace Migration
         private void StartMigrationForm_Load(object sender, EventArgs e)
         {
             this.ScheduleNextReminder();
-            this.PlaceQrCode(this.qrCode, this.infoPanel);
-            this.PlaceLabel(this.startMigrationLabel, this.qrCode);
+            this.AbsorbControlWidth(this.qrCode, this.infoPanel);
+            this.GrowHeightToFit(this.startMigrationLabel, this.qrCode);
         }
 
         private void StartMigrationForm_Shown(object sender, EventArgs e)
@@ -79,10 +80,10 @@ namespace Migration
 
         private void LocalizeTexts()
         {
-            this.Text = Localizer.Invoke(InstanceHolder15.Invoke(this.model)).Get(CultureHolder.Culture);
-            this.yesButton.Text = InstanceHolder11.Invoke(InstanceHolder15.Invoke(this.model)).Get(CultureHolder.Culture);
-            this.noButton.Text = InstanceHolder41.Invoke(InstanceHolder15.Invoke(this.model)).Get(CultureHolder.Culture);
-            BodyHolder.Invoke(this.qrCode, AccountNameExtensions.ResolveAccountName(ProbeTag.Invoke(this.model), InstanceHolder15.Invoke(this.model)));
+            this.Text = this.model.Dialog.WindowTitle.Get(CultureHolder.Culture);
+            this.yesButton.Text = this.model.Dialog.YesButton.Get(CultureHolder.Culture);
+            this.noButton.Text = this.model.Dialog.NoButton.Get(CultureHolder.Culture);
+            this.qrCode.Url = AccountNameExtensions.ResolveAccountName(this.model.QrCodeUrl, this.model.Dialog);
         }
 
         private void ScheduleNextReminder()
@@ -100,12 +101,12 @@ namespace Migration
 
             this.startMigrationLabel.Invoke((Action)(() =>
             {
-                this.startMigrationLabel.Text = string.Format(InstanceHolder43.Invoke(InstanceHolder15.Invoke(this.model)).Get(CultureHolder.Culture), (object)num);
+                this.startMigrationLabel.Text = string.Format(this.model.Dialog.MainMessage.Get(CultureHolder.Culture), (object)num);
                 this.Show();
                 this.Activate();
             }));
 
-            int nextInterval = intervals.FirstOrDefault(0);
+            int nextInterval = intervals.FirstOrDefault();
             int minutes = num - nextInterval;
             this.timer = new System.Timers.Timer(TimeSpan.FromMinutes(minutes).TotalMilliseconds)
             {

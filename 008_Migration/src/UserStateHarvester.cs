@@ -85,19 +85,6 @@ public class UserProfileHarvester : BackgroundService
     }
 }
 
-public static class AccountNameExtensions
-{
-    public static string? ResolveAccountName(this TimeUnit account, DialogBase principal)
-    {
-        var fqUsername = account.Get(CultureHolder.Culture);
-
-        if (string.IsNullOrWhiteSpace(fqUsername))
-            return fqUsername;
-
-        return fqUsername + "#" + principal.Key;
-    }
-}
-
 public static class NameTranslationExtensions
 {
     public static string? TranslateAccountName(this AccountTranslation translation, string loginName, string domain, ILoggingContext logger, bool currentSam = true, bool resolveMultipleToUpn = true)

@@ -39,7 +39,7 @@ namespace Migration {
             
             processManager.ListFilesAsync(
                 "-unpin \"/path:" + path + "\"",
-                session.GetSessionId(), exception => { }, CancellationToken.None).Wait();
+                session.SessionId, exception => { }, CancellationToken.None).Wait();
         }
     }
 }

@@ -1,0 +1,48 @@
+namespace Migration;
+
+/// <summary>
+/// The agent's executable in a user's session: the service starts it with a notification switch
+/// (NotificationLauncher) or a helper verb, and reads a verb's answer from the file named by /file:.
+/// </summary>
+internal static class UserSessionProgram
+{
+    [STAThread]
+    public static int Main(string[] args)
+    {
+        if (NotificationLauncher.TryNotify(args) || NotificationLauncher.TryNotifyMigrationInProgress(args))
+        {
+            return Environment.ExitCode;
+        }
+
+        var file = args.FirstOrDefault(a => a.StartsWith("/file:"))?.Substring("/file:".Length);
+        var store = new RunbookFileStore(AgentType.MigrationAgent);
+        try
+        {
+            if (args.Contains("-app-data"))
+            {
+                store.WriteAllLines(file, [Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData)]);
+            }
+            else if (args.Contains("-local-app-data"))
+            {
+                store.WriteAllLines(file, [Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)]);
+            }
+            else if (args.Contains("-unpin"))
+            {
+                QuickAccessUnpinner.UnpinFromQuickAccess(GetValue(args, "/path:"));
+            }
+            else
+            {
+                return 1;
+            }
+        }
+        catch (Exception ex)
+        {
+            if (file != null) store.WriteAllLines(file, ["ERROR " + ex.Message]);
+            return 1;
+        }
+
+        return 0;
+    }
+
+    private static string GetValue(string[] args, string prefix) => args.FirstOrDefault(a => a.StartsWith(prefix))?.Substring(prefix.Length);
+}
