@@ -1,6 +1,55 @@
 // Interfaces and classes of the service side, written from their implementations and callers.
 namespace Migration
 {
+    public interface IEventSink2
+    {
+        void OnEvent(ILoggingContext logger);
+    }
+
+    public interface INextStep
+    {
+        void ClearLastLoggedOnUser(ILoggingContext logger);
+    }
+
+    public interface IProcessor
+    {
+        void Process(Runbook runbook, ILoggingContext logger);
+    }
+
+    public interface IPolicyHandler
+    {
+        void Notify(Runbook runbook, ILoggingContext logger);
+        void Apply(MigrationMode mode, IDocumentRepository repository, IRunbookStore runbookStore, ILoggingContext logger);
+    }
+
+    public interface IPackageQueue
+    {
+        Task EnqueuePackagesAsync(List<string> sourceHosts, string targetHost, Runbook runbook, ILoggingContext logger, CancellationToken stoppingToken);
+    }
+
+    public interface ITaskRunner
+    {
+        Task QueueTask(Runbook runbook, ILoggingContext logger, CancellationToken stoppingToken);
+        Task RunTask(Runbook runbook, ILoggingContext logger, CancellationToken stoppingToken);
+    }
+
+    public interface IPackageSession
+    {
+        void AttachFile(Runbook runbook, ProxyAutoDetectMode mode, ILoggingContext logger);
+        Task OpenSessionAsync(Runbook runbook, ILoggingContext logger, CancellationToken stoppingToken);
+    }
+
+    public interface ISecurityWriter
+    {
+        void ApplyAccessRule(bool changeSids, bool isInitialIteration, Runbook runbook, MigrationMode mode, IDocumentRepository repository, ILoggingContext logger);
+    }
+
+    public interface IPackageResolver
+    {
+        Task<(bool Success, bool Reboot)> ResolveDependenciesAsync(IProcessManager sessionManager, UserSession userDetails, List<string> paths, bool moveFile, ILoggingContext logger, FileStore storage, CancellationToken stoppingToken);
+        void ReportResolutionError(List<string> paths, FileStore storage, UserProfile state, string sid, ILoggingContext logger);
+    }
+
     // Profile access of the agent (ProfileMigrationService); not the registry settings of 010.
     public interface IAgentSettings
     {

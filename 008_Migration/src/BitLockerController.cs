@@ -8,7 +8,7 @@ using System.IO;
 
 internal class BitLockerController : IProgressSink
 {
-    private void DisableProtectors(ILoggingContext logger)
+    public void Begin(ILoggingContext logger)
     {
         logger = logger.WithName("Disable BitLocker");
         logger.ReportInfo("Disabling the BitLocker protectors");
@@ -59,7 +59,7 @@ internal class BitLockerController : IProgressSink
         }
     }
 
-    private void EnableProtectors(ILoggingContext logger)
+    public void Advance(ILoggingContext logger)
     {
         logger = logger.WithName("Enable BitLocker");
         logger.ReportInfo("Enabling the BitLocker protectors");
@@ -100,7 +100,7 @@ internal class BitLockerController : IProgressSink
         }
     }
 
-    private void SaveProtectors(ILoggingContext logger)
+    public void Complete(ILoggingContext logger)
     {
         logger = logger.WithName("Save BitLocker Protectors");
 

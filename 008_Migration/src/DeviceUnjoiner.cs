@@ -91,7 +91,7 @@ internal class DeviceUnjoiner : IValueInspector
 
         RemoveScheduledTasks(logger);
 
-        actionSource.Execute(logger);
+        actionSource.ClearLastLoggedOnUser(logger);
 
         RemoveDomainKeys(logger);
 

@@ -133,3 +133,51 @@ namespace Migration
     {
     }
 }
+
+namespace Migration
+{
+    internal static class FileSystemHelpers
+    {
+        // Deletes what it can; false when the folder (or something in it) could not be removed.
+        internal static bool TryDeleteDirectory(string path)
+        {
+            try
+            {
+                if (Directory.Exists(path)) Directory.Delete(path, true);
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        // Moves a file, creating the target folder; false when it could not be moved.
+        internal static bool MoveFile(string source, string target)
+        {
+            try
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Move(source, target);
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        internal static bool TryDeleteFile(string path)
+        {
+            try
+            {
+                if (File.Exists(path)) File.Delete(path);
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+    }
+}

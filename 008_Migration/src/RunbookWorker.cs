@@ -171,7 +171,7 @@ namespace Migration
                 if (DirectoryTypeAccessor.Invoke(joinPhase) != DirectoryJoinType.None)
                 {
                     userAccountService.Complete(Counter.GetLogger(this));
-                    runbookStatusReporter.Proceed(Counter.GetLogger(this));
+                    runbookStatusReporter.ClearLastLoggedOnUser(Counter.GetLogger(this));
                 }
             }
         }
