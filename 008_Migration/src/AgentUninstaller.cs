@@ -9,15 +9,15 @@ internal class AgentUninstaller : IPhaseExecutor
 {
     private readonly IFileStore _fileStore;
     private readonly AgentOptions _agentOptions;
-    private readonly IExecutionGate _executionGate;
+    private readonly IRetryableOperation _executionGate;
     private readonly IPackageService _packageService;
     private readonly ISubmitter _submitter;
     private readonly IScheduledJob _scheduledJob;
     
-    public AgentUninstaller(IFileStore fileStore, ISubmitter submitter, IScheduledJob scheduledJob, ITenantContext tenantContext, IExecutionGate executionGate, IPackageService packageService)
+    public AgentUninstaller(IFileStore fileStore, ISubmitter submitter, IScheduledJob scheduledJob, AgentOptions tenantContext, IRetryableOperation executionGate, IPackageService packageService)
     {
         _fileStore = fileStore;
-        _agentOptions = tenantContext.Options;
+        _agentOptions = tenantContext;
         _executionGate = executionGate;
         _packageService = packageService;
         _submitter = submitter;
@@ -79,7 +79,7 @@ internal class AgentUninstaller : IPhaseExecutor
     
     private void WaitForShutdown(Random random)
     {
-        while (!_executionGate.CanProceed())
+        while (!_executionGate.IsRetryable)
         {
             Thread.Sleep(TimeSpan.FromSeconds(random.Next(10, 300)));
         }

@@ -73,6 +73,16 @@ namespace Migration
         internal static bool CompareSidStrings(string sid, string domainSid) =>
             IsValid(sid) && !string.IsNullOrEmpty(domainSid) && sid.StartsWith(domainSid + "-", StringComparison.OrdinalIgnoreCase);
 
+        internal static bool IsSid(string sid) => IsValid(sid);
+
+        internal static byte[] ToBinarySid(string sid)
+        {
+            var identifier = new SecurityIdentifier(sid);
+            var bytes = new byte[identifier.BinaryLength];
+            identifier.GetBinaryForm(bytes, 0);
+            return bytes;
+        }
+
         internal static string ToAccountName(string sid)
         {
             try
