@@ -20,6 +20,36 @@ namespace Migration
 
     internal static class RegistryAclHelper
     {
+        // True when the sub key can be opened for writing (and so deleted) as things are.
+        internal static bool HasSubKeyPermissions(Microsoft.Win32.RegistryKey key, string name)
+        {
+            try
+            {
+                using var subKey = key.OpenSubKey(name, true);
+                return subKey != null;
+            }
+            catch (System.Security.SecurityException)
+            {
+                return false;
+            }
+            catch (UnauthorizedAccessException)
+            {
+                return false;
+            }
+        }
+
+        // Gives the current user full control of the sub key (taking ownership needs SeTakeOwnershipPrivilege).
+        internal static void GrantFullControl(Microsoft.Win32.RegistryKey key, string name)
+        {
+            var user = System.Security.Principal.WindowsIdentity.GetCurrent().User;
+            using var subKey = key.OpenSubKey(name, Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree, System.Security.AccessControl.RegistryRights.ChangePermissions | System.Security.AccessControl.RegistryRights.TakeOwnership);
+            var security = subKey.GetAccessControl();
+            security.SetOwner(user);
+            security.AddAccessRule(new System.Security.AccessControl.RegistryAccessRule(user, System.Security.AccessControl.RegistryRights.FullControl,
+                System.Security.AccessControl.InheritanceFlags.ContainerInherit, System.Security.AccessControl.PropagationFlags.None, System.Security.AccessControl.AccessControlType.Allow));
+            subKey.SetAccessControl(security);
+        }
+
         internal static bool SubKeyExists(Microsoft.Win32.RegistryKey key, string name)
         {
             using var subKey = key.OpenSubKey(name);
@@ -94,6 +124,25 @@ namespace Migration
                 : new ProcessStartInfo(path, args);
             startInfo.UseShellExecute = false;
             return Process.Start(startInfo);
+        }
+
+        // Ends the processes of that name (in every session when sessionId is null); true when one was running.
+        internal static bool KillProcessesByName(string name, int? sessionId)
+        {
+            var found = false;
+            foreach (var process in Process.GetProcessesByName(name))
+            {
+                using (process)
+                {
+                    if (sessionId == null || process.SessionId == sessionId)
+                    {
+                        found = true;
+                        try { process.Kill(); } catch (Exception) { }
+                    }
+                }
+            }
+
+            return found;
         }
 
         internal static string NotifyPath => Path.Combine(AppContext.BaseDirectory, "WelbeRia.PowerSyncPro.MigrationAgent.Notify.exe");

@@ -33,7 +33,7 @@ internal class AppXMigrator : IEventSink
 
             foreach (var loadedUser in _directory.BuildTranslations(runbook, textWriter))
             {
-                if (loadedUser.TargetSid is null)
+                if (loadedUser.NewSid is null)
                 {
                     continue;
                 }
@@ -71,13 +71,13 @@ internal class AppXMigrator : IEventSink
             });
         }
 
-        var (packageFilePath, logFilePath) = getAppXPackagePaths(runbook.Id.ToString(), loadedUser.TargetSid);
+        var (packageFilePath, logFilePath) = getAppXPackagePaths(runbook.Id.ToString(), loadedUser.NewSid);
 
         _fileSystem.WriteAllText(packageFilePath, JsonSerializer.Serialize(packageSummaries, JsonOptionsHolder.JsonOptions));
         _fileSystem.WriteAllText(logFilePath, string.Empty);
 
-        _fileSystem.GiveWriteAccessToFile(packageFilePath, loadedUser.TargetSid, true);
-        _fileSystem.GiveWriteAccessToFile(logFilePath, loadedUser.TargetSid, false);
+        _fileSystem.GiveWriteAccessToFile(packageFilePath, loadedUser.NewSid, true);
+        _fileSystem.GiveWriteAccessToFile(logFilePath, loadedUser.NewSid, false);
 
         return packageSummaries.Count;
     }

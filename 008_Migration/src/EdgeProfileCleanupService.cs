@@ -54,7 +54,7 @@ internal class EdgeProfileCleanupService : IAsyncPhaseHandler
 
         foreach (var user in accountProvider.BuildTranslations(runbook, logger))
         {
-            RegistryHive.WithLoadedHive(user, logger, SetProxyAutoDetect);
+            RegistryHive.WithLoadedHive(user.UserProfile, logger, SetProxyAutoDetect);
         }
 
         void SetProxyAutoDetect(string username)
@@ -70,7 +70,7 @@ internal class EdgeProfileCleanupService : IAsyncPhaseHandler
                     {
                         switch (mode)
                         {
-                            case ProxyAutoDetectMode.Set:
+                            case ProxyAutoDetectMode.Clear:
                                 registryKey.SetValue("AutoDetect", 0, RegistryValueKind.DWord);
                                 logger.ReportInfo("Disabled proxy auto detect");
                                 //Toggle off

@@ -42,7 +42,7 @@ namespace Migration
         public void Notify(Runbook runbook, ILoggingContext logger)
         {
             var userTranslations = agentSettings.GetProfiles(ProfileTranslationType.UserHive);
-            var userTranslationMap = userTranslations.Select(x => x.SidString);
+            var userTranslationMap = userTranslations.Select(x => x.Sid);
             var profileList = userTranslationMap.ToList();
             var profileSidTranslation = agentSettings.GetMigratedUsersMapping();
             logger.ReportInfo("Translating the user profiles");
@@ -121,18 +121,18 @@ namespace Migration
             Logger.ReportInfo("Migrating User profiles");
             foreach (var userSid in agentSettings.GetProfiles(ProfileTranslationType.UserHive))
             {
-                var existingSidString = ObjectIdentityTranslationTracker.Resolve(userSid.SidString);
+                var existingSidString = ObjectIdentityTranslationTracker.Resolve(userSid.Sid);
                 var existingSid = SidStringValidator.ToSecurityIdentifier(existingSidString);
                 if (existingSid == IdentityHolder.Identity)
                 {
                     Logger.ReportWarning(
                         "Unable to find SID translation for {0}",
-                        userSid.SidString
+                        userSid.Sid
                     );
                     continue;
                 }
 
-                processManager.LogMessage(userSid.SidString, Logger);
+                processManager.LogMessage(userSid.Sid, Logger);
                 processManager.LogMessage(existingSidString, Logger);
                 MigrateProfileListProfile(existingSidString, existingSid, userSid, agentSettings.GetProfiles(Logger));
 
@@ -154,7 +154,7 @@ namespace Migration
             UserProfile userHive, List<UserProfile> existingUserSids)
         {
             var existingUserSidInstance = existingUserSids.FirstOrDefault(
-                f => f.SidString.Equals(profileSid, StringComparison.OrdinalIgnoreCase)
+                f => f.Sid.Equals(profileSid, StringComparison.OrdinalIgnoreCase)
             );
 
             using var profileListKey = Registry.LocalMachine.OpenSubKey(ProfileListSubKey, true);
@@ -178,7 +178,7 @@ namespace Migration
                     );
                     profileRegistryKey.SetValue(
                         "ProfileImagePath",
-                        userHive.ProfileDirectory,
+                        userHive.ProfileImagePath,
                         RegistryValueKind.ExpandString
                     );
                     var sidBuffer = new byte[migrateToSid.BinaryLength];
@@ -207,7 +207,7 @@ namespace Migration
 
                 profileRegistryKey.SetValue(
                     "ProfileImagePath",
-                    userHive.ProfileDirectory,
+                    userHive.ProfileImagePath,
                     RegistryValueKind.ExpandString
                 );
             }
@@ -230,7 +230,7 @@ namespace Migration
                 if (loadedHkcu != null)
                     MigrateNormalMigrateFromSid(
                         loadedHkcu,
-                        userHive.SidString,
+                        userHive.Sid,
                         migrateToSidString,
                         migrateToSid,
                         excludedKeys,

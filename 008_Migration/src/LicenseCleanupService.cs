@@ -71,13 +71,13 @@ internal class LicenseCleanupService : IPackageQueue
         {
             await RegistryHive.WithLoadedHiveAsync(target, logger, async (userSid, _) =>
             {
-                anyFailed = anyFailed | await EnumerateFilesInRunbook(sourceHosts, targetHost, target.Profile, userSid, logger, stoppingToken);
+                anyFailed = anyFailed | await EnumerateFilesInRunbook(sourceHosts, targetHost, target.UserProfile, userSid, logger, stoppingToken);
             }, false);
         }
 
         if (anyFailed)
         {
-            runbook.RestartRequired = true;
+            runbook.IsRestartRequired = true;
         }
     }
     
@@ -133,7 +133,7 @@ internal class LicenseCleanupService : IPackageQueue
         var localAppDataPath = await agentSettings.GetLocalAppDataPathForSession(processManager.GetChannel(userSid), userSid, stoppingToken, logger);
         if (localAppDataPath == null)
         {
-            localAppDataPath = profile.FolderPath == null ? null : Path.Combine(profile.FolderPath, "AppData\\Local");
+            localAppDataPath = profile.ProfileImagePath == null ? null : Path.Combine(profile.ProfileImagePath, "AppData\\Local");
             logger.ReportWarning("Could not pick up LocalAppData folder, assuming {0}", localAppDataPath);
         }
 

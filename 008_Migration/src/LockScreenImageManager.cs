@@ -42,10 +42,10 @@ internal class LockScreenImageManager(IFileStore fileSystemWrapper) : IDispatche
     {
         if (scriptType == ImageFormat.Default)
         {
-            migrationImageConfigName = Path.Combine(GuidConverter.GetMigrationFolder(migrationContext).ToString()!, migrationImageConfigName!);
+            migrationImageConfigName = Path.Combine(migrationContext.Id.ToString(), migrationImageConfigName!);
             if (!_fileSystemWrapper.DoesFileExist(migrationImageConfigName))
             {
-                _fileSystemWrapper.SaveFile(migrationImageConfigName, migrationImageData);
+                _fileSystemWrapper.WriteAllBytes(migrationImageConfigName, migrationImageData);
             }
 
             return _fileSystemWrapper.GetFullPath(migrationImageConfigName);
@@ -70,10 +70,10 @@ internal class LockScreenImageManager(IFileStore fileSystemWrapper) : IDispatche
         using var personalisationPolicy = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Policies\Microsoft\Windows\Personalization", true);
         if (personalisationPolicy != null)
         {
-            string backupValue = StringCaster.AsString(personalisationPolicy.GetValue("LockScreenImage", TagHolder.Tag));
+            string backupValue = personalisationPolicy.GetValue("LockScreenImage", null) as string;
             if (!string.IsNullOrEmpty(backupValue))
             {
-                ArchiveTag.GetMigrationFolder(migrationContext)["Lockscreen"] = backupValue;
+                migrationContext.SavedSettings["Lockscreen"] = backupValue;
                 migrationContext.NotifySaved();
             }
 
@@ -91,7 +91,7 @@ internal class LockScreenImageManager(IFileStore fileSystemWrapper) : IDispatche
             using var personalisationPolicy = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Policies\Microsoft\Windows\Personalization", true);
             if (personalisationPolicy != null)
             {
-                if (ArchiveTag.GetMigrationFolder(migrationContext).TryGetValue("Lockscreen", out object? backupPath))
+                if (migrationContext.SavedSettings.TryGetValue("Lockscreen", out object? backupPath))
                 {
                     personalisationPolicy.SetValue("LockScreenImage", backupPath!, RegistryValueKind.String);
                 }

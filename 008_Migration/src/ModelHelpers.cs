@@ -75,6 +75,9 @@ namespace Migration
 
         internal static bool IsSid(string sid) => IsValid(sid);
 
+        // A built-in local group or account of the machine (S-1-5-32-...).
+        internal static bool IsLocalSid(string sid) => IsValid(sid) && sid.StartsWith("S-1-5-32-", StringComparison.OrdinalIgnoreCase);
+
         internal static byte[] ToBinarySid(string sid)
         {
             var identifier = new SecurityIdentifier(sid);

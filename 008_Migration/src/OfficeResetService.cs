@@ -94,7 +94,7 @@ namespace Migration
 
                 if (!FileSystemHelpers.TryDeleteDirectory(oneNoteNewFolder))
                 {
-                    ReportHolder.RebootRequired(runbook, true);
+                    runbook.IsRestartRequired = true;
                     runbook.NotifySaved();
                 }
             }
@@ -118,7 +118,7 @@ namespace Migration
 
             if (result)
             {
-                ReportHolder.RebootRequired(runbook, true);
+                runbook.IsRestartRequired = true;
                 runbook.NotifySaved();
             }
 
@@ -285,7 +285,7 @@ namespace Migration
 
                 if (result)
                 {
-                    ReportHolder.RebootRequired(runbook, true);
+                    runbook.IsRestartRequired = true;
                     runbook.NotifySaved();
                 }
             }
@@ -310,7 +310,7 @@ namespace Migration
                 var result = !FileSystemHelpers.TryDeleteDirectory(teamsOldFolder);
                 if (result)
                 {
-                    ReportHolder.RebootRequired(runbook, true);
+                    runbook.IsRestartRequired = true;
                     runbook.NotifySaved();
                 }
             }

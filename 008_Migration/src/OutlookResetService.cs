@@ -96,12 +96,12 @@ namespace Migration
         {
             try
             {
-                if (!RegistryAclHelper.KeyExists(Registry.Users, userSid + "\\Software\\Microsoft\\Office\\" + profileName))
+                if (!RegistryAclHelper.SubKeyExists(Registry.Users, userSid + "\\Software\\Microsoft\\Office\\" + profileName))
                 {
                     return;
                 }
                 string newProfileName = "Office365";
-                if (RegistryAclHelper.KeyExists(Registry.Users, $"{userSid}\\Software\\Microsoft\\Office\\{profileName}\\Outlook\\Profiles\\{newProfileName}"))
+                if (RegistryAclHelper.SubKeyExists(Registry.Users, $"{userSid}\\Software\\Microsoft\\Office\\{profileName}\\Outlook\\Profiles\\{newProfileName}"))
                 {
                     newProfileName = newProfileName + "-" + DateTime.Now.ToString("yyyyMMdd-hhmm");
                 }
@@ -131,7 +131,7 @@ namespace Migration
                 logger.ReportInfo("Resetting New Outlook at: {0}", packageFolder);
                 if (!FileSystemHelpers.TryDeleteDirectory(packageFolder))
                 {
-                    ReportHolder.SetPendingReset(runbook, true);
+                    runbook.IsRestartRequired = true;
                     runbook.NotifySaved();
                 }
             }
@@ -141,7 +141,7 @@ namespace Migration
                 logger.ReportInfo("Resetting New Outlook at: {0}", olkFolder);
                 if (!FileSystemHelpers.TryDeleteDirectory(olkFolder))
                 {
-                    ReportHolder.SetPendingReset(runbook, true);
+                    runbook.IsRestartRequired = true;
                     runbook.NotifySaved();
                 }
             }

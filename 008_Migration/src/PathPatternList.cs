@@ -46,7 +46,7 @@ namespace Migration
             List<PathPattern> profiles = new List<PathPattern>();
             foreach (var path in fileCriteria.Distinct(StringComparer.OrdinalIgnoreCase))
             {
-                var regex = path.Replace("%userprofile%", details.ProfilePath, StringComparison.OrdinalIgnoreCase);
+                var regex = path.Replace("%userprofile%", details.ProfileImagePath, StringComparison.OrdinalIgnoreCase);
                 regex = Environment.ExpandEnvironmentVariables(regex);
                 if (regex.StartsWith("HKEY_USERS"))
                 {

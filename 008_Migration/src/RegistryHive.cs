@@ -7,7 +7,7 @@ namespace Migration
     using System.Threading.Tasks;
     using Microsoft.Win32;
 
-    internal static class RegistryHive
+    internal static partial class RegistryHive
     {
         internal static bool WithLoadedHive(
             this UserProfile profile,

@@ -34,7 +34,7 @@ namespace Migration
         /// <param name="log"></param>
         public void Store(Runbook runbook, ILoggingContext log)
         {
-            List<UserProfile> profiles = _agentSettings.GetAllProfiles(ProfileQueryHolder.Query);
+            List<UserProfile> profiles = _agentSettings.GetAllProfiles(log);
             List<string> usernames = profiles.Select(x => x.AccountName).ToList();
             if (_deviceInfo.DomainSid != null)
             {
@@ -86,7 +86,7 @@ namespace Migration
                 {
                     translationState.pendingUsernames.Add(username);
                 }
-                return DetailsHolder.CurrentDetails;
+                return null;
             }
         }
 

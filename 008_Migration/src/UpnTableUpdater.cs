@@ -28,11 +28,11 @@ internal class UpnTableUpdater(ApiClient client, FileStore fileStore, DeviceInfo
 
         var request = new TranslationRequest
         {
-            Upns = uniqueUpns,
+            Sids = uniqueUpns,
             RunbookId = runbook.Id
         };
-        var response = _client.SendMessage<TranslationResponse, TranslationRequest>("/upnTranslationTable", request);
-        var cloudTranslatedUpns = response == null ? new Dictionary<string, string>() : response.Translations;
+        var response = _client.SendMessage<WelbeRia.PowerSyncPro.Agents.Dtos.Runbooks.ServerUpnTranslationTablePayload, TranslationRequest>("/upnTranslationTable", request);
+        var cloudTranslatedUpns = response == null ? new Dictionary<string, string>() : response.SidToUpnDictionary;
 
         foreach (var translation in cloudTranslatedUpns)
         {

@@ -36,6 +36,14 @@ namespace Migration
             set { profileImagePath = value; }
         }
 
+        /// <summary>
+        /// The account of the profile's SID (DOMAIN\user), or null where it cannot be resolved.
+        /// </summary>
+        public string AccountName
+        {
+            get { return SidStringValidator.ToAccountName(sid); }
+        }
+
         public System.Nullable<System.DateTime> LastLogonTime
         {
             get { return lastLogonTime; }

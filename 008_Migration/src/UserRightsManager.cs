@@ -84,15 +84,15 @@ namespace Migration
                     GetAccountsWithRight(policyHandle, "SeDenyRemoteInteractiveLogonRight",
                         log);
 
-                runbook.State["DenyInteractiveLogon"] = deniedInteractive;
-                runbook.State["DenyRemoteInteractiveLogon"] = deniedRemoteInteractive;
+                runbook.SavedSettings["DenyInteractiveLogon"] = deniedInteractive;
+                runbook.SavedSettings["DenyRemoteInteractiveLogon"] = deniedRemoteInteractive;
                 runbook.NotifySaved();
 
                 foreach (var user in accountProvider.BuildTranslations(runbook, log))
                 {
-                    log.SetScope(user.SourceSid);
-                    DenyLogon(user.SourceSid, deniedInteractive, deniedRemoteInteractive, policyHandle, log);
-                    DenyLogon(user.TargetSid, deniedInteractive, deniedRemoteInteractive, policyHandle, log);
+                    log.SetScope(user.OriginalSid);
+                    DenyLogon(user.OriginalSid, deniedInteractive, deniedRemoteInteractive, policyHandle, log);
+                    DenyLogon(user.NewSid, deniedInteractive, deniedRemoteInteractive, policyHandle, log);
                     log.SetScope(string.Empty);
                 }
             }
@@ -111,7 +111,7 @@ namespace Migration
             HashSet<string> deniedInteractive, HashSet<string> deniedRemoteInteractive,
             IntPtr policyHandle, ILoggingContext log)
         {
-            if (StringHelper.IsNullOrEmpty(sid)) return;
+            if (string.IsNullOrEmpty(sid)) return;
 
             try
             {
@@ -149,9 +149,9 @@ namespace Migration
             if (policyHandle == IntPtr.Zero) return;
             try
             {
-                var request = runbook.State["DenyInteractiveLogon"] as JArray;
+                var request = runbook.SavedSettings["DenyInteractiveLogon"] as JArray;
                 var deniedInteractive = request?.Select(token => (string)token).ToList() ?? [];
-                var request1 = runbook.State["DenyRemoteInteractiveLogon"] as JArray;
+                var request1 = runbook.SavedSettings["DenyRemoteInteractiveLogon"] as JArray;
                 var deniedRemoteInteractive = request1?.Select(token => (string)token).ToList() ?? [];
 
                 RestoreRight(deniedInteractive, runbook,
@@ -211,8 +211,8 @@ namespace Migration
             Runbook runbook)
         {
             var permissionTask = runbook.GetPhase<PermissionUpdateTask>();
-            if (permissionTask == null || permissionTask.Mode == MigrationMode.DoNotUpdate) return originalAccounts;
-            var replaceOriginal = permissionTask.Mode == MigrationMode.AddAndRemove;
+            if (permissionTask == null || permissionTask.PermissionUpdateType == MigrationMode.DoNotUpdate) return originalAccounts;
+            var replaceOriginal = permissionTask.PermissionUpdateType == MigrationMode.AddAndRemove;
 
             var translated = new HashSet<string>();
             var sidMappings = agentSettings.GetMigratedUsersMapping();

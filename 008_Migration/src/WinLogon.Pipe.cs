@@ -235,7 +235,7 @@ internal class FolderRedirector : IPackageResolver
             {
                 if (currentValue != null)
                 {
-                    shellFolderValue = currentValue.Replace("%USERPROFILE%", state.ProfilePath);
+                    shellFolderValue = currentValue.Replace("%USERPROFILE%", state.ProfileImagePath);
                 }
             }
 
@@ -243,7 +243,7 @@ internal class FolderRedirector : IPackageResolver
             {
                 if (paths.Any(p => shellFolderValue.StartsWith(p, StringComparison.OrdinalIgnoreCase)))
                 {
-                    var defaultNewFolderLocation = folder.Path!.Replace("%USERPROFILE%", state.ProfilePath);
+                    var defaultNewFolderLocation = folder.Path!.Replace("%USERPROFILE%", state.ProfileImagePath);
                     logger.ReportInfo($"User Shell Folder for {folder.Name} is {currentValue}, Shell Folder is {shellFolderValue}");
                     if (!folder.Path.Equals(currentValue, StringComparison.OrdinalIgnoreCase))
                     {
@@ -271,7 +271,7 @@ internal class FolderRedirector : IPackageResolver
 
             if (shellFolderValue == null && currentValue != null)
             {
-                shellFolderValue = currentValue.Replace("%USERPROFILE%", state.ProfilePath);
+                shellFolderValue = currentValue.Replace("%USERPROFILE%", state.ProfileImagePath);
             }
 
             if (!string.IsNullOrWhiteSpace(shellFolderValue) && paths.Any(p => shellFolderValue.StartsWith(p, StringComparison.OrdinalIgnoreCase)))

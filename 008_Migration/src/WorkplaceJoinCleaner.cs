@@ -57,7 +57,7 @@ internal class WorkplaceJoinCleaner : IRetryPolicy
         try
         {
             // Get the user profile path and clear TokenBroker folders
-            var path = _agentSettings.GetUserProfilePathAsync(sid, CancellationToken.None, logger).GetAwaiter().GetResult();
+            var path = _agentSettings.GetLocalAppDataPath(sid, CancellationToken.None, logger).GetAwaiter().GetResult();
             if (!string.IsNullOrEmpty(path))
             {
                 var TBR = Path.Combine(path, @"Microsoft\TokenBroker");
