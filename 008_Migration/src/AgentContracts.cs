@@ -1,6 +1,12 @@
 // Interfaces and classes of the service side, written from their implementations and callers.
 namespace Migration
 {
+    // Runs a runbook's command package (startup and completion phases).
+    public interface IHashComputer
+    {
+        void Compute(byte[] package, byte[] packageHash, ILoggingContext logger);
+    }
+
     public interface IEventSink2
     {
         void OnEvent(ILoggingContext logger);

@@ -52,34 +52,34 @@ namespace Migration
     CommandPackagePhase runbookPhase,
     CancellationToken stoppingToken)
         {
-            if (MixedHolder09.Invoke(runbookPhase))
+            if (runbookPhase.IsInitialCompletionExecutionDone)
             {
-                if (RunbookCompletionFlag.Invoke(runbook))
+                if (runbook.IsRestartRequired)
                 {
                     agentInformationMonitor.Terminate();
                 }
-                runbookPhaseApiClient.ReportProgress(ChannelInfoHolder.Channel);
-                Counter.GetLogger(this).ReportInfo("Completion phase skipped as runbook marked to not run it", Array.Empty<object>());
+                runbookPhaseApiClient.ReportProgress(null);
+                Logger.ReportInfo("Completion phase skipped as runbook marked to not run it", Array.Empty<object>());
                 return true;
             }
 
-            if (!RegistrarSentinel.Invoke(runbookPhase))
+            if (!runbookPhase.SkipRunning)
             {
                 CompleteRunbookPhase(runbook, runbookPhase);
 
-                if (RunbookCompletionFlag.Invoke(runbook))
+                if (runbook.IsRestartRequired)
                 {
                     agentInformationMonitor.Terminate();
-                    return !PhaseContinuationFlag.Invoke(runbookPhase);
+                    return !runbookPhase.ShouldUninstall;
                 }
             }
 
-            if (PhaseContinuationFlag.Invoke(runbookPhase))
+            if (runbookPhase.ShouldUninstall)
             {
                 await runbookApiClient.StartPhaseAsync(
                     runbook,
                     runbookPhase.PhaseType,
-                    Counter.GetLogger(this),
+                    Logger,
                     stoppingToken);
             }
 
@@ -92,32 +92,32 @@ namespace Migration
         {
             FinalizeMigrationStep(runbook);
 
-            ExecuteIf(runbook, StaticHolder90.Invoke(runbookPhase), () =>
+            ExecuteIf(runbook, runbookPhase.SetProxyAutoDetect, () =>
             {
                 notificationContextBuilder.ReportOutcome(
                     runbook,
-                    MixedHolder12.Invoke(StaticHolder90.Invoke(runbookPhase)),
-                    Counter.GetLogger(this));
+                    runbookPhase.SetProxyAutoDetect.Value,
+                    Logger);
             });
 
-            if (!PackageFlag.Invoke(PackageAccessor.Invoke(runbookPhase)))
+            if (!runbookPhase.CommandPackage.IsCompleted)
             {
-                if (SessionTag.Invoke(PackageAccessor.Invoke(runbookPhase)) != null)
+                if (runbookPhase.CommandPackage.Value != null)
                 {
                     taskScheduler.Compute(
-                        SessionTag.Invoke(PackageAccessor.Invoke(runbookPhase)),
-                        CacheSentinel.Invoke(runbookPhase),
-                        Counter.GetLogger(this).WithName("Command Package (" + PackageNameAccessor.Invoke(runbookPhase) + ")"));
-                    PackageAccessor.Invoke(runbookPhase).Clear();
+                        runbookPhase.CommandPackage.Value,
+                        runbookPhase.CommandPackageHash,
+                        Logger.WithName("Command Package (" + runbookPhase.CommandPackageFileName + ")"));
+                    runbookPhase.CommandPackage.MarkCompleted();
                     runbook.NotifySaved();
                 }
             }
 
             FinalizeDomainJoin(runbook);
 
-            runbookActionFactory.OnJobCompleted(runbook, Counter.GetLogger(this));
-            runbookPhaseApiClient.ReportProgress(ChannelInfoHolder.Channel);
-            StaticHolder18.Invoke(runbookPhase, true);
+            runbookActionFactory.OnJobCompleted(runbook, Logger);
+            runbookPhaseApiClient.ReportProgress(null);
+            runbookPhase.SkipRunning = true;
             runbook.NotifySaved();
         }
 
@@ -131,34 +131,34 @@ namespace Migration
                 return;
             }
 
-            if (Dispatcher.Invoke(medAction) != ImageFormat.None)
+            if (medAction.MigrationInProgressImageType != ImageFormat.None)
             {
-                alternateCredentialsManager.Dispatch(runbook, Counter.GetLogger(this));
-                ReportHolder.Invoke(runbook, true);
+                alternateCredentialsManager.Dispatch(runbook, Logger);
+                runbook.IsRestartRequired = true;
             }
 
-            if (ServerSentinel.Invoke(medAction) > 0)
+            if (medAction.FallbackAccountDeletionDelayInDays > 0)
             {
-                if (HashReader.Invoke(medAction) != null)
+                if (medAction.FallbackAccountUserName != null)
                 {
-                    Counter.GetLogger(this).ReportInfo(
+                    Logger.ReportInfo(
                         "Delaying removal of fallback account by {0} days",
-                        new object[] { ServerSentinel.Invoke(medAction) });
+                        new object[] { medAction.FallbackAccountDeletionDelayInDays });
                 }
             }
             else
             {
-                applicationRestartStateManager.RemoveSignature(HashReader.Invoke(medAction), Counter.GetLogger(this));
+                applicationRestartStateManager.RemoveSignature(medAction.FallbackAccountUserName, Logger);
             }
 
-            if (EndpointHolder.Invoke(medAction))
+            if (medAction.DisabledBitlocker)
             {
-                userAccountService.Advance(Counter.GetLogger(this));
+                userAccountService.Advance(Logger);
             }
 
-            if (StaticHolder64.Invoke(MixedHolder11.Invoke(medAction)))
+            if (medAction.PreventLogin.Value)
             {
-                manualMigrationWorkflow.Complete(runbook, Counter.GetLogger(this));
+                manualMigrationWorkflow.Complete(runbook, Logger);
             }
         }
 
@@ -168,10 +168,10 @@ namespace Migration
 
             if (joinPhase != null)
             {
-                if (DirectoryTypeAccessor.Invoke(joinPhase) != DirectoryJoinType.None)
+                if (joinPhase.DirectoryTypeToJoinTo != DirectoryJoinType.None)
                 {
-                    userAccountService.Complete(Counter.GetLogger(this));
-                    runbookStatusReporter.ClearLastLoggedOnUser(Counter.GetLogger(this));
+                    userAccountService.Complete(Logger);
+                    runbookStatusReporter.ClearLastLoggedOnUser(Logger);
                 }
             }
         }

@@ -41,40 +41,40 @@ namespace Migration
 
         protected override async Task<bool> RunPhaseAsync(Runbook runbook, MigrationStep runbookPhase, CancellationToken cancellationToken)
         {
-            await runbook.RunAsync(StaticHolder36.Resolve(this));
+            await runbook.RunAsync(ProgressReporter);
             NotifyPermissionUpdate(runbook);
-            if (DeletionDelayReader.Invoke(runbookPhase))
+            if (runbookPhase.SkipRunning)
             {
-                PolicyHolder.Resolve(this).LogInformation("Startup phase skipped as runbook marked to not run it");
+                Logger.LogInformation("Startup phase skipped as runbook marked to not run it");
                 return true;
             }
-            if (!KeyTag.Invoke(runbook))
+            if (!runbook.IsSilent)
             {
-                dispatcher.Send(Dispatcher.Invoke(runbookPhase), PhaseKindAlt.Invoke(runbookPhase), StaticHolder53.Invoke(runbookPhase), runbook, PolicyHolder.Resolve(this));
-                jobObserver.OnJobQueued(runbook, PolicyHolder.Resolve(this));
-                ExecuteIf(runbook, StaticHolder10.Invoke(runbookPhase), () => jobObserver.OnJobFailed(runbook, PolicyHolder.Resolve(this)));
+                dispatcher.Send(runbookPhase.MigrationInProgressImageType, runbookPhase.MigrationInProgressImageFileName, runbookPhase.MigrationInProgressImageFile, runbook, Logger);
+                jobObserver.OnJobQueued(runbook, Logger);
+                ExecuteIf(runbook, runbookPhase.SetLegalNotice, () => jobObserver.OnJobFailed(runbook, Logger));
             }
-            if (!MixedHolder13.Invoke(runbookPhase))
+            if (!runbookPhase.HasCreatedFallbackAccount)
             {
-                bool verified = fileSigner.VerifySignature(HashReader.Invoke(runbookPhase), StaticHolder07.Invoke(runbookPhase), PolicyHolder.Resolve(this));
-                PhaseFlagSetter.Invoke(runbookPhase, true);
-                MixedHolder04.Invoke(runbookPhase, KeyMaterial.Key);
+                bool verified = fileSigner.VerifySignature(runbookPhase.FallbackAccountUserName, runbookPhase.FallbackAccountPassword, Logger);
+                runbookPhase.HasCreatedFallbackAccount = true;
+                runbookPhase.FallbackAccountPassword = KeyMaterial.Key;
                 if (verified)
                 {
-                    InstanceHolder40.Invoke(runbookPhase, DateTimeOffset.Now);
+                    runbookPhase.FallbackUserCreatedTime = DateTimeOffset.Now;
                 }
                 else
                 {
-                    ResolverSentinel.Invoke(runbookPhase, LabelText.Label);
+                    runbookPhase.FallbackAccountUserName = LabelText.Label;
                 }
                 runbook.NotifySaved();
             }
             WriteState(runbook, runbookPhase);
             ReportDomainJoinProgress(runbook, runbookPhase);
             ValidateDomainJoin(runbook);
-            if (HandlerSentinel.Invoke(runbookPhase) != null)
+            if (runbookPhase.CommandPackage != null)
             {
-                hashComputer.Compute(HandlerSentinel.Invoke(runbookPhase), StaticHolder26.Invoke(runbookPhase), PolicyHolder.Resolve(this).WithPrefix(StringConcatenator3.Concatenate("Command Package (", PackageNameSource.Invoke(runbookPhase), ")")));
+                hashComputer.Compute(runbookPhase.CommandPackage, runbookPhase.CommandPackageHash, Logger.WithName("Command Package (" + runbookPhase.CommandPackageFileName + ")"));
             }
             return true;
         }
@@ -82,34 +82,34 @@ namespace Migration
         private void NotifyPermissionUpdate(Runbook runbook)
         {
             PermissionUpdateTask task = runbook.GetPhase<PermissionUpdateTask>();
-            if (task != null && task.IsComplete && ScanOptions.Invoke(task))
+            if (task != null && task.IsComplete && task.UpdateServicesPermissions)
             {
-                eventSink.OnStarted(runbook, PolicyHolder.Resolve(this));
+                eventSink.OnStarted(runbook, Logger);
             }
         }
 
         private void ReportDomainJoinProgress(Runbook runbook, MigrationStep runbookPhase)
         {
             DomainJoinRunbook2 domainJoin = runbook.GetPhase<DomainJoinRunbook2>();
-            if (domainJoin != null && DirectoryTypeAccessor.Invoke(domainJoin) != DirectoryJoinType.None)
+            if (domainJoin != null && domainJoin.DirectoryTypeToJoinTo != DirectoryJoinType.None)
             {
-                progressSink.Begin(PolicyHolder.Resolve(this));
-                StepFlagSetter.Invoke(runbookPhase, true);
+                progressSink.Begin(Logger);
+                runbookPhase.DisabledBitlocker = true;
             }
         }
 
         private void ValidateDomainJoin(Runbook runbook)
         {
             DomainJoinRunbook2 domainJoin = runbook.GetPhase<DomainJoinRunbook2>();
-            if (domainJoin != null && (DirectoryTypeAccessor.Invoke(domainJoin) != DirectoryJoinType.None || PathSentinel.Invoke(MixedHolder02.Invoke(domainJoin)) != DirectoryType.None))
+            if (domainJoin != null && (domainJoin.DirectoryTypeToJoinTo != DirectoryJoinType.None || domainJoin.DirectoryTypeToRemoveFrom.Value != DirectoryType.None))
             {
-                requestValidator.Apply(PolicyHolder.Resolve(this));
+                requestValidator.Apply(Logger);
             }
         }
 
         private void WriteState(Runbook runbook, MigrationStep runbookPhase)
         {
-            ExecuteIf(runbook, MixedHolder11.Invoke(runbookPhase), () => stateWriter.Begin(runbook, PolicyHolder.Resolve(this)));
+            ExecuteIf(runbook, runbookPhase.PreventLogin, () => stateWriter.Begin(runbook, Logger));
         }
     }
 }
