@@ -7,6 +7,14 @@ namespace Migration
         void Compute(byte[] package, byte[] packageHash, ILoggingContext logger);
     }
 
+    // OneDrive steps of the applications phase.
+    public interface IPackageRegistry
+    {
+        void Initialize(ILoggingContext logger);
+        Task RegisterPackageAsync(Runbook runbook, string sourceTenantIds, string newFolderName, ILoggingContext logger, CancellationToken stoppingToken);
+        void StorePackageFile(ProxyAutoDetectMode silentAccountConfig, ILoggingContext logger);
+    }
+
     public interface IEventSink2
     {
         void OnEvent(ILoggingContext logger);

@@ -26,54 +26,54 @@ internal class MigrationRunbook(
 {
     protected override async Task<bool> RunPhaseAsync(Runbook runbook, TenantReconfigurationPhase runbookPhase, CancellationToken stoppingToken)
     {
-        if (!runbookPhase.Enabled)
+        if (!runbookPhase.ReconfigureApplications)
             return true; // Not applicable
 
         // 1. Make OneDrive Files Cloud Only
         ExecuteIf(runbook, runbookPhase.MakeOneDriveFilesCloudOnly, () =>
         {
-            oneDriveService.Initialize(CommandHolder.ForRunbook(this).ForStep("Make OneDrive Files Cloud Only"));
+            oneDriveService.Initialize(Logger.ForStep("Make OneDrive Files Cloud Only"));
         });
 
         // 2. Migrate Outlook
-        await ExecuteIfEnabledAsync(runbook, runbookPhase.MigrateOutlook, async () =>
+        await ExecuteIfEnabledAsync(runbook, runbookPhase.ReconfigureOutlook, async () =>
         {
-            await outlookService.OpenSessionAsync(runbook, CommandHolder.ForRunbook(this).ForStep("Migrate Outlook"), stoppingToken);
-            outlookService.AttachFile(runbook, runbookPhase.OutlookPackage, CommandHolder.ForRunbook(this));
+            await outlookService.OpenSessionAsync(runbook, Logger.ForStep("Migrate Outlook"), stoppingToken);
+            outlookService.AttachFile(runbook, runbookPhase.SetOutlookZeroConfigExchange, Logger);
         });
 
         // 3. Clear AAD broker credentials, then migrate Office and Teams
-        await ExecuteIfEnabledAsync(runbook, runbookPhase.MigrateOfficeAndTeams, async () =>
+        await ExecuteIfEnabledAsync(runbook, runbookPhase.ReconfigureMicrosoft365, async () =>
         {
-            brokerCredentialService.OnEvent(CommandHolder.ForRunbook(this).ForStep("Clear AAD Broker Credentials"));
-            await officeService.RunTask(runbook, CommandHolder.ForRunbook(this).ForStep("Migrate Office"), stoppingToken);
-            await officeService.QueueTask(runbook, CommandHolder.ForRunbook(this).ForStep("Migrate Teams"), stoppingToken);
+            brokerCredentialService.OnEvent(Logger.ForStep("Clear AAD Broker Credentials"));
+            await officeService.RunTask(runbook, Logger.ForStep("Migrate Office"), stoppingToken);
+            await officeService.QueueTask(runbook, Logger.ForStep("Migrate Teams"), stoppingToken);
         });
 
         // 4. Reset Edge primary profile
-        await ExecuteIfEnabledAsync(runbook, runbookPhase.ResetEdgePrimaryProfile, async () =>
+        await ExecuteIfEnabledAsync(runbook, runbookPhase.ReconfigureEdge, async () =>
         {
-            await edgeService.ExecuteAsync(CommandHolder.ForRunbook(this).ForStep("Reset Edge Primary Profile"), stoppingToken);
+            await edgeService.ExecuteAsync(Logger.ForStep("Reset Edge Primary Profile"), stoppingToken);
         });
 
         // 5. Reset OneDrive
-        await ExecuteIfEnabledAsync(runbook, runbookPhase.ResetOneDrive, async () =>
+        await ExecuteIfEnabledAsync(runbook, runbookPhase.ReconfigureOneDrive, async () =>
         {
-            await oneDriveService.RegisterPackageAsync(runbook, runbookPhase.OneDriveSourceTenant, runbookPhase.OneDriveTargetTenant, CommandHolder.ForRunbook(this).ForStep("Reset OneDrive"), stoppingToken);
-            oneDriveService.StorePackageFile(runbookPhase.OneDrivePackage, CommandHolder.ForRunbook(this));
+            await oneDriveService.RegisterPackageAsync(runbook, runbookPhase.SourceOneDriveTenantIds, runbookPhase.NewOneDriveFolderName, Logger.ForStep("Reset OneDrive"), stoppingToken);
+            oneDriveService.StorePackageFile(runbookPhase.SetOneDriveSilentAccountConfig, Logger);
         });
 
         // 6. Migrate AIP
-        await ExecuteIfEnabledAsync(runbook, runbookPhase.MigrateAip, async () =>
+        await ExecuteIfEnabledAsync(runbook, runbookPhase.ReconfigureAzureInformationProtection, async () =>
         {
             if (runbookPhase.SourceAipHosts == null)
             {
-                CommandHolder.ForRunbook(this).LogInformation("No Source AIP hosts provided");
+                Logger.LogInformation("No Source AIP hosts provided");
                 return;
             }
 
             var sourceHosts = runbookPhase.SourceAipHosts.Split("\n", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).ToList();
-            await aipService.EnqueuePackagesAsync(sourceHosts, runbookPhase.TargetAipHost, runbook, CommandHolder.ForRunbook(this).ForStep("Migrate AIP"), stoppingToken);
+            await aipService.EnqueuePackagesAsync(sourceHosts, runbookPhase.TargetAipHost, runbook, Logger.ForStep("Migrate AIP"), stoppingToken);
         });
 
         return true;

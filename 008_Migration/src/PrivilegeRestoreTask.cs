@@ -65,16 +65,16 @@ namespace Migration {
 
         protected override Task<bool> RunPhaseAsync(Runbook runbook, PermissionUpdateTask task, System.Threading.CancellationToken cancellationToken) {
 
-            if (StaticHolder43.Get(task) == MigrationMode.DoNotUpdate) {
+            if (task.PermissionUpdateType == MigrationMode.DoNotUpdate) {
                 return Task.FromResult(true);
             }
 
-            _documentRepository.Store(runbook, TaskLog.GetLogger(this));
-            _runbookStore.Remove(ChannelSentinel.Get(task));
+            _documentRepository.Store(runbook, Logger);
+            _runbookStore.Remove(task.AreasToIgnore);
 
             CreateAppxRestoreRecord(runbook, task);
 
-            TaskLog.GetLogger(this).Info("Acquiring privileges");
+            Logger.Info("Acquiring privileges");
 
             var processHandle = Process.GetCurrentProcess().Handle;
             var takeOwnershipAdjusted = PrivilegeHelper.AdjustPrivilege(processHandle, "SeTakeOwnershipPrivilege", false);
@@ -83,7 +83,7 @@ namespace Migration {
 
             MigrateServicesAndTasks(runbook, task, true, cancellationToken);
 
-            if (_documentRepository.Remove(runbook, TaskLog.GetLogger(this))) {
+            if (_documentRepository.Remove(runbook, Logger)) {
                 // run this again in case something from the first pass was wrong.
                 MigrateServicesAndTasks(runbook, task, false, cancellationToken);
             }
@@ -91,32 +91,32 @@ namespace Migration {
             MigrateRemoteShares(runbook, task, cancellationToken);
 
 
-            _documentRepository.Contains(runbook, TaskLog.GetLogger(this));
+            _documentRepository.Contains(runbook, Logger);
 
             MigrateFilesAndSettings(runbook, task, true, cancellationToken);
 
-            if (_documentRepository.Contains(runbook, TaskLog.GetLogger(this))) {
+            if (_documentRepository.Contains(runbook, Logger)) {
                 // run this again in case something from the first pass was wrong.
                 MigrateFilesAndSettings(runbook, task, false, cancellationToken);
             }
 
 
-            if (Broker.Get(task)) {
+            if (task.UpdateLocalGroupPermissions) {
                 // restore profile local group members
-                _recordWriter.WriteRecordBatch(runbook, StaticHolder43.Get(task), TaskLog.GetLogger(this).ForSection("Restore Local Group Members"));
+                _recordWriter.WriteRecordBatch(runbook, task.PermissionUpdateType, Logger.ForSection("Restore Local Group Members"));
             }
 
             var ud = PrivilegeHelper.AdjustPrivilege(processHandle, "SeTakeOwnershipPrivilege", true);
             ud = PrivilegeHelper.AdjustPrivilege(processHandle, "SeBackupPrivilege", true);
             ud = PrivilegeHelper.AdjustPrivilege(processHandle, "SeRestorePrivilege", true);
-            _responseWriter.CompleteUpdates(runbook, TaskLog.GetLogger(this));
+            _responseWriter.CompleteUpdates(runbook, Logger);
 
 
-            _fileTransfer.Finish(runbook, TaskLog.GetLogger(this));
+            _fileTransfer.Finish(runbook, Logger);
 
 
-            ArgumentHolder.Get(task, KeyMaterial.Key);
-            _eventSink.OnStopped(runbook, TaskLog.GetLogger(this));
+            task.RemotePermissionsPassword = KeyMaterial.Key;
+            _eventSink.OnStopped(runbook, Logger);
 
             return Task.FromResult(true);
         }
@@ -125,14 +125,14 @@ namespace Migration {
 
             DomainJoinRunbook2? domainJoinPhase = runbook.GetPhase<DomainJoinRunbook2>();
             if (domainJoinPhase != null) {
-                if (RegionHolder.Get(domainJoinPhase)) {
+                if (domainJoinPhase.HasBackedupAppXApplications) {
 
 
-                    if (ScanOptions.Get(task)) {
+                    if (task.UpdateWindowsProfilePermissions) {
                         //add restore ability
-                        string commandLine = $"\"{Environment.ProcessPath}\" -appx \"{GuidConverter.Get(runbook)}\"";
-                        _phaseHandler.Handle(runbook, ActiveSetupConstants.LogLevel.Information, commandLine, TaskLog.GetLogger(this));
-                        TaskLog.GetLogger(this).Info("Created Active Setup record to restore AppX Applications");
+                        string commandLine = $"\"{SessionProcessLauncher.NotifyPath}\" -appx \"{runbook.Id}\"";
+                        _phaseHandler.Handle(runbook, ActiveSetupConstants.LogLevel.Information, commandLine, Logger);
+                        Logger.Info("Created Active Setup record to restore AppX Applications");
                     }
                 }
             }
@@ -141,14 +141,14 @@ namespace Migration {
 
         protected void MigrateRemoteShares(Runbook runbook, PermissionUpdateTask task, System.Threading.CancellationToken cancellationToken) {
 
-            if (RemoteShareCheck.Get(task)) {
+            if (task.UpdateRemoteFileSharePermissions) {
                 _packageSigner.SignPackage(
                     true,
-                    StaticHolder43.Get(task),
-                    MixedHolder05.Get(task),
-                    WaitHolder.Get(task),
-                    StaticHolder34.Get(task),
-                    TaskLog.GetLogger(this).ForSection("Remote File Shares"),
+                    task.PermissionUpdateType,
+                    task.RemotePermissionsUsername,
+                    task.RemotePermissionsPassword,
+                    task.RemotePermissionsFileShares,
+                    Logger.ForSection("Remote File Shares"),
                     _documentRepository,
                     _runbookStore
                 );
@@ -158,73 +158,73 @@ namespace Migration {
 
             bool profilesMigrated = false;
             // windows profiles
-            if (ScanOptions.Get(task)) {
+            if (task.UpdateWindowsProfilePermissions) {
                 // check for Migration type
-                if (StaticHolder43.Get(task) == MigrationMode.Migrate) {
-                    _policyHandler.Apply(StaticHolder43.Get(task), _documentRepository, _runbookStore, TaskLog.GetLogger(this).ForSection("Windows Profiles"));
+                if (task.PermissionUpdateType == MigrationMode.AddAndRemove) {
+                    _policyHandler.Apply(task.PermissionUpdateType, _documentRepository, _runbookStore, Logger.ForSection("Windows Profiles"));
                     profilesMigrated = true;
                 } else {
-                    TaskLog.GetLogger(this).Warn("Not migrating Windows Profiles as runbook set to 'Only add permissions'");
+                    Logger.Warn("Not migrating Windows Profiles as runbook set to 'Only add permissions'");
                 }
 
             }
 
             // filesystem
-            if (ModeSentinel.Get(task)) {
-                _eventPublisher.Publish(StaticHolder43.Get(task), profilesMigrated, TaskLog.GetLogger(this).ForSection("File System"), _documentRepository, _runbookStore);
+            if (task.UpdateFileSystemPermissions) {
+                _eventPublisher.Publish(task.PermissionUpdateType, profilesMigrated, Logger.ForSection("File System"), _documentRepository, _runbookStore);
             }
 
 
             // user rights
-            if (UserRightsCheck.Get(task)) {
-                _stateWriter.ApplyApproval(StaticHolder43.Get(task), _documentRepository, TaskLog.GetLogger(this).ForSection("User Rights"));
+            if (task.UpdateUserRightPermissions) {
+                _stateWriter.ApplyApproval(task.PermissionUpdateType, _documentRepository, Logger.ForSection("User Rights"));
             }
 
 
             // scheduled tasks
-            if (HostHolder.Get(task)) {
-                _securityWriter.ApplyAccessRule(true, firstPass, runbook, StaticHolder43.Get(task), _documentRepository, TaskLog.GetLogger(this).ForSection("Scheduled Tasks"));
+            if (task.UpdateScheduledTaskPermissions) {
+                _securityWriter.ApplyAccessRule(true, firstPass, runbook, task.PermissionUpdateType, _documentRepository, Logger.ForSection("Scheduled Tasks"));
             }
 
             // service users
-            if (ScanOptions.Get(task)) {
+            if (task.UpdateWindowsProfilePermissions) {
                 // check for Migration type
-                if (StaticHolder43.Get(task) == MigrationMode.Migrate) {
-                    _policyHandler.Notify(runbook, TaskLog.GetLogger(this));
+                if (task.PermissionUpdateType == MigrationMode.AddAndRemove) {
+                    _policyHandler.Notify(runbook, Logger);
                 }
             }
 
 
             // filesystem shares
-            if (FormatHolder.Get(task)) {
-                _handler.Handle(StaticHolder43.Get(task), _documentRepository, TaskLog.GetLogger(this).ForSection("File Shares"));
+            if (task.UpdateFileSharePermissions) {
+                _handler.Handle(task.PermissionUpdateType, _documentRepository, Logger.ForSection("File Shares"));
             }
 
 
             // printers
-            if (PrinterCheck.Get(task)) {
-                _pollHandler.Poll(StaticHolder43.Get(task), _documentRepository, TaskLog.GetLogger(this).ForSection("Printers"));
+            if (task.UpdatePrintersPermissions) {
+                _pollHandler.Poll(task.PermissionUpdateType, _documentRepository, Logger.ForSection("Printers"));
             }
 
 
 
             // remote locations
-            if (RemoteShareCheck.Get(task)) {
+            if (task.UpdateRemoteFileSharePermissions) {
                 _packageSigner.SignPackage(
                     false,
-                    StaticHolder43.Get(task),
-                    MixedHolder05.Get(task),
-                    WaitHolder.Get(task),
-                    StaticHolder34.Get(task),
-                    TaskLog.GetLogger(this).ForSection("Remote File Shares"),
+                    task.PermissionUpdateType,
+                    task.RemotePermissionsUsername,
+                    task.RemotePermissionsPassword,
+                    task.RemotePermissionsFileShares,
+                    Logger.ForSection("Remote File Shares"),
                     _documentRepository,
                     _runbookStore
                 );
             }
 
             // MS SQL Logons
-            if (SqlLogonCheck.Get(task)) {
-                _requestProcessor.ApplyPermissionUpdate(true, firstPass, runbook, StaticHolder43.Get(task), _documentRepository, TaskLog.GetLogger(this).ForSection("MS SQL Logons"));
+            if (task.UpdateSqlServerPermissions) {
+                _requestProcessor.ApplyPermissionUpdate(true, firstPass, runbook, task.PermissionUpdateType, _documentRepository, Logger.ForSection("MS SQL Logons"));
             }
 
         }
@@ -232,29 +232,29 @@ namespace Migration {
         protected void MigrateServicesAndTasks(Runbook runbook, PermissionUpdateTask task, bool firstPass, System.Threading.CancellationToken cancellationToken) {
 
             // scheduled tasks
-            if (HostHolder.Get(task)) {
-                _securityWriter.ApplyAccessRule(false, firstPass, runbook, StaticHolder43.Get(task), _documentRepository, TaskLog.GetLogger(this).ForSection("Scheduled Tasks"));
+            if (task.UpdateScheduledTaskPermissions) {
+                _securityWriter.ApplyAccessRule(false, firstPass, runbook, task.PermissionUpdateType, _documentRepository, Logger.ForSection("Scheduled Tasks"));
             }
 
             // service users
-            if (LocaleSentinel.Get(task)) {
+            if (task.UpdateServicesPermissions) {
                 // check for Migration type
-                if (StaticHolder43.Get(task) == MigrationMode.Migrate) {
-                    _responseWriter.UpdateServicePermissions(firstPass, _documentRepository, runbook, TaskLog.GetLogger(this).ForSection("Service Users"));
+                if (task.PermissionUpdateType == MigrationMode.AddAndRemove) {
+                    _responseWriter.UpdateServicePermissions(firstPass, _documentRepository, runbook, Logger.ForSection("Service Users"));
                 } else {
-                    TaskLog.GetLogger(this).Warn("Not migrating Windows Services as runbook set to 'Only add permissions'");
+                    Logger.Warn("Not migrating Windows Services as runbook set to 'Only add permissions'");
                 }
             }
 
             // IIS
-            if (ExtensionSentinel.Get(task)) {
-                _fileTransfer.TransferFile(StaticHolder43.Get(task), _documentRepository, runbook, TaskLog.GetLogger(this).ForSection("IIS"));
+            if (task.UpdateIisPermissions) {
+                _fileTransfer.TransferFile(task.PermissionUpdateType, _documentRepository, runbook, Logger.ForSection("IIS"));
             }
 
 
             // MS SQL Logons
-            if (SqlLogonCheck.Get(task)) {
-                _requestProcessor.ApplyPermissionUpdate(false, firstPass, runbook, StaticHolder43.Get(task), _documentRepository, TaskLog.GetLogger(this).ForSection("MS SQL Logons"));
+            if (task.UpdateSqlServerPermissions) {
+                _requestProcessor.ApplyPermissionUpdate(false, firstPass, runbook, task.PermissionUpdateType, _documentRepository, Logger.ForSection("MS SQL Logons"));
             }
         }
 
