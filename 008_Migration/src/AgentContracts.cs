@@ -15,6 +15,13 @@ namespace Migration
         void StorePackageFile(ProxyAutoDetectMode silentAccountConfig, ILoggingContext logger);
     }
 
+    // Entra ID readiness check and join of the domain-join phase.
+    internal interface IPackageValidator
+    {
+        Task<bool> ValidatePackagePolicyAsync(Runbook runbook, DomainJoinRunbook2 phase, string tenantId, string targetDomain, bool enrollInIntune, ILoggingContext logger);
+        Task<bool> ValidatePackageAsync(Runbook runbook, DomainJoinRunbook2 phase, string tenantId, string targetDomain, ILoggingContext logger);
+    }
+
     public interface IEventSink2
     {
         void OnEvent(ILoggingContext logger);

@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using WelbeRia.PowerSyncPro.MigrationAgent.Runbooks;
 
 namespace Migration
 {
@@ -29,21 +30,21 @@ namespace Migration
         {
             if (!await CacheCredentialsAsync(runbook, runbookPhase, stoppingToken))
                 return false;
-            if (!LinkHolder.Get(runbookPhase) && DirectoryTypeAccessor.Get(runbookPhase) == DirectoryJoinType.AzureAD)
+            if (!runbookPhase.HasDoneInitialValidation && runbookPhase.DirectoryTypeToJoinTo == DirectoryJoinType.AzureAD)
             {
-                if (await _packageValidator.ValidatePackagePolicyAsync(runbook, runbookPhase, OwnerHolder2.Get(runbook), StaticHolder23.Get(runbook), StaticHolder39.Get(runbookPhase), EmptyQueue.Get(this)))
+                if (await _packageValidator.ValidatePackagePolicyAsync(runbook, runbookPhase, runbook.TargetEntraTenantId, runbook.TargetDomain, runbookPhase.ShouldEnrollInIntune, Logger))
                 {
-                    MixedHolder08.Set(runbookPhase, true);
+                    runbookPhase.HasDoneInitialValidation = true;
                     runbook.NotifySaved();
                 }
                 else
                 {
-                    MixedHolder14.Set(runbook, RunbookStatus.Failed);
+                    runbook.Status = RunbookStatus.Failed;
                     runbook.NotifySaved();
-                    DefaultHolder15.Get(this).Submit(runbook, runbookPhase.PhaseType, RunbookStatus.Failed, "Domain join readiness check failed");
-                    DefaultHolder15.Get(this).Submit(runbook, null, RunbookStatus.Failed, "Domain join readiness check failed");
-                    await DefaultHolder15.Get(this).CheckAsync();
-                    await EmptyQueue.Get(this).Session.CheckAsync();
+                    ProgressReporter.Submit(runbook, runbookPhase.PhaseType, RunbookStatus.Failed, "Domain join readiness check failed");
+                    ProgressReporter.Submit(runbook, null, RunbookStatus.Failed, "Domain join readiness check failed");
+                    await ProgressReporter.CheckAsync();
+                    await Logger.Session.RunJobAsync();
                     return false;
                 }
             }
@@ -52,11 +53,11 @@ namespace Migration
             await PrepareDomainJoinAsync(runbook, runbookPhase, stoppingToken);
             PrepareOfflineJoin(runbook, runbookPhase);
             ApplyPermissionUpdate(runbook, runbookPhase);
-            if (!CompletionCheck.Get(MixedHolder02.Get(runbookPhase)) && !LeaveDirectory(runbook, runbookPhase))
+            if (!runbookPhase.DirectoryTypeToRemoveFrom.IsCompleted && !LeaveDirectory(runbook, runbookPhase))
                 return false;
-            ExecuteIf<string>(runbook, TargetNameHolder.Get(runbookPhase), () =>
+            ExecuteIf<string>(runbook, runbookPhase.ComputerNewNameFormat, () =>
             {
-                _deviceAction.Rename(InstanceHolder01.Get(TargetNameHolder.Get(runbookPhase)), EmptyQueue.Get(this));
+                _deviceAction.Rename(runbookPhase.ComputerNewNameFormat.Value, Logger);
                 _deviceRenamed = true;
             });
             if (!await JoinDomainAsync(runbook, runbookPhase))
@@ -72,51 +73,51 @@ namespace Migration
 
         async Task HandleJoinFailureAsync(Runbook runbook, DomainJoinRunbook2 runbookPhase)
         {
-            StaticHolder60.Set(runbookPhase, true);
-            DomainRequirementFlag.Set(runbookPhase, true);
-            FailureCountSetter.Set(runbookPhase, FailureCounter.Get(runbookPhase) + 1);
-            MixedHolder14.Set(runbook, RunbookStatus.Failed);
+            runbookPhase.IsInitalReboot = true;
+            runbookPhase.RetryWithReboots = true;
+            runbookPhase.FailCount = runbookPhase.FailCount + 1;
+            runbook.Status = RunbookStatus.Failed;
             runbook.NotifySaved();
-            DefaultHolder15.Get(this).Submit(runbook, runbookPhase.PhaseType, RunbookStatus.Failed, "Did not domain join to expected types");
-            DefaultHolder15.Get(this).Submit(runbook, null, RunbookStatus.Failed, "Did not domain join to expected types");
-            await DefaultHolder15.Get(this).CheckAsync();
-            await EmptyQueue.Get(this).Session.CheckAsync();
+            ProgressReporter.Submit(runbook, runbookPhase.PhaseType, RunbookStatus.Failed, "Did not domain join to expected types");
+            ProgressReporter.Submit(runbook, null, RunbookStatus.Failed, "Did not domain join to expected types");
+            await ProgressReporter.CheckAsync();
+            await Logger.Session.RunJobAsync();
             await DelayBeforeRebootAsync(runbookPhase);
             _agentLifecycle.Terminate();
         }
         async Task DelayBeforeRebootAsync(DomainJoinRunbook2 runbookPhase)
         {
-            if (FailureCounter.Get(runbookPhase) > 2 && !InstanceHolder.Get(runbookPhase))
+            if (runbookPhase.FailCount > 2 && !runbookPhase.HasJoinedTarget)
             {
-                EmptyQueue.Get(this).ReportWarning($"Has failed {FailureCounter.Get(runbookPhase)} times. Waiting {5} minutes before triggering reboot.");
+                Logger.ReportWarning($"Has failed {runbookPhase.FailCount} times. Waiting {5} minutes before triggering reboot.");
                 await Task.Delay(TimeSpan.FromMinutes(5d));
             }
         }
         void CompleteDomainJoin(Runbook runbook, DomainJoinRunbook2 runbookPhase)
         {
-            if (IndexSentinel.Get(runbookPhase))
+            if (runbookPhase.AreCredentialsCached)
             {
-                _deployGate.Reset(EmptyQueue.Get(this));
+                _deployGate.Reset(Logger);
             }
-            MonitorSentinel.Set(runbookPhase, KeyMaterial.Key);
-            Channel.Set(runbookPhase, KeyMaterial.Key);
-            StaticHolder29.Set(runbookPhase, KeyMaterial.Key);
-            if (DirectoryTypeAccessor.Get(runbookPhase) == DirectoryJoinType.AzureAD || DirectoryTypeAccessor.Get(runbookPhase) == DirectoryJoinType.ActiveDirectory)
+            runbookPhase.AdDomainJoinPassword = KeyMaterial.Key;
+            runbookPhase.EntraIdBulkEnrollmentToken = KeyMaterial.Key;
+            runbookPhase.EntraIdBulkEnrollmentPackageUser = KeyMaterial.Key;
+            if (runbookPhase.DirectoryTypeToJoinTo == DirectoryJoinType.AzureAD || runbookPhase.DirectoryTypeToJoinTo == DirectoryJoinType.ActiveDirectory)
             {
-                _eventSink2.OnEvent(EmptyQueue.Get(this));
-                _retryPolicy.Retry(runbook, EmptyQueue.Get(this));
+                _eventSink2.OnEvent(Logger);
+                _retryPolicy.Retry(runbook, Logger);
             }
         }
         void PrepareOfflineJoin(Runbook runbook, DomainJoinRunbook2 runbookPhase)
         {
-            if (DirectoryTypeAccessor.Get(runbookPhase) == DirectoryJoinType.ActiveDirectory)
+            if (runbookPhase.DirectoryTypeToJoinTo == DirectoryJoinType.ActiveDirectory)
             {
-                if (NullCheck.Get(SlotHolder.Get(runbookPhase)))
+                if (runbookPhase.OfflineDomainJoin.Value)
                 {
-                    if (!IndexSentinel.Get(runbookPhase))
+                    if (!runbookPhase.AreCredentialsCached)
                     {
-                        _deployGate.Initialize(EmptyQueue.Get(this));
-                        StaticHolder17.Set(runbookPhase, true);
+                        _deployGate.Initialize(Logger);
+                        runbookPhase.AreCredentialsCached = true;
                         runbook.NotifySaved();
                     }
                 }
@@ -124,18 +125,18 @@ namespace Migration
         }
         void ApplyPermissionUpdate(Runbook runbook, DomainJoinRunbook2 runbookPhase)
         {
-            if (DirectoryTypeAccessor.Get(runbookPhase) != DirectoryJoinType.None)
+            if (runbookPhase.DirectoryTypeToJoinTo != DirectoryJoinType.None)
             {
-                if (!RegionHolder.Get(runbookPhase))
+                if (!runbookPhase.HasBackedupAppXApplications)
                 {
                     if (runbook.GetPhase<PermissionUpdateTask>() is{} permissionTask)
                     {
-                        if (ScanOptions.Get(permissionTask))
+                        if (permissionTask.UpdateWindowsProfilePermissions)
                         {
-                            if (StaticHolder43.Get(permissionTask) != MigrationMode.DoNotUpdate)
+                            if (permissionTask.PermissionUpdateType != MigrationMode.DoNotUpdate)
                             {
-                                _eventSink.Emit(runbook, EmptyQueue.Get(this));
-                                InstanceHolder36.Set(runbookPhase, true);
+                                _eventSink.Emit(runbook, Logger);
+                                runbookPhase.HasBackedupAppXApplications = true;
                                 runbook.NotifySaved();
                             }
                         }
@@ -145,12 +146,12 @@ namespace Migration
         }
         async Task<bool> CacheCredentialsAsync(Runbook runbook, DomainJoinRunbook2 runbookPhase, CancellationToken stoppingToken)
         {
-            if (NullCheck.Get(StatusHolder.Get(runbookPhase)) && !StaticHolder64.Get(StatusHolder.Get(runbookPhase)))
+            if (runbookPhase.CacheUserCredentials.Value && !runbookPhase.CacheUserCredentials.IsCompleted)
             {
-                bool cached = await _pageHandler.HandlePageAsync(runbook, EmptyQueue.Get(this).WithName("Cache User Credentials"), stoppingToken);
+                bool cached = await _pageHandler.HandlePageAsync(runbook, Logger.WithName("Cache User Credentials"), stoppingToken);
                 if (cached)
                 {
-                    StatusHolder.Get(runbookPhase).MarkCompleted();
+                    runbookPhase.CacheUserCredentials.MarkCompleted();
                     runbook.NotifySaved();
                 }
                 return cached;
@@ -160,41 +161,41 @@ namespace Migration
 
         void RemoveAutopilotInfo(Runbook runbook, DomainJoinRunbook2 runbookPhase)
         {
-            if (!ConfigSentinel.Get(runbookPhase))
+            if (!runbookPhase.IsAutoPilotInfoRemoved)
             {
-                if (DirectoryTypeAccessor.Get(runbookPhase) != DirectoryJoinType.AzureAD)
+                if (runbookPhase.DirectoryTypeToJoinTo != DirectoryJoinType.AzureAD)
                 {
-                    _valueInspector.Notify(StaticHolder61.Get(runbookPhase), DirectoryTarget.Get(runbookPhase), EmptyQueue.Get(this).WithName("Remove Autopilot Info"));
-                    OwnerNameHolder.Set(runbookPhase, true);
+                    _valueInspector.Notify(runbookPhase.AzureJoinTenantName, runbookPhase.AzureJoinTenantId, Logger.WithName("Remove Autopilot Info"));
+                    runbookPhase.IsAutoPilotInfoRemoved = true;
                     runbook.NotifySaved();
                 }
             }
         }
         void ResetWindowsHello(Runbook runbook, DomainJoinRunbook2 runbookPhase)
         {
-            if (!CounterHolder.Get(runbookPhase))
+            if (!runbookPhase.IsWindowsHelloForBusinessReset)
             {
-                if (DirectoryTypeAccessor.Get(runbookPhase) != DirectoryJoinType.None)
+                if (runbookPhase.DirectoryTypeToJoinTo != DirectoryJoinType.None)
                 {
-                    _processor.Process(runbook, EmptyQueue.Get(this).WithName("Reset Windows Hello for Business"));
-                    MarkerHolder.Set(runbookPhase, true);
+                    _processor.Process(runbook, Logger.WithName("Reset Windows Hello for Business"));
+                    runbookPhase.IsWindowsHelloForBusinessReset = true;
                     runbook.NotifySaved();
                 }
             }
         }
         bool LeaveDirectory(Runbook runbook, DomainJoinRunbook2 runbookPhase)
         {
-            if (PathSentinel.Get(MixedHolder02.Get(runbookPhase)) == DirectoryType.None)
+            if (runbookPhase.DirectoryTypeToRemoveFrom.Value == DirectoryType.None)
                 return true;
-            if (DirectoryTypeAccessor.Get(runbookPhase) != DirectoryJoinType.None)
+            if (runbookPhase.DirectoryTypeToJoinTo != DirectoryJoinType.None)
             {
-                if (!StaticHolder39.Get(runbookPhase))
+                if (!runbookPhase.ShouldEnrollInIntune)
                 {
-                    _recordWriter.WriteRecord(runbook, EmptyQueue.Get(this).WithName("Backup Local Group Members"));
+                    _recordWriter.WriteRecord(runbook, Logger.WithName("Backup Local Group Members"));
                 }
             }
-            _valueInspector.Register(OwnerHolder2.Get(runbook), PathSentinel.Get(MixedHolder02.Get(runbookPhase)), EmptyQueue.Get(this).WithName("Leave Directory"));
-            MixedHolder02.Get(runbookPhase).MarkCompleted();
+            _valueInspector.Register(runbook.TargetEntraTenantId, runbookPhase.DirectoryTypeToRemoveFrom.Value, Logger.WithName("Leave Directory"));
+            runbookPhase.DirectoryTypeToRemoveFrom.MarkCompleted();
             runbook.NotifySaved();
             _agentLifecycle.Terminate();
             return false;
@@ -202,32 +203,32 @@ namespace Migration
         async Task<bool> JoinDomainAsync(Runbook runbook, DomainJoinRunbook2 runbookPhase)
         {
             bool joinAttempted = false;
-            if (DirectoryTypeAccessor.Get(runbookPhase) == DirectoryJoinType.ActiveDirectory && NullCheck.Get(SlotHolder.Get(runbookPhase)))
+            if (runbookPhase.DirectoryTypeToJoinTo == DirectoryJoinType.ActiveDirectory && runbookPhase.OfflineDomainJoin.Value)
             {
-                if (!StaticHolder64.Get(SlotHolder.Get(runbookPhase)))
+                if (!runbookPhase.OfflineDomainJoin.IsCompleted)
                 {
-                    if (_deployGate.CanApprove(runbook, EmptyQueue.Get(this).WithName("Offline Domain Join")))
+                    if (_deployGate.CanApprove(runbook, Logger.WithName("Offline Domain Join")))
                     {
-                        SlotHolder.Get(runbookPhase).MarkCompleted();
+                        runbookPhase.OfflineDomainJoin.MarkCompleted();
                         runbook.NotifySaved();
                     }
                     joinAttempted = true;
                 }
             }
-            else if (!InstanceHolder.Get(runbookPhase) && DirectoryTypeAccessor.Get(runbookPhase) == DirectoryJoinType.ActiveDirectory)
+            else if (!runbookPhase.HasJoinedTarget && runbookPhase.DirectoryTypeToJoinTo == DirectoryJoinType.ActiveDirectory)
             {
-                AuditTag.Set(runbookPhase, _deployGate.VerifySignature(_deviceRenamed, CredentialStateAccessor.Get(runbookPhase), StaticHolder23.Get(runbook), TicketHolder.Get(runbookPhase), RegistrySentinel.Get(runbookPhase), ResourceSentinel.Get(runbookPhase), EmptyQueue.Get(this)));
+                runbookPhase.HasJoinedTarget = _deployGate.VerifySignature(_deviceRenamed, runbookPhase.ReuseExistingComputerAccount, runbook.TargetDomain, runbookPhase.ComputerOrgUnit, runbookPhase.AdDomainJoinUsername, runbookPhase.AdDomainJoinPassword, Logger);
                 joinAttempted = true;
             }
-            else if (!InstanceHolder.Get(runbookPhase) && DirectoryTypeAccessor.Get(runbookPhase) == DirectoryJoinType.AzureAD)
+            else if (!runbookPhase.HasJoinedTarget && runbookPhase.DirectoryTypeToJoinTo == DirectoryJoinType.AzureAD)
             {
-                AuditTag.Set(runbookPhase, await _packageValidator.ValidatePackageAsync(runbook, runbookPhase, OwnerHolder2.Get(runbook), StaticHolder23.Get(runbook), EmptyQueue.Get(this)));
+                runbookPhase.HasJoinedTarget = await _packageValidator.ValidatePackageAsync(runbook, runbookPhase, runbook.TargetEntraTenantId, runbook.TargetDomain, Logger);
                 joinAttempted = true;
             }
-            if (!InstanceHolder.Get(runbookPhase))
+            if (!runbookPhase.HasJoinedTarget)
             {
-                FailureCountSetter.Set(runbookPhase, FailureCounter.Get(runbookPhase) + 1);
-                MixedHolder14.Set(runbook, RunbookStatus.Failed);
+                runbookPhase.FailCount = runbookPhase.FailCount + 1;
+                runbook.Status = RunbookStatus.Failed;
             }
             runbook.NotifySaved();
             if (joinAttempted)
@@ -239,31 +240,31 @@ namespace Migration
         }
         async Task PrepareDomainJoinAsync(Runbook runbook, DomainJoinRunbook2 runbookPhase, CancellationToken stoppingToken)
         {
-            if (StaticHolder74.Get(runbookPhase))
+            if (runbookPhase.RetryWithReboots)
             {
                 if (!await VerifyDomainJoinAsync(runbookPhase, stoppingToken))
                 {
-                    MixedHolder02.Get(runbookPhase).Reset();
-                    AuditTag.Set(runbookPhase, false);
-                    StaticHolder60.Set(runbookPhase, false);
+                    runbookPhase.DirectoryTypeToRemoveFrom.Reset();
+                    runbookPhase.HasJoinedTarget = false;
+                    runbookPhase.IsInitalReboot = false;
                     runbook.NotifySaved();
                 }
             }
         }
         async Task<bool> VerifyDomainJoinAsync(DomainJoinRunbook2 runbookPhase, CancellationToken stoppingToken, bool skipRetryForAzure = false)
         {
-            var (joinedToDomain, joinedToAzure) = _valueInspector.Inspect(EmptyQueue.Get(this));
-            if (DomainJoinCheck.IsExpected(DirectoryTypeAccessor.Get(runbookPhase), joinedToDomain, joinedToAzure))
+            var (joinedToDomain, joinedToAzure) = _valueInspector.Inspect(Logger);
+            if (runbookPhase.DirectoryTypeToJoinTo.DoesMatchType(joinedToAzure, joinedToDomain))
             {
-                EmptyQueue.Get(this).ReportInfo("Joined to expected domain types");
+                Logger.ReportInfo("Joined to expected domain types");
                 return true;
             }
-            if (!skipRetryForAzure && DomainJoinCheck.ShouldRetry(DirectoryTypeAccessor.Get(runbookPhase)))
+            if (!skipRetryForAzure && runbookPhase.DirectoryTypeToJoinTo.IsAzure())
             {
-                await Task.Delay(StaticHolder63.Get(this), stoppingToken);
+                await Task.Delay(AzureWaitTime, stoppingToken);
                 return await VerifyDomainJoinAsync(runbookPhase, stoppingToken, skipRetryForAzure: true);
             }
-            EmptyQueue.Get(this).ReportError("Did not domain join to expected types");
+            Logger.ReportError("Did not domain join to expected types");
             return false;
         }
     }

@@ -156,7 +156,7 @@ namespace Migration
                 userAccountService.Advance(Logger);
             }
 
-            if (medAction.PreventLogin.Value)
+            if (medAction.PreventLogin.IsCompleted)
             {
                 manualMigrationWorkflow.Complete(runbook, Logger);
             }
