@@ -20,3 +20,5 @@ global using HarvestResult = WelbeRia.PowerSyncPro.Agents.Dtos.UserProfilePayloa
 global using MigrationRequest = WelbeRia.PowerSyncPro.Agents.Dtos.Runbooks.UserNameSourceToTargetTranslationRequestPayload;
 global using MigrationResponse = WelbeRia.PowerSyncPro.Agents.Dtos.Runbooks.UserNameSourceToTargetTranslationResponsePayload;
 global using ILogReporter = WelbeRia.PowerSyncPro.Agents.Interfaces.IAgentLogger;
+global using OfflineJoinRequest = WelbeRia.PowerSyncPro.Agents.Dtos.Runbooks.AgentRequestOfflineDomainJoinPackagePayload;
+global using OfflineJoinResponse = WelbeRia.PowerSyncPro.Agents.Dtos.Runbooks.ServerOfflineDomainJoinPayload;

@@ -20,6 +20,10 @@ namespace Migration
 
     internal static class RegistryAclHelper
     {
+        // The computer's name as it will be after the next restart (a pending rename included).
+        internal static string GetValue()
+            => Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\ComputerName\ComputerName", "ComputerName", null) as string ?? Environment.MachineName;
+
         // True when the sub key can be opened for writing (and so deleted) as things are.
         internal static bool HasSubKeyPermissions(Microsoft.Win32.RegistryKey key, string name)
         {
@@ -57,9 +61,54 @@ namespace Migration
         }
     }
 
-    // advapi32 hive loading (Windows only).
+    // advapi32 hive loading, netapi32 domain join, shell32 known folders (Windows only).
     internal static class NativeDevice
     {
+        [Flags]
+        internal enum JoinOptions : uint
+        {
+            JoinDomain = 0x1,
+            AccountCreate = 0x2,
+            JoinIfJoined = 0x20,
+            // The computer was renamed before the join (NETSETUP_JOIN_WITH_NEW_NAME).
+            ExtraOption = 0x400
+        }
+
+        [Flags]
+        internal enum ProvisionFlags : uint
+        {
+            OnlineCaller = 0x40000000
+        }
+
+        [DllImport("netapi32.dll", CharSet = CharSet.Unicode)]
+        internal static extern int NetJoinDomain(string server, string domain, string accountOu, string account, string password, JoinOptions options);
+
+        [DllImport("netapi32.dll", CharSet = CharSet.Unicode)]
+        private static extern uint NetRequestOfflineDomainJoin(byte[] provisionBinData, uint provisionBinDataSize, ProvisionFlags options, string windowsPath);
+
+        internal static uint RequestOfflineDomainJoin(byte[] package, uint size, ProvisionFlags options, string windowsPath, int reserved)
+            => NetRequestOfflineDomainJoin(package, size, options, windowsPath);
+
+        [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
+        private static extern int SHGetKnownFolderPath(ref Guid id, uint flags, IntPtr token, out IntPtr path);
+
+        [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
+        internal static extern int SHSetKnownFolderPath(ref Guid id, uint flags, IntPtr token, string path);
+
+        internal static string GetKnownFolderPath(Guid id, uint flags, int token)
+        {
+            var result = SHGetKnownFolderPath(ref id, flags, new IntPtr(token), out var pointer);
+            if (result != 0) throw Marshal.GetExceptionForHR(result);
+            try
+            {
+                return Marshal.PtrToStringUni(pointer);
+            }
+            finally
+            {
+                Marshal.FreeCoTaskMem(pointer);
+            }
+        }
+
         [DllImport("advapi32.dll", CharSet = CharSet.Unicode)]
         internal static extern int RegLoadKey(uint hKey, string lpSubKey, string lpFile);
 

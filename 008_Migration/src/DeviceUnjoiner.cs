@@ -1,3 +1,4 @@
+using WelbeRia.PowerSyncPro.MigrationAgent.Runbooks;
 using Microsoft.Win32;
 using Microsoft.Win32.TaskScheduler;
 using System.Diagnostics;
@@ -65,7 +66,7 @@ internal class DeviceUnjoiner : IValueInspector
         }
 
         var (isJoined, isDomainJoined) = Inspect(logger);
-        if (isJoined && DriverHelper.IsDriverPresent(directoryType))
+        if (isJoined && directoryType.ShouldLeaveAzureAd())
         {
             LeaveDomain(logger);
         }
@@ -77,7 +78,7 @@ internal class DeviceUnjoiner : IValueInspector
 
         if (isDomainJoined)
         {
-            if (DriverHelper.IsDomainLeaveSupported(directoryType))
+            if (directoryType.ShouldLeaveActiveDirectory())
             {
                 DoWorkGroupJoin(logger);
             }

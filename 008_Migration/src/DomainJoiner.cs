@@ -29,14 +29,14 @@ namespace Migration
             ApiClient client = apiClient;
             string path = "/OfflineDomainJoin";
             OfflineJoinRequest request = new OfflineJoinRequest();
-            RequestFieldSetter.Set(request, GuidConverter.Get(runbook));
-            InstanceHolder19.Set(request, RegistryAclHelper.GetValue());
+            request.RunbookId = runbook.Id;
+            request.PackageDeviceName = RegistryAclHelper.GetValue();
             byte[] package;
             uint result;
             CancellationToken cancellationToken = default;
-            CancellationTokenReset.Reset(ref cancellationToken);
+            cancellationToken = default;
             OfflineJoinResponse response = client.SendMessage<OfflineJoinResponse, OfflineJoinRequest>(path, request, cancellationToken);
-            package = response == null ? null : DefaultHolder20.Get(response);
+            package = response == null ? null : response.OfflineDomainJoinPackage;
             if (package == null)
             {
                 logger.ReportError("No Offline Domain Join package returned", Array.Empty<object>());
@@ -152,7 +152,7 @@ namespace Migration
                         organizationalUnit = null;
                     }
                 }
-                string password = System.Text.Encoding.UTF8.GetString(decryptor.Decrypt(encryptedPassword));
+                string password = System.Text.Encoding.UTF8.GetString(decryptor.Unprotect(encryptedPassword));
                 NativeDevice.JoinOptions firstOptions = NativeDevice.JoinOptions.JoinDomain;
                 NativeDevice.JoinOptions fallbackOptions = NativeDevice.JoinOptions.JoinDomain | NativeDevice.JoinOptions.AccountCreate;
                 if (extraOption)

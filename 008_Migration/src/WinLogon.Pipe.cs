@@ -100,7 +100,7 @@ internal class FolderRedirector : IPackageResolver
         var path = "PendingFolderRedirections\\" + userDetails.UserSid.ToString();
 
         storage.WriteAllLines(path, paths.ToArray());
-        storage.SetHiddenOnFile(path, userDetails.UserSid.ToString());
+        storage.GiveReadAccessToFile(path, userDetails.UserSid.ToString());
         var error = false;
         var serviceResult = await sessionManager.ListFilesAsync($"-revert-folder-redirection /paths:{path} {(moveFile ? "/move" : string.Empty)}", userDetails.SessionId, processExit =>
         {
@@ -137,7 +137,7 @@ internal class FolderRedirector : IPackageResolver
         if (!error)
         {
             storage.DeleteFile(path);
-            storage.RemoveHiddenOnFile(path);
+            storage.DeleteFile(path);
         }
 
         var result = error == false;
