@@ -59,7 +59,7 @@ internal class LocalGroupMigrator : IRecordWriter
                         loggerService.ReportInfo("Getting migrated group members from backup file");
                         var backupSidMap = JsonSerializer.Deserialize<Dictionary<string, List<string>>>(
                             _diskManager
-                                .ReadFileToString(GetBackupFilePath(call))!, JsonOptionsHolder.JsonOptions)!;
+                                .ReadAllText(GetBackupFilePath(call))!, JsonOptionsHolder.JsonOptions)!;
                         var allMembers = backupSidMap.SelectMany(pair => pair.Value).ToHashSet();
                         loggerService.ReportInfo("Translating backup sid list");
                         var convertedSidMap =
@@ -164,7 +164,7 @@ internal class LocalGroupMigrator : IRecordWriter
     private static string GetBackupFilePath(Runbook call)
     {
         return
-            $"{GuidConverter.GetWorkingFolder(call)}\\LocalGroupMembers.json";
+            $"{call.Id}\\LocalGroupMembers.json";
     }
 
     private void ProcessLocalGroup(KeyValuePair<string, List<string>> pair,
@@ -195,7 +195,7 @@ internal class LocalGroupMigrator : IRecordWriter
                     {
                         loggerService.ReportInfo(
                             $"Processing member {oldMemberSid} who became {validNewMemberSid}");
-                        if (phase == MigrationMode.After)
+                        if (phase == MigrationMode.AddAndRemove)
                             try
                             {
                                 groupEntry.Invoke("Remove", new object[]
