@@ -20,6 +20,16 @@ namespace Migration
 
     internal static class RegistryAclHelper
     {
+        private const string ServicesKey = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Services\";
+
+        // The account a Windows service logs on as (its ObjectName).
+        internal static string GetUsernameOfService(string serviceName)
+            => Microsoft.Win32.Registry.GetValue(ServicesKey + serviceName, "ObjectName", string.Empty) as string ?? string.Empty;
+
+        // Changes the account a Windows service logs on as; its password is left as it is.
+        internal static void ChangeUsernameOnService(string serviceName, string userName)
+            => Microsoft.Win32.Registry.SetValue(ServicesKey + serviceName, "ObjectName", userName, Microsoft.Win32.RegistryValueKind.String);
+
         // The computer's name as it will be after the next restart (a pending rename included).
         internal static string GetValue()
             => Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\ComputerName\ComputerName", "ComputerName", null) as string ?? Environment.MachineName;

@@ -84,7 +84,7 @@ internal class PrinterShareRepairer : IPollHandler
 
     private bool TranslateOwnerAndGroup(ManagementBaseObject descriptor, MigrationMode mode)
     {
-        if (mode != MigrationMode.Apply)
+        if (mode != MigrationMode.AddAndRemove)
         {
             return false;
         }
@@ -186,7 +186,7 @@ internal class PrinterShareRepairer : IPollHandler
             var newTrustee = trusteeClass.CreateInstance();
             newTrustee["SIDString"] = translatedSid;
             newAce["Trustee"] = newTrustee;
-            if (mode == MigrationMode.Revert)
+            if (mode == MigrationMode.OnlyAdd)
             {
                 translatedAces.Add(ace);
             }

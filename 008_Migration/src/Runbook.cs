@@ -86,6 +86,11 @@ namespace Migration
         /// When true, the runbook runs for users who are not administrators: their profiles are kept, not translated.
         /// </summary>
         public bool NonAdmin { get; set; } = false;
+
+        /// <summary>
+        /// True once the permissions phase changed the account of at least one Windows service.
+        /// </summary>
+        public bool ServicePermissionsUpdated { get; set; } = false;
         
         /// <summary>
         /// If specified then the migration is expected to run on the specified domain, which is

@@ -115,7 +115,7 @@ namespace Migration
                         var safeUsers = userResolver.Lookup(runbook.Id, service.ServiceUserSourceName);
                         if (safeUsers != null && (safeUsers.SamAccountNames.Count == 1 || safeUsers.UserPrincipalNames.Count == 1))
                         {
-                            var safeUserToUse = safeUsers.SamAccountNames.Count == 1 ? $@"{runbook.Domain}\{safeUsers.SamAccountNames.First()}" : safeUsers.UserPrincipalNames.First();
+                            var safeUserToUse = safeUsers.SamAccountNames.Count == 1 ? $@"{runbook.TargetShortDomainName}\{safeUsers.SamAccountNames.First()}" : safeUsers.UserPrincipalNames.First();
                             logger.ReportInfo($"{safeUserToUse} determined as new User Name for Service.");
 
                             // Change the service username (not password)
