@@ -22,6 +22,14 @@ namespace Migration
         Task<bool> ValidatePackageAsync(Runbook runbook, DomainJoinRunbook2 phase, string tenantId, string targetDomain, ILoggingContext logger);
     }
 
+    // Runs an installer program (PowerShell for provisioning packages) and hands back what it printed.
+    public interface IPackageInstaller
+    {
+        Task<PackageInstallResult> InstallPackageAsync(string fileName, string arguments, CancellationToken cancellationToken);
+    }
+
+    public record PackageInstallResult(int ExitCode, string StandardOutput, string StandardError);
+
     public interface IEventSink2
     {
         void OnEvent(ILoggingContext logger);

@@ -24,42 +24,42 @@ internal class JoinPackageInstaller(
         }
 
         string? ppkgFile;
-        if (forcePackageCreation || runbookPhase.PackageFilePath is null)
+        if (forcePackageCreation || runbookPhase.StoredPackageFileName is null)
         {
-            if (runbookPhase.JoinKind == EntraIdJoinKind.BulkEnrollment)
+            if (runbookPhase.EntraIdJoinType == EntraIdJoinKind.BulkEnrollment)
             {
-                ppkgFile = $"{runbook.WorkingFolder}\\EntraJoinPackage.ppkg";
+                ppkgFile = $"{runbook.Id}\\EntraJoinPackage.ppkg";
                 var packagePath = fileStore.GetFullPath(ppkgFile);
                 auditWriter.WriteAudit(runbook.Name, packagePath, DecryptBulkToken(runbookPhase),
-                    runbookPhase.AuthorityUrl ?? "https://login.microsoftonline.com/common", logger);
+                    runbookPhase.EntraIdAuthorityUrl ?? "https://login.microsoftonline.com/common", logger);
             }
             else
             {
                 logger.ReportInfo("Joining using custom provisioning package");
-                var packageFile = bulkTokenDecryptor.Decrypt(runbookPhase.EncryptedPackage);
+                var packageFile = bulkTokenDecryptor.Unprotect(runbookPhase.JoinDirectoryPackageFile);
 
-                if (!SHA256.HashData(packageFile).SequenceEqual(runbookPhase.PackageHash))
+                if (!SHA256.HashData(packageFile).SequenceEqual(runbookPhase.JoinDirectoryPackageFileHash))
                 {
                     throw new InvalidDataException("Join package file hash does not match the expected value.");
                 }
 
-                ppkgFile = await Download(runbook, packageFile, runbookPhase.FileName.Replace("'", string.Empty), logger);
+                ppkgFile = await Download(runbook, packageFile, runbookPhase.JoinDirectoryPackageFileName.Replace("'", string.Empty), logger);
             }
         }
         else
         {
-            ppkgFile = runbookPhase.PackageFilePath;
+            ppkgFile = runbookPhase.StoredPackageFileName;
         }
 
         var packageValid = await ValidatePackage(ppkgFile, logger);
 
         if (packageValid)
         {
-            runbookPhase.PackageFilePath = ppkgFile;
+            runbookPhase.StoredPackageFileName = ppkgFile;
         }
         else
         {
-            runbookPhase.PackageFilePath = null;
+            runbookPhase.StoredPackageFileName = null;
         }
 
         return packageValid;
@@ -67,14 +67,14 @@ internal class JoinPackageInstaller(
 
     public async Task<bool> TryHandleAsync(Runbook runbook, DomainJoinRunbook2 runbookPhase, ILoggingContext logger)
     {
-        return await AddProvisioningPackage(runbook, runbookPhase.PackageFilePath, logger);
+        return await AddProvisioningPackage(runbook, runbookPhase.StoredPackageFileName, logger);
     }
 
     private string DecryptBulkToken(DomainJoinRunbook2 runbookPhase)
     {
         try
         {
-            return Encoding.UTF8.GetString(bulkTokenDecryptor.Decrypt(runbookPhase.EncryptedBulkToken));
+            return Encoding.UTF8.GetString(bulkTokenDecryptor.Unprotect(runbookPhase.EntraIdBulkEnrollmentToken));
         }
         catch (Exception)
         {
@@ -207,7 +207,7 @@ internal class JoinPackageInstaller(
             fileName = $"{fileName}.ppkg";
         }
 
-        var workingFolder = runbook.WorkingFolder;
+        var workingFolder = runbook.Id;
         var packagePath = $"{workingFolder}\\{fileName}";
 
         if (!fileStore.DoesFileExist(packagePath))
