@@ -19,6 +19,7 @@ namespace Migration
         public static void LogInformation(this ILoggingContext context, string message, params object[] args) => context.ReportInfo(message, args);
         public static void Info(this ILoggingContext context, string message, params object[] args) => context.ReportInfo(message, args);
         public static ILoggingContext ForSection(this ILoggingContext context, string name) => context.WithName(name);
+        public static bool IsEnabled(this ILoggingContext context, Microsoft.Extensions.Logging.LogLevel level) => context.Logger.IsEnabled(level);
         public static ILoggingContext ForStep(this ILoggingContext context, string name) => context.WithName(name);
     }
 
@@ -74,6 +75,12 @@ namespace Migration
             IsValid(sid) && !string.IsNullOrEmpty(domainSid) && sid.StartsWith(domainSid + "-", StringComparison.OrdinalIgnoreCase);
 
         internal static bool IsSid(string sid) => IsValid(sid);
+
+        internal static bool IsValidSid(string sid, out string errorMessage)
+        {
+            errorMessage = IsValid(sid) ? null : $"'{sid}' is not a valid SID";
+            return errorMessage == null;
+        }
 
         // A built-in local group or account of the machine (S-1-5-32-...).
         internal static bool IsLocalSid(string sid) => IsValid(sid) && sid.StartsWith("S-1-5-32-", StringComparison.OrdinalIgnoreCase);

@@ -182,7 +182,7 @@ internal class RemoteShareSecurityProcessor(
         try
         {
             DirectoryInfo siteFolder = new(remoteFileShareFolder);
-            ProcessTransactionFolder(siteFolder, saveTranslationType != MigrationMode.MigrateOnly, saveTranslationType == MigrationMode.Migration);
+            ProcessTransactionFolder(siteFolder, saveTranslationType != MigrationMode.OnlyAdd, saveTranslationType == MigrationMode.AddAndRemove);
         }
         catch (Exception ex)
         {
@@ -242,7 +242,7 @@ internal class RemoteShareSecurityProcessor(
         a_pwzDecryptedString = null;
         try
         {
-            a_pwzDecryptedString = Encoding.UTF8.GetString(encryption.Decrypt(a_blobEncryptedPassword));
+            a_pwzDecryptedString = Encoding.UTF8.GetString(encryption.Unprotect(a_blobEncryptedPassword));
             return true;
         }
         catch (Exception ex)
