@@ -99,6 +99,55 @@ namespace Migration
         internal static uint RequestOfflineDomainJoin(byte[] package, uint size, ProvisionFlags options, string windowsPath, int reserved)
             => NetRequestOfflineDomainJoin(package, size, options, windowsPath);
 
+        [Flags]
+        internal enum SecurityInformationFlags : uint
+        {
+            OWNER_SECURITY_INFORMATION = 0x1,
+            GROUP_SECURITY_INFORMATION = 0x2,
+            DACL_SECURITY_INFORMATION = 0x4,
+            SACL_SECURITY_INFORMATION = 0x8
+        }
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        internal struct ShareInfo502
+        {
+            public string NetName;
+            public uint Type;
+            public string Remark;
+            public uint Permissions;
+            public uint MaxUses;
+            public uint CurrentUses;
+            public string Path;
+            public string Password;
+            public uint Reserved;
+            public IntPtr SecurityDescriptor;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        internal struct ShareInfo1501
+        {
+            public uint Reserved;
+            public IntPtr SecurityDescriptor;
+        }
+
+        [DllImport("netapi32.dll", CharSet = CharSet.Unicode)]
+        internal static extern int NetShareGetInfo(string serverName, string netName, int level, out IntPtr buffer);
+
+        [DllImport("netapi32.dll", CharSet = CharSet.Unicode)]
+        internal static extern int NetShareSetInfo(string serverName, string netName, int level, ref ShareInfo1501 buffer, out uint parameterError);
+
+        [DllImport("netapi32.dll")]
+        internal static extern int NetApiBufferFree(IntPtr buffer);
+
+        [DllImport("advapi32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        internal static extern bool ConvertSecurityDescriptorToStringSecurityDescriptor(IntPtr securityDescriptor, uint revision, SecurityInformationFlags information, out string stringSecurityDescriptor, out uint length);
+
+        [DllImport("advapi32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        internal static extern bool ConvertStringSecurityDescriptorToSecurityDescriptor(string stringSecurityDescriptor, uint revision, out IntPtr securityDescriptor, out UIntPtr size);
+
+        [DllImport("kernel32.dll")]
+        internal static extern IntPtr LocalFree(IntPtr memory);
+
         [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
         private static extern int SHGetKnownFolderPath(ref Guid id, uint flags, IntPtr token, out IntPtr path);
 

@@ -82,6 +82,9 @@ namespace Migration
             return errorMessage == null;
         }
 
+        // An account SID another directory can hold a counterpart of (S-1-5-21-...), unlike well-known SIDs.
+        internal static bool IsTranslatable(string sid) => IsDomainSid(sid);
+
         // A built-in local group or account of the machine (S-1-5-32-...).
         internal static bool IsLocalSid(string sid) => IsValid(sid) && sid.StartsWith("S-1-5-32-", StringComparison.OrdinalIgnoreCase);
 
