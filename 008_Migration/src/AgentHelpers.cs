@@ -256,3 +256,80 @@ namespace Migration
         internal static string NotifyPath => Path.Combine(AppContext.BaseDirectory, "WelbeRia.PowerSyncPro.MigrationAgent.Notify.exe");
     }
 }
+
+namespace Migration
+{
+    using System.Management;
+    using System.Runtime.InteropServices;
+    using System.Security.Principal;
+    using Microsoft.Win32.SafeHandles;
+
+    /// <summary>
+    /// Runs code as the account of a Windows service (the SQL Server steps connect to the server as its
+    /// own service account): the service process's token is duplicated and impersonated.
+    /// </summary>
+    internal static class PrivilegeHelper2
+    {
+        private const uint ProcessQueryLimitedInformation = 0x1000, TokenDuplicate = 0x2, TokenQuery = 0x8, TokenImpersonate = 0x4;
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern IntPtr OpenProcess(uint access, bool inherit, int processId);
+
+        [DllImport("advapi32.dll", SetLastError = true)]
+        private static extern bool OpenProcessToken(IntPtr process, uint access, out IntPtr token);
+
+        [DllImport("advapi32.dll", SetLastError = true)]
+        private static extern bool DuplicateToken(IntPtr token, int impersonationLevel, out SafeAccessTokenHandle duplicate);
+
+        [DllImport("kernel32.dll")]
+        private static extern bool CloseHandle(IntPtr handle);
+
+        internal static void EnableImpersonatePrivilege()
+        {
+            if (OperatingSystem.IsWindows() && !PrivilegeHelper.AdjustPrivilege(System.Diagnostics.Process.GetCurrentProcess().Handle, "SeImpersonatePrivilege", false))
+            {
+                throw new UnauthorizedAccessException("SeImpersonatePrivilege could not be enabled");
+            }
+        }
+
+        internal static async Task<T> RunAsServiceAsync<T>(string serviceName, Func<Task<T>> action)
+        {
+            if (!OperatingSystem.IsWindows())
+            {
+                return await action();
+            }
+
+            using var searcher = new ManagementObjectSearcher($"SELECT ProcessId FROM Win32_Service WHERE Name = '{serviceName.Replace("'", "''")}'");
+            var processId = searcher.Get().Cast<ManagementObject>().Select(s => Convert.ToInt32(s["ProcessId"])).FirstOrDefault();
+            if (processId == 0)
+            {
+                throw new InvalidOperationException($"Service {serviceName} is not running");
+            }
+
+            var process = OpenProcess(ProcessQueryLimitedInformation, false, processId);
+            if (process == IntPtr.Zero || !OpenProcessToken(process, TokenDuplicate | TokenQuery | TokenImpersonate, out var token))
+            {
+                throw new System.ComponentModel.Win32Exception(Marshal.GetLastWin32Error());
+            }
+
+            try
+            {
+                // SecurityImpersonation = 2
+                if (!DuplicateToken(token, 2, out var duplicate))
+                {
+                    throw new System.ComponentModel.Win32Exception(Marshal.GetLastWin32Error());
+                }
+
+                using (duplicate)
+                {
+                    return await WindowsIdentity.RunImpersonatedAsync(duplicate, action);
+                }
+            }
+            finally
+            {
+                CloseHandle(token);
+                CloseHandle(process);
+            }
+        }
+    }
+}

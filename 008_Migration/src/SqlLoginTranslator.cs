@@ -25,7 +25,7 @@ internal sealed class SqlLoginTranslator : IRequestProcessor
     {
         this.documentRepository = documentRepository;
         this.logger = logger;
-        if (updateType != MigrationMode.P3)
+        if (updateType != MigrationMode.AddAndRemove)
         {
             this.logger.ReportWarning("Permission update types other than 'Add and remove permissions' are not supported by the SQL action.");
             return;
@@ -49,7 +49,7 @@ internal sealed class SqlLoginTranslator : IRequestProcessor
 
         if (isTranslationRequest && isTranslation)
         {
-            ExecuteScriptGenerationAndTranslationRequestInternal(runbook.Id, runbook.TargetInfo.Name).Wait();
+            ExecuteScriptGenerationAndTranslationRequestInternal(runbook.Id, runbook.TargetShortDomainName).Wait();
         }
     }
 
@@ -803,7 +803,7 @@ internal sealed class SqlLoginTranslator : IRequestProcessor
     static List<SqlInstanceInfo> GetSqlServerInfos(RegistryView view)
     {
         var instances = new List<SqlInstanceInfo>();
-        using var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, view);
+        using var baseKey = RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, view);
         using var key = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\Microsoft SQL Server");
         if (key != null)
         {
