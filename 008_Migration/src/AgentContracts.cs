@@ -30,6 +30,12 @@ namespace Migration
 
     public record PackageInstallResult(int ExitCode, string StandardOutput, string StandardError);
 
+    // Reads the bulk enrollment token out of a provisioning package (BulkTokenReader).
+    internal interface IHashProvider
+    {
+        string ComputeHash(byte[] packageBytes, ILoggingContext logger);
+    }
+
     public interface IEventSink2
     {
         void OnEvent(ILoggingContext logger);

@@ -1,6 +1,3 @@
-using WelbeRia.PowerSyncPro.Agent.Services;
-using WelbeRia.PowerSyncPro.AgentBase;
-using WelbeRia.PowerSyncPro.AgentBase.Extensions;
 using System;
 using System.IO;
 using DiscUtils.Wim;
