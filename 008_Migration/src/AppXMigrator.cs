@@ -40,16 +40,16 @@ internal class AppXMigrator : IEventSink
 
                 try
                 {
-                    textWriter.SetScope(loadedUser.Profile.Sid);
+                    textWriter.SetScope(loadedUser.UserProfile.Sid);
                     var noOfApps = backupAppInformation(runbook, deploymentManager, loadedUser);
 
                     var tw = textWriter;
-                    tw.ReportInfo($"Backed up {noOfApps} AppX applications for user {loadedUser.Profile.Sid}");
+                    tw.ReportInfo($"Backed up {noOfApps} AppX applications for user {loadedUser.UserProfile.Sid}");
                 }
                 catch (Exception exception)
                 {
                     textWriter.ReportError(exception, "Could not backup AppX applications for user " +
-                                                      loadedUser.Profile?.Sid + ". Error: " + exception.Message);
+                                                      loadedUser.UserProfile?.Sid + ". Error: " + exception.Message);
                 }
             }
         }
@@ -63,7 +63,7 @@ internal class AppXMigrator : IEventSink
     {
         var packageSummaries = new List<PackageInfo>();
 
-        foreach (var package in deploymentManager.FindPackagesForUser(loadedUser.Profile.Sid))
+        foreach (var package in deploymentManager.FindPackagesForUser(loadedUser.UserProfile.Sid))
         {
             packageSummaries.Add(new PackageInfo
             {
@@ -103,7 +103,7 @@ internal class AppXMigrator : IEventSink
                 }, null, "AppX Migration");
                 textWriter.SetScope(sid);
 
-                using (var reader = _fileSystem.ReadAllText(localLogFilePath))
+                using (var reader = _fileSystem.GetReader(localLogFilePath))
                 {
                     string? line;
 
@@ -114,7 +114,7 @@ internal class AppXMigrator : IEventSink
                 }
 
                 _fileSystem.DeleteFile(localLogFilePath);
-                textWriter.Session.Close().Wait();
+                textWriter.Session.RunJobAsync().Wait();
             }
         }
         catch (Exception e)

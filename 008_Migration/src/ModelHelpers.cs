@@ -11,6 +11,7 @@ namespace Migration
         public static void ReportError(this ILoggingContext context, Exception exception, string message, params object[] args) => context.LogError(exception, message, args);
         public static void ReportError(this ILoggingContext context, string message, params object[] args) => context.LogError(message, args);
         public static void Error(this ILoggingContext context, Exception exception, string message, params object[] args) => context.LogError(exception, message, args);
+        public static void ReportFailure(this ILoggingContext context, Exception exception, string message, params object[] args) => context.LogError(exception, message, args);
         public static void Exception(this ILoggingContext context, Exception exception, string message, params object[] args) => context.LogError(exception, message, args);
         public static void ReportWarning(this ILoggingContext context, string message, params object[] args) => context.LogWarning(message, args);
         public static void ReportWarning(this ILoggingContext context, Exception exception, string message, params object[] args) => context.LogWarning(exception, message, args);
