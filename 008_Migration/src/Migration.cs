@@ -67,7 +67,7 @@ namespace Migration
             _logger.ReportInfo("Migrating IIS");
             try
             {
-                if (entriesToMigrate is MigrationMode.user_accounts)
+                if (entriesToMigrate is MigrationMode.AddAndRemove)
                 {
                     MigrateApplicationPools(mappings, copyAgent, _logger);
                 }
@@ -100,7 +100,7 @@ namespace Migration
         {
             if (poolsModified.Any())
             {
-                ReportHolder.RecycleAppPools(copyAgent, true);
+                copyAgent.IsRestartRequired = true;
                 poolsModified.Clear();
             }
         }
@@ -115,7 +115,7 @@ namespace Migration
                     if (pool.ProcessModel.IdentityType == ProcessModelIdentityType.SpecificUser)
                     {
                         string identity = pool.ProcessModel.UserName;
-                        string newIdentity = NameTranslationExtensions.TranslateAccountName(mappings.Lookup(GuidConverter.GetCopyMachineID(copyAgent), identity), identity, StaticHolder11.FromCopy(copyAgent), _logger, true, true);
+                        string newIdentity = NameTranslationExtensions.TranslateAccountName(mappings.Lookup(copyAgent.Id, identity), identity, copyAgent.TargetShortDomainName, _logger, true, true);
                         if (!string.IsNullOrWhiteSpace(newIdentity))
                         {
                             pool.ProcessModel.UserName = newIdentity;
@@ -192,7 +192,7 @@ namespace Migration
 
         private bool MigrateApplicationsAndVDirs(MigrationMode entriesToMigrate, Site site, IDocumentRepository mappings, Runbook copyAgent, ILoggingContext _logger)
         {
-            if (entriesToMigrate is not MigrationMode.user_accounts)
+            if (entriesToMigrate is not MigrationMode.AddAndRemove)
             {
                 _logger.ReportError("Not migrating application virtual directories as runbook set to 'Only add permissions'");
                 return false;
@@ -204,7 +204,7 @@ namespace Migration
                 {
                     if(vdir.UserName != null)
                     {
-                        string newIdentity = NameTranslationExtensions.TranslateAccountName(mappings.Lookup(GuidConverter.GetCopyMachineID(copyAgent), vdir.UserName), vdir.UserName, StaticHolder11.FromCopy(copyAgent), _logger, true, true);
+                        string newIdentity = NameTranslationExtensions.TranslateAccountName(mappings.Lookup(copyAgent.Id, vdir.UserName), vdir.UserName, copyAgent.TargetShortDomainName, _logger, true, true);
                         if (!string.IsNullOrWhiteSpace(newIdentity))
                         {
                             _logger.ReportInfo($"Migrated Application on {application.ApplicationPoolName} with virtual directory '{vdir.Path}' from '{vdir.UserName}' to '{newIdentity}'");
@@ -300,7 +300,7 @@ namespace Migration
                 bool inherited = false;
                 if (!InheritUsers.Contains(user))
                 {
-                    string newUser = NameTranslationExtensions.TranslateAccountName(mappings.Lookup(GuidConverter.GetCopyMachineID(copyAgent), user), user, StaticHolder11.FromCopy(copyAgent), _logger, true, true);
+                    string newUser = NameTranslationExtensions.TranslateAccountName(mappings.Lookup(copyAgent.Id, user), user, copyAgent.TargetShortDomainName, _logger, true, true);
                     if (!string.IsNullOrWhiteSpace(newUser))
                     {
                         inherited = true;
@@ -308,7 +308,7 @@ namespace Migration
                         accessRuleList.Add(newUser);
                     }
                 }
-                if (!inherited || entriesToMigrate is MigrationMode.user_accounts_and_permissions)
+                if (!inherited || entriesToMigrate is MigrationMode.OnlyAdd)
                 {
                     accessRuleList.Add(user);
                 }
