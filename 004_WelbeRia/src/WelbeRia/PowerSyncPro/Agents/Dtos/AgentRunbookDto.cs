@@ -128,6 +128,14 @@ namespace WelbeRia.PowerSyncPro.Agents.Dtos
         public virtual byte[] StartMigrationPackageFile { get; set; }
         public virtual byte[] JoinDirectoryPackageFile { get; set; }
         public string JoinDirectoryPackageFileName { get; set; }
+        /// <summary>
+        /// Read by the Migration Agent's device state phase (Entra ID join); this server leaves them unset.
+        /// </summary>
+        public byte[] JoinDirectoryPackageFileHash { get; set; }
+        public byte[] JoinDirectoryPackageFileEncryptedHash { get; set; }
+        public EntraIdJoinKind EntraIdJoinType { get; set; }
+        public string EntraIdEnterpriseRegistrationDomain { get; set; }
+        public string EntraIdPolicyDomain { get; set; }
         public string RemotePermissionsUsername { get; set; }
         public byte[] RemotePermissionsPassword { get; set; }
         public string RemotePermissionsFileShares { get; set; }

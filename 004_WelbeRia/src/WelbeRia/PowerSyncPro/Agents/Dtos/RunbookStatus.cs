@@ -9,5 +9,6 @@ public enum RunbookStatus
     NotStarted,
     InProgress,
     Complete,
-    Failed
+    Failed,
+    Stopped
 }
