@@ -8,7 +8,7 @@ public class RunbookFileStore(AgentType agentType)
 {
     public static string RootDirectory => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "WelbeRia");
 
-    private string GetFullPath(string name) => Path.Combine(RootDirectory, EnumDisplay.ToDisplayName(agentType), name);
+    public string GetFullPath(string name) => Path.Combine(RootDirectory, EnumDisplay.ToDisplayName(agentType), name);
 
     public bool DoesContainsSettingFile(string name) => File.Exists(GetFullPath(name));
 

@@ -30,6 +30,18 @@ internal static class UserSessionProgram
             {
                 QuickAccessUnpinner.UnpinFromQuickAccess(GetValue(args, "/path:"));
             }
+            else if (args.Contains("-revert-folder-redirection"))
+            {
+                // /paths: names the agent's file of redirected roots; the answer lines go to /file:.
+                var paths = File.ReadAllLines(store.GetFullPath(GetValue(args, "/paths:"))).ToList();
+                using var sw = new StreamWriter(store.GetFullPath(file));
+                FolderRedirector.RedirectKnownFolders(paths, args.Contains("/move"), sw);
+            }
+            else if (args.Contains("-appx"))
+            {
+                // Started by Active Setup at the user's logon: restores the AppX packages backed up for this runbook.
+                AppXMigrator.RestorePackagesAsync(ConfigFlags.GetArgumentValue(args, "-appx")).GetAwaiter().GetResult();
+            }
             else
             {
                 return 1;
