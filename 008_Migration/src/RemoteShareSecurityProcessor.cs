@@ -14,7 +14,7 @@ namespace Migration;
 /// </summary>
 internal class RemoteShareSecurityProcessor(
     IBulkTokenDecryptor encryption
-    ) : IPackageSigner
+    ) : IPackageSigner, IEventPublisher
 {
     #region Public Methods
     /// <summary>
@@ -72,6 +72,28 @@ internal class RemoteShareSecurityProcessor(
                                     IRunbookStore ignoreTracker)
     {
         ProcessRemoteFileShares(isSidGatheringPhase, saveTranslationType, sidDomainAccounts, encryptedFileSharePassword, remoteFileShares, logger, translationTracker, ignoreTracker);
+    }
+
+    /// <summary>
+    /// Migrates owners and access rules for files and folders on the local fixed drives, the same way as on the remote shares
+    /// </summary>
+    void IEventPublisher.Publish(MigrationMode saveTranslationType, bool profilesMigrated, ILoggingContext logger, IDocumentRepository translationTracker, IRunbookStore ignoreTracker)
+    {
+        Logger = logger;
+        ObjectIdentityTranslationTracker = translationTracker;
+        AreasToIgnoreTracker = ignoreTracker;
+        Phase = "";
+        if (!OperatingSystem.IsWindows())
+        {
+            Logger?.LogError("File system permissions can only be migrated on Windows");
+            return;
+        }
+
+        foreach (var drive in DriveInfo.GetDrives().Where(d => d.DriveType == DriveType.Fixed && d.IsReady))
+        {
+            Logger?.ReportInfo("Processing drive [{0}]", drive.Name);
+            ProcessTransactionFolder(drive.RootDirectory, saveTranslationType != MigrationMode.DoNotUpdate, saveTranslationType == MigrationMode.AddAndRemove);
+        }
     }
     #endregion
 
