@@ -42,6 +42,10 @@ public class RunbookTests
         Assert.Equal(runbook.Phases.Select(p => p.GetType()), loaded.Phases.Select(p => p.GetType()));
         Assert.Equal("joiner", loaded.GetPhase<DomainJoinRunbook2>().AdDomainJoinUsername);
 
+        // The runners of the applications and completion phases resolve from the program's own host.
+        Assert.IsType<MigrationRunbook>(host.Services.GetRequiredService<IRequestHandler<TenantReconfigurationPhase>>());
+        Assert.IsType<RunbookWorker>(host.Services.GetRequiredService<IRequestHandler<CommandPackagePhase>>());
+
         // A domain join with no account and no offline join is not eligible.
         join.AdDomainJoinUsername = null;
         Assert.False(join.IsReady(null));
