@@ -40,7 +40,7 @@ internal class LegalNoticeManager : IJobObserver
         }
 
         context.ReportInfo("Setting the legal notice");
-        Write(notice.LegalNoticeCaption.Get(), notice.LegalNoticeText.Get(), context);
+        Write(notice.LegalNoticeCaption.Get(CultureHolder.Culture), notice.LegalNoticeText.Get(CultureHolder.Culture), context);
     }
 
     public void OnJobCompleted(Runbook runbook, ILoggingContext context)
