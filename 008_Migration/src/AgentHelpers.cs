@@ -69,6 +69,43 @@ namespace Migration
             using var subKey = key.OpenSubKey(name);
             return subKey != null;
         }
+
+        // Registry keys cannot be renamed: the sub key is copied under the new name, then deleted.
+        internal static void RenameSubKey(Microsoft.Win32.RegistryKey parent, string name, string newName)
+        {
+            using (var source = parent.OpenSubKey(name))
+            using (var target = parent.CreateSubKey(newName, true))
+                CopyKey(source, target);
+            parent.DeleteSubKeyTree(name, false);
+        }
+
+        // Renames an opened key within its parent (opened again for writing from the key's full name).
+        internal static void RenameKey(Microsoft.Win32.RegistryKey key, string newName)
+        {
+            var first = key.Name.IndexOf('\\');
+            var last = key.Name.LastIndexOf('\\');
+            var root = key.Name.Substring(0, first) switch
+            {
+                "HKEY_LOCAL_MACHINE" => Microsoft.Win32.Registry.LocalMachine,
+                "HKEY_USERS" => Microsoft.Win32.Registry.Users,
+                "HKEY_CURRENT_USER" => Microsoft.Win32.Registry.CurrentUser,
+                _ => Microsoft.Win32.Registry.ClassesRoot
+            };
+            using var parent = root.OpenSubKey(key.Name.Substring(first + 1, last - first - 1), true);
+            RenameSubKey(parent, key.Name.Substring(last + 1), newName);
+        }
+
+        private static void CopyKey(Microsoft.Win32.RegistryKey source, Microsoft.Win32.RegistryKey target)
+        {
+            foreach (var valueName in source.GetValueNames())
+                target.SetValue(valueName, source.GetValue(valueName, null, Microsoft.Win32.RegistryValueOptions.DoNotExpandEnvironmentNames), source.GetValueKind(valueName));
+            foreach (var subKeyName in source.GetSubKeyNames())
+            {
+                using var sourceSubKey = source.OpenSubKey(subKeyName);
+                using var targetSubKey = target.CreateSubKey(subKeyName, true);
+                CopyKey(sourceSubKey, targetSubKey);
+            }
+        }
     }
 
     // advapi32 hive loading, netapi32 domain join, shell32 known folders (Windows only).

@@ -41,7 +41,7 @@ namespace Migration
         /// <param name="logger"></param>
         public void Notify(Runbook runbook, ILoggingContext logger)
         {
-            var userTranslations = agentSettings.GetProfiles(ProfileTranslationType.UserHive);
+            var userTranslations = agentSettings.GetAllProfiles(logger);
             var userTranslationMap = userTranslations.Select(x => x.Sid);
             var profileList = userTranslationMap.ToList();
             var profileSidTranslation = agentSettings.GetMigratedUsersMapping();
@@ -88,7 +88,7 @@ namespace Migration
                     profileSidTranslation[profile] = newSid;
                 }
 
-            agentSettings.SaveMigratedUsersMapping(profileSidTranslation);
+            agentSettings.SaveMigratedUsersMapping(profileSidTranslation).Wait();
         }
 
         /// <summary>
@@ -119,7 +119,7 @@ namespace Migration
         )
         {
             Logger.ReportInfo("Migrating User profiles");
-            foreach (var userSid in agentSettings.GetProfiles(ProfileTranslationType.UserHive))
+            foreach (var userSid in agentSettings.GetAllProfiles(Logger))
             {
                 var existingSidString = ObjectIdentityTranslationTracker.Resolve(userSid.Sid);
                 var existingSid = SidStringValidator.ToSecurityIdentifier(existingSidString);
@@ -134,7 +134,7 @@ namespace Migration
 
                 processManager.LogMessage(userSid.Sid, Logger);
                 processManager.LogMessage(existingSidString, Logger);
-                MigrateProfileListProfile(existingSidString, existingSid, userSid, agentSettings.GetProfiles(Logger));
+                MigrateProfileListProfile(existingSidString, existingSid, userSid, agentSettings.GetAllProfiles(Logger));
 
                 var patterns = runbookStore.Search(userSid, existingSidString);
                 MigrateNormalHive(userSid, existingSidString, existingSid, patterns, mode);
@@ -360,7 +360,7 @@ namespace Migration
             Logger.ReportInfo(
                 "Marking the user profile as  being eligible for User Runbooks"
             );
-            agentSettings.AddUserToMigrate(migrateToSidString);
+            agentSettings.AddUserToMigrate(migrateToSidString).Wait();
 
 
             Logger.ReportInfo("Updating user's sync root");
@@ -601,7 +601,7 @@ namespace Migration
             if (string.IsNullOrWhiteSpace(overrideSid))
                 overrideSid = registrySecurity.GetOwner(typeof(SecurityIdentifier))?.Value ?? "";
 
-            if (SidStringValidator.IsWellKnownEntitySid(overrideSid))
+            if (SidStringValidator.IsTranslatable(overrideSid))
             {
                 var translation = ObjectIdentityTranslationTracker.Resolve(overrideSid);
                 if (translation != null)
@@ -622,7 +622,7 @@ namespace Migration
 
             var group = registrySecurity.GetGroup(typeof(SecurityIdentifier))?.Value ?? "";
             if (takeOwnership)
-                if (SidStringValidator.IsWellKnownEntitySid(group))
+                if (SidStringValidator.IsTranslatable(group))
                 {
                     var translation = ObjectIdentityTranslationTracker.Resolve(group);
                     if (translation is not null)
@@ -652,7 +652,7 @@ namespace Migration
             {
                 if (ar is not RegistryAccessRule rar) continue;
                 var accessComponentSid = rar.IdentityReference.Value;
-                if (!SidStringValidator.IsWellKnownEntitySid(accessComponentSid)) continue;
+                if (!SidStringValidator.IsTranslatable(accessComponentSid)) continue;
                 var newAcl = ObjectIdentityTranslationTracker.Resolve(accessComponentSid);
                 if (newAcl == null) continue;
                 if (setPermissions)
@@ -696,7 +696,7 @@ namespace Migration
             {
                 if (ar is not RegistryAuditRule rar) continue;
                 var auditComponentSid = rar.IdentityReference.Value;
-                if (!SidStringValidator.IsWellKnownEntitySid(auditComponentSid)) continue;
+                if (!SidStringValidator.IsTranslatable(auditComponentSid)) continue;
                 var newAcl = ObjectIdentityTranslationTracker.Resolve(auditComponentSid);
                 if (newAcl == null) continue;
                 if (setPermissions)
@@ -835,8 +835,8 @@ namespace Migration
                     RecursiveMigrateIdentityStore(childKey, subkeys);
 
                     var newSid = ObjectIdentityTranslationTracker.Resolve(irregularKey);
-                    if (newSid != null && (!subkeys || SidStringValidator.IsSidy(newSid) && SidStringValidator.IsSidy(irregularKey)))
-                        if (RegistryAclHelper.HasSubKey(identityStoreKey, newSid))
+                    if (newSid != null && (!subkeys || SidStringValidator.IsSid(newSid) && SidStringValidator.IsSid(irregularKey)))
+                        if (RegistryAclHelper.SubKeyExists(identityStoreKey, newSid))
                         {
                             Logger.ReportInfo(
                                 $"Existing Key found for KEY CHANGE NewSid:[{newSid}] Path:[{childKey.Name}]"
@@ -880,7 +880,7 @@ namespace Migration
                 {
                     var newName = ObjectIdentityTranslationTracker.Resolve(value);
 
-                    if (newName != null && (!subkeys || SidStringValidator.IsSidy(newName) && SidStringValidator.IsSidy(value)))
+                    if (newName != null && (!subkeys || SidStringValidator.IsSid(newName) && SidStringValidator.IsSid(value)))
                     {
                         Logger.ReportInfo(
                             $"VALUE CHANGE NewSid:[{newName}] for Name:[{name}] Value:[{value}] Path:[{identityStoreKey.Name}]"
@@ -890,7 +890,7 @@ namespace Migration
 
                     newName = ObjectIdentityTranslationTracker.Resolve(name);
 
-                    if (newName != null && (!subkeys || SidStringValidator.IsSidy(newName) && SidStringValidator.IsSidy(name)))
+                    if (newName != null && (!subkeys || SidStringValidator.IsSid(newName) && SidStringValidator.IsSid(name)))
                     {
                         Logger.ReportInfo(
                             $"NAME CHANGE NewSid:[{newName}] for Name:[{name}] Path:[{identityStoreKey.Name}]"

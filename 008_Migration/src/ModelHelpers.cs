@@ -97,6 +97,8 @@ namespace Migration
             return bytes;
         }
 
+        internal static SecurityIdentifier ToSecurityIdentifier(string sid) => IsValid(sid) ? new SecurityIdentifier(sid) : null;
+
         internal static string ToAccountName(string sid)
         {
             try

@@ -42,7 +42,8 @@ public class RunbookTests
         Assert.Equal(runbook.Phases.Select(p => p.GetType()), loaded.Phases.Select(p => p.GetType()));
         Assert.Equal("joiner", loaded.GetPhase<DomainJoinRunbook2>().AdDomainJoinUsername);
 
-        // The runners of the domain join, applications and completion phases resolve from the program's own host.
+        // The runners of the domain join, permissions, applications and completion phases resolve from the program's own host.
+        Assert.IsType<PrivilegeRestoreTask>(host.Services.GetRequiredService<IRequestHandler<PermissionUpdateTask>>());
         Assert.IsType<DomainJoinRunbook>(host.Services.GetRequiredService<IRequestHandler<DomainJoinRunbook2>>());
         Assert.IsType<MigrationRunbook>(host.Services.GetRequiredService<IRequestHandler<TenantReconfigurationPhase>>());
         Assert.IsType<RunbookWorker>(host.Services.GetRequiredService<IRequestHandler<CommandPackagePhase>>());
